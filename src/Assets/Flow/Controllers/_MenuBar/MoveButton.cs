@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MoveButton : MonoBehaviour
+{
+    //-------------------------------------------------------------------------
+    void OnClick()
+    {
+    }
+}

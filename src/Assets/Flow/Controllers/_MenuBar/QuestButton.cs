@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class QuestButton : MonoBehaviour
+{
+    //-------------------------------------------------------------------------
+    void OnClick()
+    {
+        BuildUIController.OpenQuestClicked();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class RaidButton : MonoBehaviour
+{
+    //-------------------------------------------------------------------------
+    void OnClick()
+    {
+        BuildUIController.OpenRaidClicked();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SlotMachineButton : MonoBehaviour
+{
+    //-------------------------------------------------------------------------
+    void OnClick()
+    {
+        SlotsController.SendRequestSpin();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SummonButton : MonoBehaviour
+{
+    //-------------------------------------------------------------------------
+    void OnClick()
+    {
+        BuildUIController.OpenSummonClicked();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UpgradesButton : MonoBehaviour
+{
+    //---------------------------------------------------------------------
+    void OnClick()
+    {
+        BuildUIController.OpenAvailableUpgradesClicked();
+    }
+}

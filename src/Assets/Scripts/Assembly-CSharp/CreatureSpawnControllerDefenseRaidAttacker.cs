@@ -1,0 +1,302 @@
+using System.Collections.Generic;
+using dkprotocol;
+using UnityEngine;
+
+public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
+{
+    protected enum WaitingState
+    {
+        NONE,
+        WAITING_FOR_CLEAR,
+        CLEARED
+    }
+
+    protected int m_queuedForSpawn;
+
+    protected Dictionary<int, List<Creature>> m_spawnedCreatures = new Dictionary<int, List<Creature>>();
+
+    protected List<Building> m_raidEntrances = new List<Building>();
+
+    protected List<PVEDefenseRaidData.Wave> m_wavesToSpawn = new List<PVEDefenseRaidData.Wave>();
+
+    private bool m_canExpedite = true;
+
+    protected int m_wavesSpawned;
+
+    protected WaitingState m_waiting;
+
+    protected Building GetEntrance(int index)
+    {
+        if (m_raidEntrances.Count > 0)
+        {
+            return m_raidEntrances[index % m_raidEntrances.Count];
+        }
+
+        return GameManager.Layout.GetDungeonHeart();
+    }
+
+    protected void HandleTurnTick(uint turnId, int turnTick)
+    {
+        if (m_waiting == WaitingState.WAITING_FOR_CLEAR || m_wavesToSpawn.Count == 0)
+        {
+            return;
+        }
+
+        int num = 0;
+        while (m_wavesToSpawn.Count > 0 && num < m_wavesToSpawn.Count && SpawnWave(m_wavesToSpawn[num]))
+        {
+            num++;
+        }
+
+        m_wavesToSpawn.RemoveRange(0, num);
+        if (m_canExpedite && m_wavesToSpawn.Count == 0)
+        {
+            m_canExpedite = false;
+        }
+
+        if (GameManager.DefenseRaid != null)
+        {
+            RaidTimerController.Instance.WaveCount.UpdateCurrentWave(GameManager.DefenseRaid.waves.Count - m_wavesToSpawn.Count);
+        }
+    }
+
+    protected bool SpawnWave(PVEDefenseRaidData.Wave wave)
+    {
+        if (wave == null)
+        {
+            return true;
+        }
+
+        uint num = 0u;
+        PVEDefenseRaidData.Delay delay = wave.delay;
+        if (delay != null)
+        {
+            if (m_wavesSpawned != 0 && !delay.spawn_now && m_waiting == WaitingState.NONE)
+            {
+                m_waiting = WaitingState.WAITING_FOR_CLEAR;
+                return false;
+            }
+
+            num = delay.time_ms;
+        }
+        else if (m_wavesSpawned != 0 && m_waiting == WaitingState.NONE)
+        {
+            m_waiting = WaitingState.WAITING_FOR_CLEAR;
+            return false;
+        }
+
+        if (m_waiting == WaitingState.CLEARED)
+        {
+            m_waiting = WaitingState.NONE;
+        }
+
+        if (wave.subwaves == null)
+        {
+            return true;
+        }
+
+        m_wavesSpawned++;
+        foreach (PVEDefenseRaidData.Wave.SubWave subwafe in wave.subwaves)
+        {
+            delay = subwafe.delay;
+            if (delay != null)
+            {
+                num = delay.time_ms;
+            }
+
+            if (subwafe.raiders == null)
+            {
+                continue;
+            }
+
+            for (int i = 0; i < subwafe.raiders.Length; i++)
+            {
+                PVEDefenseRaidData.Wave.SubWave.PVERaiderInfo pVERaiderInfo = null;
+                pVERaiderInfo = subwafe.raiders[i];
+                TieredCreatureData tieredCreatureData = GameManager.CoreData.GetTieredCreatureData(pVERaiderInfo.creature_type);
+                if (tieredCreatureData != null && (pVERaiderInfo.tier < 0 || pVERaiderInfo.tier >= tieredCreatureData.tiers.Count))
+                {
+                    pVERaiderInfo.tier = Mathf.Clamp(pVERaiderInfo.tier, 0, Mathf.Max(tieredCreatureData.tiers.Count - 1, 0));
+                }
+
+                if (pVERaiderInfo == null)
+                {
+                    continue;
+                }
+
+                for (int j = 0; j < pVERaiderInfo.number_to_spawn; j++)
+                {
+                    GameManager.JobManager.AddRaidSpawnJob(pVERaiderInfo.creature_type,
+                        pVERaiderInfo.tier, null,
+                        SyncClock.Current,
+                        num,
+                        Creature.TeamType.Offensive,
+                        OnSpawnJobFinished,
+                        GetEntrance,
+                        pVERaiderInfo.entrance,
+                        m_wavesSpawned);
+
+                    m_queuedForSpawn++;
+                }
+            }
+        }
+
+        return true;
+    }
+
+    private void Start()
+    {
+        if (GameManager.DefenseRaid != null && GameManager.CombatManager != null)
+        {
+            GameManager.CombatManager.OnCombatStart += OnCombatStart;
+            GameManager.CombatManager.OnCombatEnd += OnCombatEnd;
+        }
+    }
+
+    protected void OnCombatEnd()
+    {
+        if (GameManager.DefenseRaid != null && GameManager.CombatManager != null)
+        {
+            GameManager.CombatManager.OnCombatStart -= OnCombatStart;
+            GameManager.CombatManager.OnCombatEnd -= OnCombatEnd;
+            GameManager.TurnManager.OnTurnTicked -= HandleTurnTick;
+        }
+    }
+
+    protected void OnCombatStart()
+    {
+        if (GameManager.DefenseRaid == null)
+        {
+            return;
+        }
+
+        m_spawnedCreatures.Clear();
+        m_raidEntrances.Clear();
+        m_wavesToSpawn.Clear();
+        GameManager.DefenseRaid.NumWavesCompleted = 0u;
+        m_wavesSpawned = 0;
+        GameManager.CreatureManager.CreatureDied += OnCreatureDied;
+        GameManager.TurnManager.OnTurnTicked += HandleTurnTick;
+        Building.SomeBuildingDestroyedDetailed += OnBuildingDestroyed;
+        m_raidEntrances = GameManager.Layout.GetValidEntrances("gold_mine");
+        m_raidEntrances.AddRange(GameManager.Layout.GetValidEntrances("stone_quarry"));
+        foreach (PVEDefenseRaidData.Wave wafe in GameManager.DefenseRaid.waves)
+        {
+            m_wavesToSpawn.Add(wafe);
+        }
+    }
+
+    private void OnSpawnJobFinished(string type, Creature.TeamType team, Creature creature, Building building, int wave)
+    {
+        if (creature != null)
+        {
+            int num = m_raidEntrances.IndexOf(building);
+            creature.RaidEntrance = num;
+            List<Creature> value = null;
+            if (m_spawnedCreatures.ContainsKey(wave))
+            {
+                value = m_spawnedCreatures[wave];
+            }
+            else
+            {
+                value = new List<Creature>();
+                m_spawnedCreatures.Add(wave, value);
+            }
+
+            value.Add(creature);
+            m_queuedForSpawn = Mathf.Max(0, m_queuedForSpawn - 1);
+        }
+    }
+
+    private int RemoveKilledCreatureFromList(Creature creature)
+    {
+        foreach (KeyValuePair<int, List<Creature>> spawnedCreature in m_spawnedCreatures)
+        {
+            if (!spawnedCreature.Value.Remove(creature) || spawnedCreature.Value.Count != 0 || m_queuedForSpawn != 0)
+            {
+                continue;
+            }
+
+            RaidUIController.Instance.ShowRaidReward(GameManager.DefenseRaid.waves[spawnedCreature.Key - 1]);
+            PVEDefenseRaidData.Reward reward = GameManager.DefenseRaid.waves[spawnedCreature.Key - 1].reward;
+            if (reward != null && reward.mana > 0)
+            {
+                GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Mana, reward.mana, "mana");
+            }
+
+            if (GameManager.CombatManager != null && GameManager.CombatManager.HaveServerSession)
+            {
+                ClientNet.SendEmptyMessageToUEP(MessageType.MsgType_WaveComplete);
+            }
+            GameManager.DefenseRaid.NumWavesCompleted++;
+            if (m_waiting == WaitingState.WAITING_FOR_CLEAR)
+            {
+                m_waiting = WaitingState.CLEARED;
+            }
+
+            if (GameManager.DefenseRaid.NumWavesCompleted == GameManager.DefenseRaid.waves.Count)
+            {
+                GameManager.CombatManager.EndCombat();
+            }
+            return spawnedCreature.Key;
+        }
+
+        return -1;
+    }
+
+    private void OnCreatureDied(Creature creature)
+    {
+        int num = RemoveKilledCreatureFromList(creature);
+        if (num != -1)
+        {
+            m_spawnedCreatures.Remove(num);
+            m_canExpedite = true;
+        }
+    }
+
+    private void OnBuildingDestroyed(IDungeonObject obj, IDungeonObject sender, DamageType damageType)
+    {
+        if (sender == null || obj == null)
+        {
+            return;
+        }
+
+        Building building = obj as Building;
+        Creature creature = sender as Creature;
+        if (building != null && building.IsClaimable && creature != null && creature.RaidEntrance >= 0)
+        {
+            for (int i = 0; i < m_raidEntrances.Count; i++)
+            {
+                m_raidEntrances[i] = building;
+            }
+        }
+    }
+
+    public bool CanExpediteNextWave()
+    {
+        return m_canExpedite;
+    }
+
+    public void ExpediteNextWave()
+    {
+        if (!m_canExpedite)
+        {
+            return;
+        }
+
+        m_canExpedite = false;
+        GameManager.CreatureManager.ExpediteDefenseRaidAttackers();
+        if (m_waiting == WaitingState.WAITING_FOR_CLEAR)
+        {
+            m_waiting = WaitingState.CLEARED;
+        }
+    }
+
+    public void OnNextWaveClicked()
+    {
+        if (m_wavesToSpawn.Count > 0)
+        {
+            ExpediteNextWave();
+        }
+    }
+}

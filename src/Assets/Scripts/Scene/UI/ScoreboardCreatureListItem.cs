@@ -1,0 +1,5 @@
+using dkprotocol;
+using UnityEngine;
+
+public class ScoreboardCreatureListItem : ScoreboardListItem {
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BundleData
+{
+    public string name;
+    public string hash;
+    public long size;
+    public long zippedSize;
+}

@@ -1,0 +1,8 @@
+public abstract class GemsItemData : ShopItemData
+{
+  protected GemsItemData(string name, string icon) :
+    base(name, icon)
+  {
+
+  }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SlotWheelSpin : MonoBehaviour
+{
+	void Start ()
+  {
+    
+	}
+	
+	void Update ()
+  {
+    
+	}
+}
