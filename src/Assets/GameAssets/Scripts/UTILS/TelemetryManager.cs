@@ -1685,7 +1685,7 @@ public class TelemetryManager : MonoBehaviour
 		// You Points //
 		yourPointTotal = string.Format("{0}/{1}", GameManager.GuildData.thisPlayer.tournamentPoints, status.tournamentPoints);
 		// Get Bracket ID and Tournament //
-		if (TournamentUtil.GetBracketType(status.bracketId) == TournamentUtil.BracketType.BT_EVIL_GUILD)
+		if (TournamentUtil.GetBracketType(status.bracketId) == GuildTournamentData.BracketType.ELITE)
 			tourneyID = string.Format("{0}/{1}", "E", status.tournamentId);
 		else
 			tourneyID = string.Format("{0}/{1}", "N", status.tournamentId);

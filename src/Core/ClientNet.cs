@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using dkprotocol;
+
+// The connection to the game server (UEP). Each message is serialized to JSON when it is sent, so a request object
+// reused afterwards is sent as it was; the in-process server stand-in answers, and the answers are delivered on a later
+// frame by Pump (GameManager.Update), raising the On...Received events.
+public static class ClientNet
+{
+    public enum Compression { None, Zlib }
+
+    public delegate void OnLeaderboardResponseReceivedHandler(LeaderboardData data);
+
+    public const string c_VERSION = "2.4.0";
+
+    private static readonly Queue<KeyValuePair<string, string>> s_incoming = new Queue<KeyValuePair<string, string>>();
+    private static bool s_connected;
+
+    public static event Action<ManifestData> OnManifestReceived;
+    public static event Action<CoreData> OnCoreDataReceived;
+    public static event Action<PlayerData> OnPlayerReceived;
+    public static event Action<SubmitEmailAddressResponse.ResponseStatus> OnSubmitEmailAddressResponseReceived;
+    public static event OnLeaderboardResponseReceivedHandler OnLeaderboardResponseReceived;
+    public static event Action OnCombatResultFailedReceived;
+    public static event Action<CombatSummary> OnCombatResultReceived;
+    public static event Action<ValidatePurchaseResponse> OnValidatePurchaseResponseReceived;
+    public static event Action<SlotSpinResponse> OnSlotSpinResponseReceived;
+
+    public static string VersionString { get { return c_VERSION; } }
+    public static ulong PlayerAccountId { get; private set; }
+    public static ulong MatchedPlayerId { get; private set; }
+
+    public static void Login(string deviceId)
+    {
+        s_connected = true;
+        Send("Login", new Dictionary<string, object> { { "device_id", deviceId }, { "version", c_VERSION } });
+    }
+
+    public static void RequestPlayer(bool resupplied, bool purchasePremium)
+    {
+        Send("RequestPlayer", new Dictionary<string, object> { { "resupplied", resupplied }, { "purchase_premium", purchasePremium } });
+    }
+
+    public static void RequestVisit(string userId, string platform)
+    {
+        Send("VisitDungeonRequest", new Dictionary<string, object> { { "user_id", userId }, { "platform", platform } });
+    }
+
+    public static void RequestReplay(string replayName)
+    {
+        Send("ReplayRequest", new Dictionary<string, object> { { "replay_name", replayName } });
+    }
+
+    public static void SendMessageToUEP<T>(MessageType type, T message, Compression compression = Compression.None)
+    {
+        Send(type.ToString(), message);
+    }
+
+    public static void SendEmptyMessageToUEP(MessageType type)
+    {
+        Send(type.ToString(), null);
+    }
+
+    private static void Send(string type, object message)
+    {
+        if (!s_connected)
+        {
+            Debug.LogWarning("ClientNet: not connected, dropped " + type);
+            return;
+        }
+        string json = message != null ? JsonConvert.SerializeObject(message) : "{}";
+        foreach (KeyValuePair<string, string> reply in GameServer.Handle(type, json))
+        {
+            s_incoming.Enqueue(reply);
+        }
+    }
+
+    // Closes the connection; the running game state decides where to go (GameStateMachine.OnDisconnect).
+    public static void Shutdown()
+    {
+        bool wasConnected = s_connected;
+        s_connected = false;
+        s_incoming.Clear();
+        if (wasConnected)
+        {
+            GameStateMachine.OnDisconnect();
+        }
+    }
+
+    // Delivers the replies that were waiting when the frame began; replies to messages sent meanwhile wait a frame.
+    public static void Pump()
+    {
+        int count = s_incoming.Count;
+        for (int i = 0; i < count && s_incoming.Count > 0; ++i)
+        {
+            KeyValuePair<string, string> reply = s_incoming.Dequeue();
+            Deliver(reply.Key, reply.Value);
+        }
+    }
+
+    private static void Deliver(string type, string json)
+    {
+        switch (type)
+        {
+            case "ServerTime":
+                SyncClock.SyncToRemote(JObject.Parse(json).Value<long>("time_ms"));
+                break;
+            case "Manifest":
+                LoginController.CompletedManifest = JsonConvert.DeserializeObject<ManifestData>(json);
+                if (OnManifestReceived != null) OnManifestReceived(LoginController.CompletedManifest);
+                break;
+            case "CoreData":
+                GameManager.CoreData = ReadCoreData(JObject.Parse(json));
+                if (OnCoreDataReceived != null) OnCoreDataReceived(GameManager.CoreData);
+                break;
+            case "Player":
+                PlayerData player = JsonConvert.DeserializeObject<PlayerData>(json);
+                PlayerAccountId = player.id;
+                if (OnPlayerReceived != null) OnPlayerReceived(player);
+                break;
+            default:
+                Debug.Log("ClientNet: no handler for " + type);
+                break;
+        }
+    }
+
+    // CoreData comes as its constants ("core_data") plus the definition lists it registers.
+    private static CoreData ReadCoreData(JObject root)
+    {
+        CoreData data = root["core_data"] != null ? root["core_data"].ToObject<CoreData>() : new CoreData();
+        foreach (JToken def in Items(root, "building_defs")) data.AddBuilding(def.ToObject<TieredBuildingData>());
+        foreach (JToken def in Items(root, "creature_defs")) data.AddCreature(def.ToObject<TieredCreatureData>());
+        foreach (JToken def in Items(root, "spell_defs")) data.AddSpell(def.ToObject<TieredSpellData>());
+        if (root["boosts"] != null) data.Boosts = root["boosts"].ToObject<BoostData>();
+        if (root["challenges"] != null) data.Challenges = root["challenges"].ToObject<Challenges>();
+        return data;
+    }
+
+    private static IEnumerable<JToken> Items(JObject root, string name)
+    {
+        JArray array = root[name] as JArray;
+        return array != null ? (IEnumerable<JToken>)array : new JToken[0];
+    }
+}

@@ -1,0 +1,93 @@
+using UnityEngine;
+
+// The raid in progress: the selected deploy button puts its creature on the tapped tile, and the
+// raid clock runs from the first action to the end of combat.
+public class CombatController : InputListener
+{
+    private float m_secondsLeft;
+    private bool m_ended;
+
+    public DeployButton CurrentDeployButton { get; set; }
+    public Creature ControlledCreature { get; private set; }
+    public bool ShowControlIndicators { get { return ControlledCreature != null && !ControlledCreature.Dead; } }
+
+    private void Awake()
+    {
+        GameManager.CombatController = this;
+        m_secondsLeft = GameManager.CoreData != null ? GameManager.CoreData.raid_duration_s : 0f;
+    }
+
+    private void Start()
+    {
+        if (GameManager.CombatManager != null)
+            GameManager.CombatManager.OnCombatEnd += CombatManager_OnCombatEnd;
+        RaidUIController.ShowStartTimer();
+    }
+
+    private void OnDestroy()
+    {
+        if (GameManager.CombatManager != null)
+            GameManager.CombatManager.OnCombatEnd -= CombatManager_OnCombatEnd;
+        if (GameManager.CombatController == this)
+            GameManager.CombatController = null;
+    }
+
+    private void CombatManager_OnCombatEnd()
+    {
+        m_ended = true;
+    }
+
+    private void Update()
+    {
+        if (GameManager.CombatManager == null || !GameManager.CombatManager.Started || m_ended || TurnController.Instance.Paused)
+            return;
+        ConsumeSeconds(Time.deltaTime);
+    }
+
+    public void ConsumeSeconds(float seconds)
+    {
+        m_secondsLeft = Mathf.Max(0f, m_secondsLeft - seconds);
+        RaidUIController.UpdateTimerLabel((long)(m_secondsLeft * 1000));
+        if (m_secondsLeft <= 0f && !m_ended)
+            GameManager.CombatManager.EndCombat();
+    }
+
+    public void CancelImmortalControl()
+    {
+        ControlledCreature = null;
+    }
+
+    public override bool OnTap(int touchId, Vector2 screenPos)
+    {
+        DungeonCube cube = InputController.GetCubeFromScreenPos(screenPos);
+        if (cube == null || m_ended)
+            return false;
+        if (ShowControlIndicators)
+        {
+            GameManager.Layout.RequestPath(ControlledCreature, cube.Position);
+            return true;
+        }
+        if (CurrentDeployButton == null || !cube.IsPassable || cube.ContainsBuilding)
+            return false;
+        Deploy(CurrentDeployButton, cube.Position);
+        return true;
+    }
+
+    private void Deploy(DeployButton button, IntVector2 tile)
+    {
+        Creature creature = GameManager.CreatureManager.SpawnCreature(button.CreatureType, SpawnType.ST_DEPLOY, tile, Creature.TeamType.Offensive, -1, button.MinionType);
+        if (creature == null)
+            return;
+        if (GameManager.CombatManager.Started == false)
+            RaidUIController.HideStartTimer();
+        GameManager.CombatManager.OnCreatureDeployed(creature);
+        TelemetryManager.LogDeployMinion(creature.Type, button.MinionType.ToString(), GameManager.CombatType.ToString(), creature.Tier);
+        button.DecrementCount();
+        if (button.MinionType != MinionType.MT_MINION)
+        {
+            button.ControlledCreature = creature;
+            ControlledCreature = creature;
+        }
+        button.Deploy(tile);
+    }
+}

@@ -1,0 +1,4 @@
+// The tournament schedule of the manifest (CoreData.ScheduledTournaments); the client only carries it.
+public class ScheduledTournamentData
+{
+}

@@ -1,0 +1,122 @@
+// Stand-in for the device and its screen: a typed-command host that drives the player loop, for the console port.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+  /// The device's pointer on the dungeon: the host presses, moves and releases it; the game polls it.
+  public static class Input
+  {
+    static int s_downFrame = -1, s_upFrame = -1;
+    static bool s_held;
+    public static Vector3 mousePosition { get; private set; }
+    public static bool GetMouseButtonDown(int button) { return button == 0 && s_downFrame == Time.frameCount; }
+    public static bool GetMouseButton(int button) { return button == 0 && s_held; }
+    public static bool GetMouseButtonUp(int button) { return button == 0 && s_upFrame == Time.frameCount; }
+    internal static void Press(Vector3 pos) { mousePosition = pos; s_held = true; s_downFrame = Time.frameCount + 1; }
+    internal static void Move(Vector3 pos) { mousePosition = pos; }
+    internal static void Release(Vector3 pos) { mousePosition = pos; s_held = false; s_upFrame = Time.frameCount + 1; }
+  }
+
+  public static class Host
+  {
+    public const int FramesPerSecond = 30;
+    static float Seconds(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    /// Reads commands, one a line, until quit or the end of input; runs a frame after each.
+    public static void Run(TextReader input, TextWriter output)
+    {
+      string line;
+      while ((line = input.ReadLine()) != null)
+      {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) continue;
+        if (line == "quit") return;
+        output.Write(Execute(line));
+        output.Flush();
+        Engine.Step(1f / FramesPerSecond);
+      }
+    }
+
+    /// Runs one command and returns what it prints.
+    public static string Execute(string line)
+    {
+      string[] a = line.Split(new[] { ' ' }, 2);
+      string cmd = a[0], rest = a.Length > 1 ? a[1].Trim() : "";
+      try
+      {
+        switch (cmd)
+        {
+          case "look": return Look(rest);
+          case "wait": Engine.Run(Seconds(rest), FramesPerSecond); return "";
+          case "tap":
+          case "hold":
+          {
+            float hold = 0f;
+            string path = rest;
+            if (cmd == "hold") { int i = rest.LastIndexOf(' '); path = rest.Substring(0, i); hold = Seconds(rest.Substring(i + 1)); }
+            GameObject go = Engine.FindByPath(path);
+            if (go == null) return "no active object at " + path + "\n";
+            UICamera.Press(go, true);
+            if (hold > 0f) Engine.Run(hold, FramesPerSecond);
+            UICamera.Press(go, false);
+            UICamera.Click(go);
+            return "";
+          }
+          case "touch":
+          case "drag":
+          {
+            float[] n = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Seconds).ToArray();
+            Vector3 from = new Vector3(n[0], n[1], 0f), to = cmd == "drag" ? new Vector3(n[2], n[3], 0f) : from;
+            float hold = cmd == "touch" ? (n.Length > 2 ? n[2] : 0.1f) : 0.5f;
+            Input.Press(from);
+            int frames = Math.Max(2, (int)(hold * FramesPerSecond));
+            for (int i = 1; i <= frames; i++) { Input.Move(from + (to - from) * ((float)i / frames)); Engine.Step(1f / FramesPerSecond); }
+            Input.Release(to);
+            Engine.Step(1f / FramesPerSecond);
+            return "";
+          }
+          default: return "unknown command: " + cmd + " (look, tap, hold, touch, drag, wait, quit)\n";
+        }
+      }
+      catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
+      {
+        return "bad arguments for " + cmd + "\n";
+      }
+    }
+
+    /// The screen: the active objects under path (default all), indented, with their widgets' state.
+    public static string Look(string path)
+    {
+      var sb = new StringBuilder();
+      if (path.Length > 0)
+      {
+        GameObject go = Engine.FindByPath(path);
+        if (go == null) return "no active object at " + path + "\n";
+        Print(go.transform, 0, sb);
+      }
+      else foreach (GameObject root in Engine.Roots.Where(g => g.activeInHierarchy)) Print(root.transform, 0, sb);
+      return sb.ToString();
+    }
+
+    static void Print(Transform t, int depth, StringBuilder sb)
+    {
+      if (!t.gameObject.activeInHierarchy) return;
+      sb.Append(' ', depth * 2).Append(t.name);
+      foreach (Component c in t.gameObject.GetComponents<Component>())
+      {
+        if (c is UILabel l) sb.Append(" [label \"").Append(l.text).Append("\"]");
+        else if (c is UISprite s) sb.Append(" [sprite ").Append(s.spriteName).Append(']');
+        else if (c is UITexture x) sb.Append(" [texture ").Append(x.mainTexture != null ? x.mainTexture.name : "none").Append(']');
+        else if (c is UIButton b) sb.Append(b.isEnabled ? " [button]" : " [button disabled]");
+        else if (c is UISlider sl) sb.Append(" [slider ").Append(sl.sliderValue.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
+        else if (c is UICheckbox cb) sb.Append(cb.isChecked ? " [checked]" : " [unchecked]");
+      }
+      sb.Append('\n');
+      foreach (Transform c in t.m_children.ToList()) Print(c, depth + 1, sb);
+    }
+  }
+}
