@@ -21,7 +21,7 @@ public class HealthBarPanelController : MonoBehaviour
     public static HealthBarController AttachToCreature(CreatureController creatureController)
     {
         if (s_instance == null)
-            new GameObject("HealthBarPanel").AddComponent<HealthBarPanelController>();
+            s_instance = new GameObject("HealthBarPanel").AddComponent<HealthBarPanelController>();
 
         GameObject go = new GameObject("HealthBar_" + creatureController.name);
         go.transform.parent = s_instance.transform;
