@@ -397,6 +397,12 @@ namespace UnityEngine
       for (int i = 0; i < frames; i++) Step(1f / framesPerSecond);
     }
 
+    /// The player is closing: every behaviour gets OnApplicationQuit, as in Unity.
+    public static void Quit()
+    {
+      foreach (Component c in s_components.ToList()) if (!c.m_destroyed) Call(c, "OnApplicationQuit");
+    }
+
     /// Forgets every object, as a fresh start of the player (tests use it between scenes).
     public static void Reset()
     {

@@ -34,11 +34,12 @@ namespace UnityEngine
       {
         line = line.Trim();
         if (line.Length == 0 || line.StartsWith("#")) continue;
-        if (line == "quit") return;
+        if (line == "quit") break;
         output.Write(Execute(line));
         output.Flush();
         Engine.Step(1f / FramesPerSecond);
       }
+      Engine.Quit();
     }
 
     /// Runs one command and returns what it prints.

@@ -1,11 +1,17 @@
-// Stand-in for the Wwise position-tracking component (AkGameObjectTracker), for the console port: sends its object's moves to the sound engine.
 using UnityEngine;
 
+// Keeps a moving object's sound position up to date: it joins AudioController's tracker queue while enabled,
+// and AudioController sends the moves of a few trackers each frame.
 public class AkGameObjectTracker : MonoBehaviour {
     private Vector3 m_sentPosition;
 
     private void OnEnable() {
+        AudioController.TrackerQueue.Add(this);
         UpdateObjectPosition();
+    }
+
+    private void OnDisable() {
+        AudioController.TrackerQueue.Remove(this);
     }
 
     private void OnDestroy() {
