@@ -62,9 +62,10 @@ public class AdjustableTimer
         get { return start_time_ms <= 0 || ElapsedMS >= duration_ms; }
     }
 
+    // Set and not yet cleared: a timer that has run out stays active until its owner has handled the end and cleared it.
     public bool IsActive
     {
-        get { return start_time_ms > 0 && !HasElapsed; }
+        get { return start_time_ms > 0; }
     }
 
     public void Start(long durationMS, int speedPercent)

@@ -212,8 +212,16 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         Building unit = ui.m_selectedUnit;
         if (ui.UnitInfoWindow == null || controller == null || unit == null) return;
         ui.Open(State.UnitInfoWindow, ui.UnitInfoWindow.gameObject, false);
+        BackKeyController.PushNavigationCallback(ui.CloseUnitInfoWindow);
         ui.UnitInfoWindow.SetUnit(unit);
         ui.UnitInfoWindow.AnimateIn();
+    }
+
+    // The detail window's close (and the back key): the camera goes back and the window closes.
+    private void CloseUnitInfoWindow()
+    {
+        UnitInfoWindow.AnimateOut();
+        CloseOpenWindow();
     }
 
     public static void ShowDigInfo(Job job)

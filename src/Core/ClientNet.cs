@@ -7,7 +7,8 @@ using dkprotocol;
 
 // The connection to the game server (UEP). Each message is serialized to JSON when it is sent, so a request object
 // reused afterwards is sent as it was; the in-process server stand-in answers, and the answers are delivered on a later
-// frame by Pump (GameManager.Update), raising the On...Received events.
+// frame by Pump (GameManager.Update), raising the On...Received events or calling the handlers the game declares for them
+// (GuildController's and TournamentController's Handle*, SpenderConversionOfferController.SurfaceOffer).
 public static class ClientNet
 {
     public enum Compression { None, Zlib }
@@ -121,10 +122,99 @@ public static class ClientNet
                 PlayerAccountId = player.id;
                 if (OnPlayerReceived != null) OnPlayerReceived(player);
                 break;
+            case "Match":
+                DeliverMatch(JObject.Parse(json));
+                break;
+            case "CombatResult":
+                if (OnCombatResultReceived != null) OnCombatResultReceived(JsonConvert.DeserializeObject<CombatSummary>(json));
+                break;
+            case "CombatResultFailed":
+                if (OnCombatResultFailedReceived != null) OnCombatResultFailedReceived();
+                break;
+            case "ResourceGrant":
+                JObject grant = JObject.Parse(json);
+                if (GameManager.CurrentPlayer != null)
+                {
+                    GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gems, grant.Value<uint>("gems"), grant.Value<string>("source"));
+                    GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Dreadstones, grant.Value<uint>("dreadstones"), grant.Value<string>("source"));
+                }
+                break;
+            case "SubmitEmailAddressResponse":
+                if (OnSubmitEmailAddressResponseReceived != null) OnSubmitEmailAddressResponseReceived(JsonConvert.DeserializeObject<SubmitEmailAddressResponse>(json).status);
+                break;
+            case "LeaderboardData":
+                if (OnLeaderboardResponseReceived != null) OnLeaderboardResponseReceived(JsonConvert.DeserializeObject<LeaderboardData>(json));
+                break;
+            case "ValidatePurchaseResponse":
+                if (OnValidatePurchaseResponseReceived != null) OnValidatePurchaseResponseReceived(JsonConvert.DeserializeObject<ValidatePurchaseResponse>(json));
+                break;
+            case "SlotSpinResponse":
+                if (OnSlotSpinResponseReceived != null) OnSlotSpinResponseReceived(JsonConvert.DeserializeObject<SlotSpinResponse>(json));
+                break;
+            case "SpenderConversionOffer":
+                JObject offer = JObject.Parse(json);
+                SpenderConversionOfferController.SurfaceOffer(offer.Value<long>("start_time_ms"), offer.Value<long>("duration_ms"));
+                break;
+            case "TournamentStatusResponse":
+                TournamentController.HandleGuildTournamentStatusResponse(JsonConvert.DeserializeObject<TournamentStatusResponse>(json));
+                break;
+            case "TournamentResults":
+                TournamentController.HandleTournamentResults(JsonConvert.DeserializeObject<TournamentResults>(json));
+                break;
+            case "TournamentReward":
+                JObject reward = JObject.Parse(json);
+                TournamentController.HandleTournamentReward(reward.Value<uint>("gems"), reward.Value<uint>("dreadstones"));
+                break;
+            case "GuildInfoResponse":
+                GuildController.HandleGuildInfoResponse(JsonConvert.DeserializeObject<GuildInfoResponse>(json));
+                break;
+            case "GuildSearchResponse":
+                GuildController.HandleGuildSearchResponse(JsonConvert.DeserializeObject<GuildSearchResponse>(json));
+                break;
+            case "JoinGuildResponse":
+                GuildController.HandleJoinGuildResponse(JsonConvert.DeserializeObject<JoinGuildResponse>(json));
+                break;
+            case "CreateGuildResponse":
+                GuildController.HandleCreateGuildResponse(JsonConvert.DeserializeObject<CreateGuildResponse>(json));
+                break;
+            case "GuildPlayerQuitResponse":
+                GuildController.HandleGuildPlayerQuitResponse(JsonConvert.DeserializeObject<GuildPlayerQuitResponse>(json));
+                break;
+            case "GuildChatResponse":
+                GuildController.HandleGuildChatResponse(JsonConvert.DeserializeObject<GuildChatResponse>(json));
+                break;
+            case "GuildDonateGoldResponse":
+                GuildController.HandleGuildDonateGoldResponse(JsonConvert.DeserializeObject<GuildDonateGoldResponse>(json));
+                break;
+            case "GuildInviteResponse":
+                GuildController.HandleGuildInviteResponse(JsonConvert.DeserializeObject<GuildInviteResponse>(json));
+                break;
+            case "GuildArmyTotalResponse":
+                GuildController.HandleGuildArmyTotalResponse(JsonConvert.DeserializeObject<GuildArmyTotalResponse>(json));
+                break;
+            case "GuildArmyTransactionResponse":
+                GuildController.HandleGuildArmyTransactionResponse(JsonConvert.DeserializeObject<GuildArmyTransactionResponse>(json));
+                break;
+            case "ResetArmyWithdrawalCooldownResponse":
+                GuildController.HandleResetArmyWithdrawalCooldownResponse(JsonConvert.DeserializeObject<ResetArmyWithdrawalCooldownResponse>(json));
+                break;
             default:
                 Debug.Log("ClientNet: no handler for " + type);
                 break;
         }
+    }
+
+    // A match: the opponent (a player, a campaign dungeon, or the own dungeon for a defense or a test) and the kind of
+    // combat; the game enters the raid state on the opponent's dungeon.
+    private static void DeliverMatch(JObject match)
+    {
+        PlayerData opponent = match["player"].ToObject<PlayerData>();
+        GameManager.CombatType = (CombatType)match.Value<int>("combat_type");
+        GameManager.DefenseRaid = match["defense_raid"] != null ? match["defense_raid"].ToObject<PVEDefenseRaidData>() : null;
+        GameManager.PvpPlayer = GameManager.DefenseRaid == null ? opponent : null;
+        GameManager.PvpDungeonData = opponent.Dungeon;
+        MatchedPlayerId = opponent.id;
+        GameStateMachine.GameState = new PvpRaidState();
     }
 
     // CoreData comes as its constants ("core_data") plus the definition lists it registers.

@@ -45,7 +45,7 @@ public class GameManager : MonoBehaviour
     public static GuildData GuildData { get; set; }
     public static GuildClientData GuildClientData { get; set; }
     public static GuildArmyData GuildArmy { get; set; }
-    public static GuildTournamentData GuildTournamentData { get; set; }
+    public static GuildTournamentData GuildTournamentData { get; set; } = new GuildTournamentData();
 
     public static PVEDefenseRaidData DefenseRaid { get; set; }
     public static PVEAttackRaidSummary AttackRaid { get; set; }

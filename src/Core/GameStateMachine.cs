@@ -120,6 +120,7 @@ public class BuildModeState : IGameState
 
     public void OnLoadStateView()
     {
+        DungeonScene.Build();
         LoadingScreen.SetState(LoadingScreen.State.Null);
     }
 }

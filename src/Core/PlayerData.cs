@@ -218,6 +218,16 @@ public class PlayerData
         }
     }
 
+    // What a dug-out cube held lands on the player; DigResourceUpdated shows the find.
+    public void AddDigResource(IntVector2 position, DungeonCubeResourceType type, uint amount)
+    {
+        uint gold = type == DungeonCubeResourceType.DCRT_GOLD ? amount : 0u;
+        uint stone = type == DungeonCubeResourceType.DCRT_STONE ? amount : 0u;
+        if (gold > 0) AddResource(ResourceMeter.Resource.Gold, gold, "dig");
+        if (stone > 0) AddResource(ResourceMeter.Resource.Stone, stone, "dig");
+        if (DigResourceUpdated != null) DigResourceUpdated(position, gold, stone, 0u);
+    }
+
     public uint GetRefillManaCost()
     {
         if (GameManager.CoreData == null || mana >= max_mana) return 0;

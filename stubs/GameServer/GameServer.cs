@@ -2,16 +2,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-// Keeps one player's state as JSON read from the files in data/ and answers each message with (replyType, replyJson) pairs.
-// Messages it has no answer for yet are recorded in Received.
+// Keeps one player's state as JSON read from the files in data/ (player, CoreData, manifest, guilds, raids, store)
+// and answers each message with (replyType, replyJson) pairs, changing the stored player as the message says.
+// A Login starts a session from the files again; the state lives in memory. Messages it has no answer for are
+// recorded in Received.
 public static class GameServer
 {
     private static JObject s_player;
     private static JObject s_coreData;
     private static JObject s_manifest;
+    private static JObject s_guilds;
+    private static JObject s_raids;
+    private static JObject s_store;
+    private static JObject s_match;
     private static readonly List<KeyValuePair<string, string>> s_received = new List<KeyValuePair<string, string>>();
 
     public static string DataDirectory = Path.Combine(AppContext.BaseDirectory, "GameServer", "data");
@@ -23,12 +30,15 @@ public static class GameServer
         return JObject.Parse(File.ReadAllText(Path.Combine(DataDirectory, name + ".json")));
     }
 
-    private static void EnsureLoaded()
+    private static void LoadAll()
     {
-        if (s_player != null) return;
         s_player = Load("player");
         s_coreData = Load("core_data");
         s_manifest = Load("manifest");
+        s_guilds = Load("guilds");
+        s_raids = Load("raids");
+        s_store = Load("store");
+        s_match = null;
     }
 
     private static long NowMS()
@@ -41,9 +51,36 @@ public static class GameServer
         return new KeyValuePair<string, string>(type, body.ToString(Formatting.None));
     }
 
+    // A CoreData constant, or the game's own default when the data leaves it out.
+    private static long Const(string name, long fallback)
+    {
+        JToken value = s_coreData["core_data"][name];
+        return value != null ? value.Value<long>() : fallback;
+    }
+
+    private static long[] ConstArray(string name)
+    {
+        JArray array = s_coreData["core_data"][name] as JArray;
+        return array != null ? array.Select(v => v.Value<long>()).ToArray() : new long[0];
+    }
+
+    private static long Get(string field)
+    {
+        return s_player.Value<long?>(field) ?? 0;
+    }
+
+    // Changes a player amount, not below 0 and, given a cap, not over it (unless it was over it already).
+    private static void Change(string field, long delta, string capField = null)
+    {
+        long value = Math.Max(0L, Get(field) + delta);
+        if (capField != null && delta > 0) value = Math.Min(value, Math.Max(Get(capField), Get(field)));
+        s_player[field] = value;
+    }
+
     public static List<KeyValuePair<string, string>> Handle(string messageType, string json)
     {
-        EnsureLoaded();
+        if (s_player == null || messageType == "Login") LoadAll();
+        JObject msg = JObject.Parse(json);
         List<KeyValuePair<string, string>> replies = new List<KeyValuePair<string, string>>();
         switch (messageType)
         {
@@ -51,11 +88,104 @@ public static class GameServer
                 replies.Add(Reply("ServerTime", new JObject { { "time_ms", NowMS() } }));
                 replies.Add(Reply("Manifest", s_manifest));
                 replies.Add(Reply("CoreData", s_coreData));
-                replies.Add(Reply("Player", s_player));
+                replies.Add(Reply("Player", CurrentPlayer()));
+                AddLoginNews(replies);
                 break;
             case "RequestPlayer":
                 replies.Add(Reply("ServerTime", new JObject { { "time_ms", NowMS() } }));
-                replies.Add(Reply("Player", s_player));
+                replies.Add(Reply("Player", CurrentPlayer()));
+                break;
+            case "MsgType_PurchaseMana":
+            case "MsgType_CombatManaPurchase":
+                long toFill = Math.Max(0L, Get("max_mana") - Get("mana"));
+                long manaCost = toFill == 0 ? 0 : Const("refill_mana_gem_cost_base", 0) + Math.Max(1L, (long)(toFill * s_coreData["core_data"].Value<float?>("refill_mana_gem_cost_per_mana").GetValueOrDefault(1f)));
+                Change("gems", -manaCost);
+                s_player["mana"] = Get("max_mana");
+                break;
+            case "MsgType_PurchaseResources":
+                long amount = msg.Value<long>("amount");
+                Change("gems", -ResourceGemCost(amount));
+                if (msg.Value<int>("resource_type") == 0) Change("gold", amount, "max_gold");
+                else Change("stone", amount, "max_stone");
+                break;
+            case "MsgType_PurchaseBoost":
+                JToken boost = s_coreData["boosts"]["boosts"].FirstOrDefault(b => b.Value<uint>("id") == msg.Value<uint>("boost_id"));
+                if (boost != null)
+                {
+                    Change("gems", -boost.Value<long>("gem_cost"));
+                    Array(s_player, "active_boosts").Add(new JObject { { "boost_id", boost["id"] }, { "end_time_ms", NowMS() + boost.Value<long>("duration_s") * 1000 } });
+                }
+                break;
+            case "MsgType_DreadstoneToGemsConversion":
+                long stones = Math.Min(msg.Value<long>("num_dreadstone"), Get("dreadstones"));
+                Change("dreadstones", -stones);
+                Change("gems", stones);
+                break;
+            case "MsgType_SubmitEmailAddressRequest":
+                if (!s_player.Value<bool>("email_reward_claimed"))
+                {
+                    long gems = Const("email_sign_up_gem_reward_amount", 5);
+                    Change("gems", gems);
+                    s_player["email_reward_claimed"] = true;
+                    replies.Add(Reply("ResourceGrant", new JObject { { "gems", gems }, { "source", "email_sign_up" } }));
+                }
+                replies.Add(Reply("SubmitEmailAddressResponse", new JObject { { "status", 0 } }));
+                break;
+            case "MsgType_DisplayedSpenderConversionOffer":
+                s_player["acknowledged_spender_conversion_offer"] = true;
+                break;
+            case "MsgType_RequestDailyLoginRewards":
+                ClaimTribute(msg["friends"].Count());
+                break;
+            case "MsgType_ValidatePurchaseRequest":
+                replies.Add(Reply("ValidatePurchaseResponse", ValidatePurchase(msg.Value<string>("transaction_id"), msg.Value<string>("sku"))));
+                break;
+            case "MsgType_SlotSpinRequest":
+                replies.Add(Reply("SlotSpinResponse", new JObject()));
+                break;
+            case "MsgType_LeaderboardRequest":
+                replies.Add(Reply("LeaderboardData", Leaderboard(msg)));
+                break;
+            case "MsgType_UpdateDigQueue":
+                foreach (JToken pos in msg["cube_positions"]) SetDigTag(pos.Value<int>("x"), pos.Value<int>("y"), msg.Value<bool>("new_value"));
+                break;
+            case "MsgType_CubeDigCanceled":
+                SetDigTag(msg["cube_position"].Value<int>("x"), msg["cube_position"].Value<int>("y"), false);
+                break;
+            case "MsgType_CubeFilled":
+                Rocks()[msg["cube_position"].Value<int>("x")][msg["cube_position"].Value<int>("y")] = 1; // DTT_SOFT_ROCK
+                break;
+            case "MsgType_RequestPvpMatch":
+            case "MsgType_RequestPveMatch":
+            case "MsgType_ChallengePlayerDataRequest":
+                replies.Add(Reply("Match", Match(messageType, msg)));
+                break;
+            case "MsgType_SpellCast":
+                JToken spell = Array(s_player, "spells").FirstOrDefault(s => s.Value<string>("spell") == msg.Value<string>("name"));
+                if (spell != null) spell["experience"] = spell.Value<long>("experience") + 1;
+                break;
+            case "MsgType_CombatEnd":
+                if (s_match == null)
+                {
+                    replies.Add(Reply("CombatResultFailed", new JObject()));
+                    break;
+                }
+                EndCombat(msg);
+                replies.Add(Reply("CombatResult", msg));
+                break;
+            case "MsgType_GuildInfoRequest":
+            case "MsgType_GuildSearchRequest":
+            case "MsgType_JoinGuildRequest":
+            case "MsgType_CreateGuildRequest":
+            case "MsgType_GuildPlayerQuitRequest":
+            case "MsgType_GuildChatRequest":
+            case "MsgType_GuildDonateGoldRequest":
+            case "MsgType_GuildInviteRequest":
+            case "MsgType_GuildArmyTotalRequest":
+            case "MsgType_GuildArmyTransactionRequest":
+            case "MsgType_ResetArmyWithdrawalCooldownRequest":
+                // each request's answer is its ...Response (MsgType_JoinGuildRequest -> JoinGuildResponse)
+                replies.Add(Reply(messageType.Substring("MsgType_".Length).Replace("Request", "Response"), Guild(messageType, msg)));
                 break;
             default:
                 s_received.Add(new KeyValuePair<string, string>(messageType, json));
@@ -63,4 +193,347 @@ public static class GameServer
         }
         return replies;
     }
+
+    private static JArray Array(JToken owner, string name)
+    {
+        if (!(owner[name] is JArray)) owner[name] = new JArray();
+        return (JArray)owner[name];
+    }
+
+    // The player as it stands now: dig jobs whose time is up have become floor.
+    private static JObject CurrentPlayer()
+    {
+        JArray tags = Array(s_player["dungeon"], "dig_tags");
+        foreach (JToken tag in tags.ToList())
+        {
+            if (tag.Value<long>("start_time") + tag.Value<long>("duration_ms") > NowMS()) continue;
+            Rocks()[tag["position"].Value<int>("x")][tag["position"].Value<int>("y")] = 0; // DTT_FLOOR
+            tag.Remove();
+        }
+        return s_player;
+    }
+
+    // What the player's data holds for the login: the guild tournament news (a reward is paid once) and the spender offer.
+    private static void AddLoginNews(List<KeyValuePair<string, string>> replies)
+    {
+        JObject tournament = s_player["tournament"] as JObject;
+        if (tournament != null)
+        {
+            if (tournament["status"] != null) replies.Add(Reply("TournamentStatusResponse", tournament["status"]));
+            if (tournament["results"] != null) replies.Add(Reply("TournamentResults", tournament["results"]));
+            if (tournament["reward"] != null)
+            {
+                replies.Add(Reply("TournamentReward", tournament["reward"]));
+                Change("gems", tournament["reward"].Value<long>("gems"));
+                Change("dreadstones", tournament["reward"].Value<long>("dreadstones"));
+                tournament.Remove("reward");
+            }
+        }
+        if (Get("spender_conversion_offer_start_time") >= 0 && s_player["spender_conversion_offer_start_time"] != null &&
+            !s_player.Value<bool>("acknowledged_spender_conversion_offer"))
+        {
+            replies.Add(Reply("SpenderConversionOffer", new JObject {
+                { "start_time_ms", s_player["spender_conversion_offer_start_time"] },
+                { "duration_ms", s_player["spender_conversion_offer_duration_ms"] } }));
+        }
+    }
+
+    // The gems a resource pack costs, by the store's steps (CoreData's purchase_resources_*).
+    private static long ResourceGemCost(long resources)
+    {
+        long[] at = ConstArray("purchase_resources_at"), divide = ConstArray("purchase_resources_divide"), add = ConstArray("purchase_resources_add");
+        int i = 1;
+        while (i < at.Length && resources >= at[i]) ++i;
+        --i;
+        return i < divide.Length && i < add.Length && divide[i] != 0 ? resources / divide[i] + add[i] : 0;
+    }
+
+    // The friend tribute for this many friends who play, and the bonus for a new highest friend count.
+    private static void ClaimTribute(int friends)
+    {
+        s_player["last_daily_login_claimed_timestamp_ms"] = NowMS();
+        JToken reward = null;
+        foreach (JToken entry in s_coreData["core_data"]["daily_login_rewards"] ?? new JArray())
+        {
+            reward = entry;
+            if (friends <= entry.Value<int>("min_friends")) break;
+        }
+        if (reward != null)
+        {
+            Change("gems", reward.Value<long>("gems"));
+            Change("dreadstones", reward.Value<long>("dreadstone"));
+        }
+        JToken more = s_coreData["core_data"]["more_friends_reward"];
+        if (friends > Get("highest_friend_count") && more != null)
+        {
+            s_player["highest_friend_count"] = friends;
+            Change("gems", more.Value<long>("gems"));
+            Change("dreadstones", more.Value<long>("dreadstone"));
+        }
+    }
+
+    // A store transaction grants the gems of its sku, once.
+    private static JObject ValidatePurchase(string transactionId, string sku)
+    {
+        JArray validated = Array(s_player, "validated_transactions");
+        JToken pack = s_store["gem_packs"].FirstOrDefault(p => p.Value<string>("sku") == sku);
+        bool success = pack != null && !string.IsNullOrEmpty(transactionId) && !validated.Any(t => t.Value<string>() == transactionId);
+        long gems = success ? pack.Value<long>("gems") : 0;
+        if (success)
+        {
+            validated.Add(transactionId);
+            Change("gems", gems);
+        }
+        return new JObject { { "success", success }, { "transaction_id", transactionId }, { "gems", gems } };
+    }
+
+    // The 0-based place on the board: the player among the raids' players (evil, attack, hearts), or the player's guild
+    // among the guilds (guild elo, tournament points).
+    private static JObject Leaderboard(JObject msg)
+    {
+        int scoreType = msg.Value<int>("score_type");
+        int rank;
+        if (scoreType <= 2)
+        {
+            string field = new[] { "elo_rating", "combat_points_lifetime", "dungeon_hearts_destroyed" }[scoreType];
+            long own = Get(field);
+            rank = s_raids["pvp"].Count(p => (p["player"].Value<long?>(field) ?? 0) > own);
+        }
+        else
+        {
+            Func<JToken, long> score = g => scoreType == 3 ? g["guild"].Value<long>("elo") : g["tournament_status"]?.Value<long?>("tournament_points") ?? 0;
+            JObject guild = PlayersGuild();
+            long own = guild != null ? score(guild) : 0;
+            rank = s_guilds["guilds"].Count(g => score(g) > own);
+        }
+        return new JObject { { "leaderboard_type", msg["leaderboard_type"] }, { "score_type", msg["score_type"] }, { "rank", rank }, { "own_score", new JObject { { "rank", rank } } } };
+    }
+
+    private static JArray Rocks()
+    {
+        return (JArray)s_player["dungeon"]["rocks"];
+    }
+
+    // Tags a rock for digging (its time from CoreData's mine_time_* by the rock kind) or takes the tag off.
+    private static void SetDigTag(int x, int y, bool tagged)
+    {
+        JArray tags = Array(s_player["dungeon"], "dig_tags");
+        JToken tag = tags.FirstOrDefault(t => t["position"].Value<int>("x") == x && t["position"].Value<int>("y") == y);
+        if (!tagged)
+        {
+            if (tag != null) tag.Remove();
+            return;
+        }
+        string[] kinds = { null, "soft_rock", "alt_rock", "hard_rock", "golden_oldie", "punk_rock" };
+        int kind = Rocks()[x].Value<int>(y);
+        if (tag != null || kind <= 0 || kind >= kinds.Length) return;
+        tags.Add(new JObject { { "position", new JObject { { "x", x }, { "y", y } } }, { "start_time", NowMS() },
+            { "duration_ms", Const("mine_time_" + kinds[kind], 1) * 1000 } });
+    }
+
+    // The opponent of a match from raids.json: a PvP player, a campaign raid by name, or a challenge by name.
+    private static JObject Match(string messageType, JObject msg)
+    {
+        JObject match = new JObject();
+        if (messageType == "MsgType_RequestPvpMatch")
+        {
+            JArray players = (JArray)s_raids["pvp"];
+            ulong target = msg.Value<ulong>("target_player_id");
+            JToken found = players.FirstOrDefault(p => p["player"].Value<ulong>("id") == target) ?? players[0];
+            match["combat_type"] = msg.Value<bool>("raid_self") ? 4 : 1; // CT_TRIAL, CT_PVP
+            if (target == 0 && !msg.Value<bool>("raid_self") && string.IsNullOrEmpty(msg.Value<string>("target_friend_id")))
+            {
+                long[] costs = ConstArray("matchmaking_gold_cost");
+                JToken heart = s_player["dungeon"]["buildings"].FirstOrDefault(b => b.Value<string>("type") == "dungeon_heart");
+                if (costs.Length > 0) Change("gold", -costs[Math.Max(0, Math.Min(heart != null ? heart.Value<int>("tier") : 0, costs.Length - 1))]);
+            }
+            match["player"] = msg.Value<bool>("raid_self") ? s_player : found["player"];
+        }
+        else if (messageType == "MsgType_RequestPveMatch")
+        {
+            int type = msg.Value<int>("pve_type"); // PMT_Attack 1, PMT_Defense 2, PMT_RaidSelf 3
+            JToken raid = s_raids["pve"][msg.Value<string>("raid_name") ?? string.Empty];
+            match["raid_name"] = msg["raid_name"];
+            match["combat_type"] = type == 1 ? 2 : type == 2 ? 3 : 4; // CT_PVE_ATTACK, CT_PVE_DEFENSE, CT_TRIAL
+            match["player"] = type == 1 && raid != null ? raid["player"] : s_player;
+            if (type == 2 && raid != null) match["defense_raid"] = raid["defense_raid"];
+        }
+        else
+        {
+            JToken challenge = s_raids["challenges"][msg.Value<string>("challenge_name") ?? string.Empty];
+            match["challenge_name"] = msg["challenge_name"];
+            match["combat_type"] = 6; // CombatType_PvpRaid
+            match["player"] = challenge != null ? challenge["player"] : s_raids["pvp"][0]["player"];
+        }
+        s_match = match;
+        return match;
+    }
+
+    // The combat's result on the player: resources taken, trophies, the streak, the creatures deployed gone, campaign records.
+    private static void EndCombat(JObject summary)
+    {
+        Change("gold", summary.Value<long>("gold"), "max_gold");
+        Change("stone", summary.Value<long>("stone"), "max_stone");
+        Change("gems", summary.Value<long>("gems"));
+        Change("dreadstones", summary.Value<long>("dreadstone"));
+        Change("elo_rating", summary.Value<long>("elo_delta"));
+        s_player["win_streak"] = summary.Value<bool>("victory") ? Get("win_streak") + 1 : 0;
+        JArray army = Array(s_player["army"], "army_list");
+        foreach (JProperty used in (summary["creatures"] as JObject ?? new JObject()).Properties())
+        {
+            JToken entry = army.FirstOrDefault(c => c.Value<string>("creature") == used.Name);
+            if (entry != null) entry["count"] = Math.Max(0L, entry.Value<long>("count") - used.Value.Value<long>());
+        }
+        int combatType = s_match.Value<int>("combat_type");
+        if (combatType == 2 || combatType == 3)
+        {
+            JArray records = Array(s_player, "completed_pve_raids");
+            string name = s_match.Value<string>("raid_name");
+            JToken record = records.FirstOrDefault(r => r.Value<string>("raid_name") == name);
+            if (record == null) records.Add(record = new JObject { { "raid_name", name }, { "type", combatType == 2 ? 1 : 2 } });
+            record["gold_plundered"] = record.Value<long>("gold_plundered") + Math.Max(0L, summary.Value<long>("gold"));
+            record["stone_plundered"] = record.Value<long>("stone_plundered") + Math.Max(0L, summary.Value<long>("stone"));
+            record["victory"] = record.Value<bool>("victory") || summary.Value<bool>("victory");
+        }
+        s_match = null;
+    }
+
+    #region guilds
+
+    private static JObject PlayersGuild()
+    {
+        ulong id = s_player.Value<ulong?>("guild_id") ?? 0;
+        return (JObject)s_guilds["guilds"].FirstOrDefault(g => g["guild"].Value<ulong>("guild_id") == id && id != 0);
+    }
+
+    private static JObject Record(JToken guild)
+    {
+        JObject record = (JObject)guild["guild"].DeepClone();
+        record["member_count"] = guild["members"].Count();
+        return record;
+    }
+
+    private static void SetPlayersGuild(JToken guild)
+    {
+        s_player["guild_id"] = guild != null ? guild["guild"]["guild_id"] : 0;
+        s_player["guild_name"] = guild != null ? guild["guild"]["guild_name"] : string.Empty;
+        s_player["guild_icon"] = guild != null ? guild["guild"]["guild_icon"] : 0;
+    }
+
+    private static JObject Member(uint rank)
+    {
+        return new JObject { { "player_id", s_player["id"] }, { "player_name", s_player["dungeon_name"] }, { "rank", rank }, { "elo", s_player["elo_rating"] } };
+    }
+
+    // The guild messages: the player's guild, search, join, create, quit, chat, donations, invites and the guild army.
+    private static JObject Guild(string messageType, JObject msg)
+    {
+        JObject guild = PlayersGuild();
+        JArray guilds = (JArray)s_guilds["guilds"];
+        switch (messageType)
+        {
+            case "MsgType_GuildInfoRequest":
+                if (guild == null) return new JObject();
+                JObject info = new JObject { { "guild", Record(guild) } };
+                foreach (string field in new[] { "description", "gold_donated", "achievements", "members", "notifications", "tournament_status" })
+                    if (guild[field] != null) info[field] = guild[field];
+                return info;
+            case "MsgType_GuildSearchRequest":
+                string text = msg.Value<string>("search_text") ?? string.Empty;
+                return new JObject { { "status", 0 }, { "guilds", new JArray(guilds
+                    .Where(g => g["guild"].Value<string>("guild_name").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                    .Select(Record)) } };
+            case "MsgType_JoinGuildRequest":
+                JToken joined = guilds.FirstOrDefault(g => g["guild"].Value<ulong>("guild_id") == msg.Value<ulong>("guild_id"));
+                if (guild != null || joined == null || joined["guild"].Value<int>("recruiting_status") != 0) return new JObject { { "status", 1 } };
+                Array(joined, "members").Add(Member(0));
+                SetPlayersGuild(joined);
+                return new JObject { { "status", 0 } };
+            case "MsgType_CreateGuildRequest":
+                string name = msg.Value<string>("guild_name") ?? string.Empty;
+                long cost = Const("guild_creation_gem_cost", 200);
+                if (guild != null || name.Trim().Length == 0 || Get("gems") < cost || guilds.Any(g => g["guild"].Value<string>("guild_name") == name))
+                    return new JObject { { "status", 1 } };
+                ulong newId = guilds.Select(g => g["guild"].Value<ulong>("guild_id")).DefaultIfEmpty(0ul).Max() + 1;
+                JObject created = new JObject {
+                    { "guild", new JObject { { "guild_id", newId }, { "guild_name", name }, { "guild_icon", msg["guild_icon"] }, { "guild_level", 1 },
+                        { "elo", s_player["elo_rating"] }, { "recruiting_status", msg["recruiting_status"] } } },
+                    { "members", new JArray(Member(1)) } };
+                guilds.Add(created);
+                Change("gems", -cost);
+                SetPlayersGuild(created);
+                return new JObject { { "status", 0 }, { "new_guild_id", newId } };
+            case "MsgType_GuildPlayerQuitRequest":
+                if (guild == null) return new JObject { { "status", 1 } };
+                guild["members"].First(m => m.Value<ulong>("player_id") == s_player.Value<ulong>("id")).Remove();
+                SetPlayersGuild(null);
+                return new JObject { { "status", 0 } };
+            case "MsgType_GuildChatRequest":
+                if (guild == null) return new JObject();
+                JArray chat = Array(guild, "chat");
+                if (!string.IsNullOrEmpty(msg.Value<string>("message")))
+                    chat.Add(new JObject { { "player_id", s_player["id"] }, { "player_name", s_player["dungeon_name"] }, { "message", msg["message"] }, { "time_ms", NowMS() } });
+                return new JObject { { "messages", new JArray(chat.Where(m => m.Value<long>("time_ms") > msg.Value<long>("since_time_ms"))) } };
+            case "MsgType_GuildDonateGoldRequest":
+                if (guild == null) return new JObject();
+                long gold = Math.Min(msg.Value<long>("gold_amount"), Get("gold"));
+                Change("gold", -gold);
+                guild["gold_donated"] = guild.Value<long>("gold_donated") + gold;
+                return new JObject { { "total_gold_donated", guild["gold_donated"] } };
+            case "MsgType_GuildInviteRequest":
+                return new JObject { { "status", Invite(guild, msg) } };
+            case "MsgType_GuildArmyTotalRequest":
+                return new JObject { { "creatures", guild != null ? Array(guild, "army") : new JArray() } };
+            case "MsgType_GuildArmyTransactionRequest":
+                return ArmyTransaction(guild, msg);
+            default: // MsgType_ResetArmyWithdrawalCooldownRequest
+                if (guild == null) return new JObject { { "status", 1 } };
+                Change("gems", -(s_coreData["core_data"]["guild_variables"]?.Value<long?>("withdrawal_accelerate_cost") ?? 200));
+                return new JObject { { "status", 0 } };
+        }
+    }
+
+    // GuildInviteResponse.ResponseStatus: 0 pending, 1 already in a guild, 4 inviter not in a guild, 9 invalid service.
+    private static int Invite(JObject guild, JObject msg)
+    {
+        string invitee = msg.Value<string>("invitee_id");
+        if (guild == null) return 4;
+        if (msg.Value<int>("third_party") > 2) return 9;
+        if (s_guilds["guilds"].Any(g => g["members"].Any(m => m.Value<string>("player_id") == invitee))) return 1;
+        JArray invites = Array(guild, "invites");
+        if (!invites.Any(i => i.Value<string>() == invitee)) invites.Add(invitee);
+        return 0;
+    }
+
+    // Moves creatures between the player's army and the guild's; a withdrawal starts the withdrawal cooldown.
+    private static JObject ArmyTransaction(JObject guild, JObject msg)
+    {
+        bool withdrawal = msg.Value<bool>("withdrawal");
+        JArray from = guild == null ? null : withdrawal ? Array(guild, "army") : Array(s_player["army"], "army_list");
+        JArray to = guild == null ? null : withdrawal ? Array(s_player["army"], "guild_army_list") : Array(guild, "army");
+        string fromKey = withdrawal ? "creature_type" : "creature", toKey = withdrawal ? "creature" : "creature_type";
+        string fromCount = withdrawal ? "creature_count" : "count", toCount = withdrawal ? "count" : "creature_count";
+        Func<JToken, JToken> have = c => from.FirstOrDefault(e => e.Value<string>(fromKey) == c.Value<string>("creature_type"));
+        if (from == null || msg["creatures"].Any(c => have(c) == null || have(c).Value<long>(fromCount) < c.Value<long>("creature_count")))
+            return new JObject { { "status", 1 } };
+        foreach (JToken c in msg["creatures"])
+        {
+            have(c)[fromCount] = have(c).Value<long>(fromCount) - c.Value<long>("creature_count");
+            JToken target = to.FirstOrDefault(e => e.Value<string>(toKey) == c.Value<string>("creature_type"));
+            if (target == null) to.Add(target = new JObject { { toKey, c["creature_type"] }, { toCount, 0 } });
+            target[toCount] = target.Value<long>(toCount) + c.Value<long>("creature_count");
+        }
+        JObject reply = new JObject { { "status", 0 } };
+        if (withdrawal)
+        {
+            long duration = (s_coreData["core_data"]["guild_variables"]?.Value<long?>("withdrawl_cooldown_time_secs") ?? 1200) * 1000;
+            reply["cooldown_start_time_ms"] = NowMS();
+            reply["cooldown_duration_ms"] = duration;
+            reply["cooldown_speed_percent"] = 100;
+            reply["cooldown_speed_change_timestamp_ms"] = NowMS();
+        }
+        return reply;
+    }
+
+    #endregion
 }

@@ -62,9 +62,11 @@ public class BuildManager : MonoBehaviour
     }
 }
 
-// Selecting a building with a tap shows its popup; tapping elsewhere clears it.
+// Selecting a building with a tap shows its popup and the selection arrows round it; tapping elsewhere clears it.
 public class BuildController : InputListener
 {
+    public SelectionArrows Arrows;
+
     public Building SelectedBuilding { get; private set; }
 
     private void Awake()
@@ -75,6 +77,15 @@ public class BuildController : InputListener
     public void SelectBuilding(Building building)
     {
         SelectedBuilding = building;
+        if (Arrows != null)
+        {
+            Arrows.gameObject.SetActive(building != null);
+            if (building != null)
+            {
+                Arrows.transform.position = new Vector3(building.Tile.x + building.TileFootprint.x * 0.5f, 0f, building.Tile.y + building.TileFootprint.y * 0.5f);
+                Arrows.SetBuildingFootprint(building.TileFootprint);
+            }
+        }
         if (building == null)
         {
             BuildUIController.HideUnitInfo();

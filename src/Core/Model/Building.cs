@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 // A building placed in the dungeon: type, tier, footprint and hit points; it takes damage and falls.
@@ -161,6 +163,7 @@ public class Requirements
 }
 
 // Base of the data behaviours of buildings and spells; spells use a boosted copy per cast.
+[JsonConverter(typeof(BehaviorConverter))]
 public class BehaviorBase
 {
     public uint power;
@@ -183,6 +186,31 @@ public class BehaviorBase
                 percent = System.Math.Max(percent, bonus.bonus_percent);
         }
         power = power * (100 + percent) / 100;
+    }
+}
+
+// CoreData names each behaviour's class in "type" (e.g. "ResourceDrip"), so a list of behaviours keeps their kinds.
+public class BehaviorConverter : JsonConverter
+{
+    public override bool CanConvert(Type objectType) { return typeof(BehaviorBase).IsAssignableFrom(objectType); }
+    public override bool CanWrite { get { return false; } }
+
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+        if (reader.TokenType == JsonToken.Null) return null;
+        JObject o = JObject.Load(reader);
+        Type kind = Type.GetType((string)o["type"] ?? string.Empty);
+        if (kind == null || !objectType.IsAssignableFrom(kind)) kind = objectType;
+        object behavior = Activator.CreateInstance(kind);
+        serializer.Populate(o.CreateReader(), behavior);
+        return behavior;
+    }
+
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+        JObject o = JObject.FromObject(value);
+        o["type"] = value.GetType().Name;
+        o.WriteTo(writer);
     }
 }
 

@@ -22,7 +22,17 @@ public class DungeonData
         public uint DurationMS { get { return duration_ms; } }
     }
 
+    // Gold or stone buried in a rock cube, found when the cube is dug out.
+    public class CubeResource
+    {
+        public int x;
+        public int y;
+        public DungeonCubeResourceType resource_type;
+        public uint amount;
+    }
+
     public DungeonTileType[,] rocks;
+    public List<CubeResource> resources = new List<CubeResource>();
     public List<Building> buildings = new List<Building>();
     public List<DigTag> dig_tags = new List<DigTag>();
 

@@ -221,6 +221,15 @@ public class DungeonLayoutController : MonoBehaviour
         DungeonData data = GameManager.DungeonData;
         Layout = new DungeonLayout(data.rocks);
         GameManager.Layout = Layout;
+        foreach (DungeonData.CubeResource found in data.resources)
+        {
+            DungeonCube cube = Layout[new IntVector2(found.x, found.y)];
+            if (cube != null)
+            {
+                cube.ResourceType = found.resource_type;
+                cube.ResourceAmount = found.amount;
+            }
+        }
         foreach (DungeonData.Building record in data.buildings)
             Layout.AddBuilding(new Building(record));
     }

@@ -73,7 +73,7 @@ public abstract class Job
     protected abstract void OnFinish();
 }
 
-// Digging out one rock cube; when done the cube becomes floor.
+// Digging out one rock cube; when done the cube becomes floor and what was buried in it goes to the player.
 public class DigJob : Job
 {
     protected override void OnFinish()
@@ -83,6 +83,13 @@ public class DigJob : Job
             return;
         cube.AudioHack = true;
         GameManager.Layout.SetTileType(Position, DungeonTileType.DTT_FLOOR);
+        if (cube.ResourceType != null && cube.ResourceAmount > 0)
+        {
+            GameManager.CurrentPlayer.AddDigResource(Position, cube.ResourceType.Value, cube.ResourceAmount);
+            GameManager.CurrentPlayer.Dungeon.resources.RemoveAll(r => r.x == Position.x && r.y == Position.y);
+            cube.ResourceType = null;
+            cube.ResourceAmount = 0;
+        }
     }
 }
 
@@ -221,7 +228,6 @@ public class JobManager
         m_jobs.Add(job);
         if (GameManager.CreatureManager != null)
             job.Worker = GameManager.CreatureManager.Creatures.Find(c => c.Type == "imp" && !c.Dead && FindJobByCreature(c) == null);
-        job.Update(SyncClock.Current);
         RaiseWorkersChanged();
     }
 

@@ -156,6 +156,6 @@ public class TurnController : MonoSingleton<TurnController> {
 
   //Get a timestamp (in s) for current time
   private float TimeStamp {
-    get { return (float)(DateTime.Now - m_startTime).TotalSeconds; }
+    get { return Time.realtimeSinceStartup; }
   }
 }

@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using Dungeons;
+using UnityEngine;
+using Xunit;
+
+// D1–D5: the dungeon of the home scene driven by the host's typed commands (`touch x z` is tile x, z), then the
+// rules they rest on. The stand-in's dungeon: floor x/z 2..5 ringed by soft rock (150 gold buried at 1,4; rock
+// at 6,3; hard rock at 6,4) inside bedrock; heart at 3,3 (2x2), gold mine 2,2, library 5,2, training room 2,5,
+// spike trap 5,5; two imps.
+public class DungeonTests
+{
+  static DungeonCube Cube(int x, int z) { return GameManager.Layout[new IntVector2(x, z)]; }
+  static bool Active(string path) { return Engine.FindByPath(path) != null; }
+  static string Text(string path) { return Engine.FindByPath(path).GetComponent<UILabel>().text; }
+  static bool Tagged(int x, int z) { return GameManager.DigController.IsCubeTagged(Cube(x, z)); }
+
+  // Starts the scene with the player the server sent changed first (times are on the server's clock).
+  static void StartWith(Action<PlayerData> change)
+  {
+    Action<PlayerData> hook = p => change(p);
+    ClientNet.OnPlayerReceived += hook;
+    try { Scene.Start(); }
+    finally { ClientNet.OnPlayerReceived -= hook; }
+  }
+
+  [Fact]
+  public void D1_TouchTagsRockImpsDigItOutAndTheBuriedGoldIsAdded()
+  {
+    Scene.Start();
+    PlayerData player = GameManager.CurrentPlayer;
+    uint gold = player.gold;
+
+    Host.Execute("touch 0 0");                     // bedrock: nothing changes
+    Assert.False(Tagged(0, 0));
+    Host.Execute("touch 1 4");
+    Assert.True(Tagged(1, 4));
+    Assert.Single(player.Dungeon.dig_tags);
+    Host.Execute("wait 2");                        // soft rock: CoreData's 1 s
+    Assert.True(Cube(1, 4).IsFlat);
+    Assert.False(Tagged(1, 4));
+    Assert.Empty(player.Dungeon.dig_tags);
+    Assert.Equal(gold + 150, player.gold);
+    Assert.Equal(DungeonTileType.DTT_FLOOR, player.Dungeon.rocks[1, 4]);
+  }
+
+  [Fact]
+  public void D1_DigInfoRushesForGemsAsksForGemsWhenShortAndCancels()
+  {
+    Scene.Start();
+    PlayerData player = GameManager.CurrentPlayer;
+    Host.Execute("touch 6 3");
+    Host.Execute("wait 0.5");                      // the imp starts: the popup shows
+    Assert.Equal("Rock", Text("UI Root/DigInfo/Label"));
+    uint cost = GameManager.JobManager.GetJobAt(new IntVector2(6, 3)).RushGems();
+    Assert.Equal(cost.ToString(), Text("UI Root/DigInfo/ButtonGrid/RushButton/CostLabel"));
+    uint gems = player.gems;
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
+    Assert.True(Cube(6, 3).IsFlat);
+    Assert.Equal(gems - cost, player.gems);
+
+    Host.Execute("touch 6 4");
+    Host.Execute("wait 0.5");
+    player.gems = 0;
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
+    Assert.True(DialogWindow.IsShowing());
+    Assert.False(Cube(6, 4).IsFlat);
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/CancelButton");
+    Assert.False(Tagged(6, 4));
+    Assert.Empty(player.Dungeon.dig_tags);
+    Assert.Null(GameManager.JobManager.GetJobAt(new IntVector2(6, 4)));
+  }
+
+  [Fact]
+  public void D1_HoldOnFloorFillsTheCube()
+  {
+    Scene.Start();
+    Host.Execute("touch 2 3 1");
+    Assert.False(Cube(2, 3).IsFlat);
+    Assert.Equal(DungeonTileType.DTT_SOFT_ROCK, GameManager.CurrentPlayer.Dungeon.rocks[2, 3]);
+  }
+
+  [Fact]
+  public void D1_DragTagsEachRockOnTheWay()
+  {
+    Scene.Start();
+    Host.Execute("drag 1 2 1 3");
+    Assert.True(Tagged(1, 2));
+    Assert.True(Tagged(1, 3));
+  }
+
+  [Fact]
+  public void D2_DiggingRebuildsTheMeshAroundTheCube()
+  {
+    Scene.Start();
+    Mesh patch = Engine.FindByPath("Dungeon/Patches/Patch 0 1").GetComponent<DungeonPatchController>().Mesh;
+    Mesh shadow = Engine.FindByPath("Dungeon/Patches/Shadow Mesh").GetComponent<DungeonShadowMeshController>().Mesh;
+    int vertices = patch.vertices.Length, shadows = shadow.vertices.Length;
+    Assert.False(Cube(0, 4).IsFaceVisible(CubeFace.East));
+
+    Host.Execute("touch 1 4");
+    Host.Execute("wait 2");
+    Assert.NotEqual(vertices, patch.vertices.Length);
+    Assert.NotEqual(shadows, shadow.vertices.Length);
+    Assert.True(Cube(0, 4).IsFaceVisible(CubeFace.East));
+    Assert.True(Cube(1, 3).IsFaceVisible(CubeFace.North));   // the neighbour in the patch below is rebuilt too
+  }
+
+  [Fact]
+  public void D3_TouchOnABuildingShowsItsButtonsAndTheDetailWindowOpensAndCloses()
+  {
+    Scene.Start();
+    Host.Execute("touch 2 2");
+    Assert.Equal("Gold Mine", Text("UI Root/UnitInfo/UnitName/NameGroup/Name"));
+    Assert.Equal("600", Text("UI Root/UnitInfo/ButtonGrid/Upgrade/UpgradeButton/Cost/Gold/Label"));
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Info"));
+    Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Summon"));
+
+    Host.Execute("touch 3 3");
+    Assert.Equal("Dungeon Heart", Text("UI Root/UnitInfo/UnitName/NameGroup/Name"));
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Summon"));
+    Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Upgrade"));     // no tier after the heart's
+
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Info/InfoButton");
+    Host.Execute("wait 0.5");
+    Assert.Equal("Dungeon Heart", Text("UI Root/UnitInfoWindow/BuildingInfo/NameLabel"));
+    Assert.False(Active("UI Root/UnitInfo"));
+    Host.Execute("tap UI Root/UnitInfoWindow/BuildingInfo/CloseButton");
+    Assert.False(Active("UI Root/UnitInfoWindow"));
+  }
+
+  [Fact]
+  public void D3_ASpentTrapIsRearmedForGold()
+  {
+    Scene.Start();
+    GameManager.CoreData.GetTieredBuildingData("spike_trap").is_consumable = true;
+    GameManager.CoreData.GetBuildingData("spike_trap", 0).gold_rearm_cost = 50;
+    Building trap = GameManager.Layout.GetBuildingAt(new IntVector2(5, 5));
+    trap.Consumed = true;
+    uint gold = GameManager.CurrentPlayer.gold;
+    Host.Execute("touch 5 5");
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Rearm"));
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Rearm/RearmButton");
+    Assert.False(trap.Consumed);
+    Assert.Equal(gold - 50, GameManager.CurrentPlayer.gold);
+    Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Rearm"));
+  }
+
+  [Fact]
+  public void D3_D4_ABuildingUnderConstructionShowsSpeedUpAndCancelAndItsTimerFinishes()
+  {
+    StartWith(p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; });
+    Host.Execute("touch 5 2");
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Rush"));
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Cancel"));
+    Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Info"));
+    Assert.Equal("9m 59s", Text("Dungeon/Buildings/library 5 2/JobTimer/Label"));   // the start ran 1 s
+
+    uint gems = GameManager.CurrentPlayer.gems;
+    uint cost = GameManager.JobManager.GetJobAt(new IntVector2(5, 2)).RushGems();
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Rush/RushButton");
+    Host.Execute("wait 0.2");
+    Assert.Equal(0, GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)).Tier);
+    Assert.Equal(gems - cost, GameManager.CurrentPlayer.gems);
+    Assert.False(Active("Dungeon/Buildings/library 5 2/JobTimer"));
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Info"));
+  }
+
+  [Fact]
+  public void D4_ResearchSummonAndTrainingTimersCountDownAndFinish()
+  {
+    StartWith(p =>
+    {
+      p.research_spell = "fireball";
+      p.research_spell_start_time = SyncClock.Current;
+      PlayerData.Portal portal = new PlayerData.Portal { creature_type = "skeleton" };
+      portal.summon_timer.Start(30000, 100);
+      p.portals.Add(portal);
+      p.train_creature = "skeleton";
+      p.train_creature_timer.Start(30000, 200);   // twice the speed: 15 s
+    });
+    Assert.Equal("1m", Text("TimerPanel/ResearchTimer(Clone)/Text"));
+    Assert.Equal("30s", Text("TimerPanel/SummonTimer(Clone)/Text"));
+    Assert.Equal("15s", Text("TimerPanel/TrainTimer(Clone)/Text"));
+
+    Host.Execute("wait 10");
+    Assert.Equal("50s", Text("TimerPanel/ResearchTimer(Clone)/Text"));
+    Host.Execute("wait 6");
+    Assert.Equal(2u, GameManager.CurrentPlayer.GetCreatureTier("skeleton"));
+    Assert.False(Active("TimerPanel/TrainTimer(Clone)") && Engine.FindByPath("TimerPanel/TrainTimer(Clone)").GetComponent<UIPanel>().enabled);
+    Host.Execute("wait 15");
+    Assert.Null(GameManager.CurrentPlayer.portals[0].creature_type);
+    Assert.False(Active("TimerPanel/SummonTimer(Clone)"));
+    Host.Execute("wait 30");
+    Assert.Equal(1, GameManager.CurrentPlayer.GetSpellTier("fireball"));
+    Assert.Equal(string.Empty, GameManager.CurrentPlayer.research_spell);
+  }
+
+  [Fact]
+  public void D4_TheDigTimerCountsDownAndShowsTheAccelerateIconAfterARush()
+  {
+    Scene.Start();
+    Host.Execute("touch 6 3");
+    Host.Execute("wait 0.1");
+    Assert.Equal("1m 0s", Text("Dungeon/DigTags/DigTag(Clone)/JobTimer/Label"));
+    Host.Execute("wait 20");
+    Assert.Contains(Text("Dungeon/DigTags/DigTag(Clone)/JobTimer/Label"), new[] { "40s", "41s" });   // turns of 250 ms
+    Host.Execute("touch 6 4");
+    Host.Execute("wait 0.5");
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
+    Host.Execute("wait 0.2");
+    Assert.True(Active("Dungeon/DigTags/DigTag(Clone)/JobTimer/AccelerateIcon"));
+    Host.Execute("wait 41");
+    Assert.True(Cube(6, 3).IsFlat);
+    Assert.Empty(GameManager.CurrentPlayer.Dungeon.dig_tags);
+  }
+
+  [Fact]
+  public void D5_TiersCapacitiesAndSelectionArrowsAtTheFootprint()
+  {
+    Scene.Start();
+    TieredBuildingData mine = GameManager.CoreData.GetTieredBuildingData("gold_mine");
+    Assert.Same(mine.tiers[0], mine.GetTier(-1));
+    Assert.Equal(1, mine.MaxTier);
+    Assert.True(GameManager.CoreData.GetTieredBuildingData("trap_fill").UnlimitedCapacity);
+    TieredBuildingData heart = new TieredBuildingData { building_name = "dungeon_heart" };
+    foreach (uint traps in new uint[] { 2, 2, 4 }) heart.tiers.Add(new BuildingData { capacity = new Dictionary<string, uint> { { "spike_trap", traps } } });
+    Assert.Equal(2, heart.NextTierToIncreaseCapacityOf("spike_trap", 0));
+
+    Host.Execute("touch 3 3");
+    SelectionArrows arrows = Engine.FindByPath("Dungeon/SelectionArrows").GetComponent<SelectionArrows>();
+    Assert.Equal(new Vector3(4f, 0f, 4f), arrows.transform.position);
+    Assert.Equal(new Vector3(1f, 0f, -arrows.Height), arrows.RightArrow.transform.localPosition);
+    Assert.Equal(arrows.BuildingScale, arrows.UpArrow.transform.localScale.x);
+    Host.Execute("touch 5 5");
+    Assert.Equal(new Vector3(0f, 0.5f, -arrows.Height), arrows.UpArrow.transform.localPosition);
+    Assert.Equal(arrows.TrapScale, arrows.UpArrow.transform.localScale.x);
+    Host.Execute("touch 4 2");                     // bare floor: the selection clears
+    Assert.False(Active("Dungeon/SelectionArrows"));
+  }
+
+  [Fact]
+  public void DiggingNeedsAMutableRockAndAFreeImp()
+  {
+    Scene.Start();
+    Assert.False(Cube(0, 3).IsMutable);
+    Host.Execute("touch 1 2");
+    Host.Execute("touch 1 3");
+    Host.Execute("touch 1 5");                     // both imps are busy
+    Assert.True(Tagged(1, 2));
+    Assert.True(Tagged(1, 3));
+    Assert.False(Tagged(1, 5));
+    Assert.Equal(2, GameManager.JobManager.Count);
+  }
+
+  [Fact]
+  public void FillingNeedsABareFloorCubeThatBlocksNoPath()
+  {
+    Scene.Start();
+    DigController dig = GameManager.DigController;
+    Assert.False(dig.CanFill(Cube(1, 3)));         // rock
+    Assert.False(dig.CanFill(Cube(2, 2)));         // the gold mine stands there
+    Assert.True(dig.CanFill(Cube(2, 3)));
+    GameManager.Layout.SetTileType(new IntVector2(1, 2), DungeonTileType.DTT_FLOOR);
+    GameManager.Layout.SetTileType(new IntVector2(1, 1), DungeonTileType.DTT_FLOOR);
+    string error;
+    Assert.False(dig.CanFill(Cube(1, 2), out error)); // (1,1) reaches the dungeon only through it
+    Assert.Equal("Filling this would block a path.", error);
+  }
+
+  [Fact]
+  public void RushGemsFollowTheTimeLeftAndMineTimesComeFromCoreData()
+  {
+    Scene.Start();
+    CoreData core = GameManager.CoreData;
+    Assert.Equal(60000u, core.GetRockMineTimeMS(DungeonTileType.DTT_ALT_ROCK));
+    Assert.Equal(300000u, core.GetRockMineTimeMS(DungeonTileType.DTT_HARD_ROCK));
+    Host.Execute("touch 6 4");
+    Job job = GameManager.JobManager.GetJobAt(new IntVector2(6, 4));
+    Assert.Equal(300000L, job.JobLengthMS);
+    Assert.Equal(core.GetRushGems(job.TimeLeftMS), job.RushGems());
+    uint before = job.RushGems();
+    Host.Execute("wait 200");
+    Assert.True(job.RushGems() < before);
+  }
+
+  [Fact]
+  public void AFasterTimerRunsDownInLessRealTime()
+  {
+    Scene.Start();
+    AdjustableTimer timer = new AdjustableTimer();
+    timer.Start(60000, 200);
+    Assert.Equal(30000L, timer.TimeRemainingMS);
+    Assert.Equal(30000L, timer.DurationMS);
+    SyncClock.TickClock(10000);
+    Assert.Equal(20000L, timer.TimeRemainingMS);
+    Assert.Equal(1f / 3f, timer.PercentComplete, 3);
+    GameManager.CurrentPlayer.timer_speed_bonus_percent[AdjustableTimer.TimerType.Train] = 50;
+    Assert.Equal(150, GameManager.CurrentPlayer.CalcTimerSpeed(AdjustableTimer.TimerType.Train));
+  }
+}
