@@ -226,6 +226,7 @@ public static class ClientNet
         foreach (JToken def in Items(root, "spell_defs")) data.AddSpell(def.ToObject<TieredSpellData>());
         if (root["boosts"] != null) data.Boosts = root["boosts"].ToObject<BoostData>();
         if (root["challenges"] != null) data.Challenges = root["challenges"].ToObject<Challenges>();
+        if (root["store"] != null) data.Store = root["store"].ToObject<StoreData>();
         return data;
     }
 

@@ -23,6 +23,9 @@ public static class DungeonScene
             dungeon.AddComponent<DungeonLayoutController>();
             DigController dig = dungeon.AddComponent<DigController>();
             dig.DigTag = DigTagPrefab(prefabs);
+            dig.TutorialDigTag = Child(prefabs, "TutorialDigTag").AddComponent<DigTag>();
+            foreach (string effect in new[] { "DigEffect", "FillEffect", "GoldVfx", "StoneVfx", "GemVfx" })
+                typeof(DigController).GetField(effect).SetValue(dig, Child(prefabs, effect));
             DungeonMeshController mesh = dungeon.AddComponent<DungeonMeshController>();
             FillMesh(mesh);
             dungeon.AddComponent<BuildManager>();
@@ -132,7 +135,11 @@ public static class DungeonScene
     static void BuildingObject(GameObject parent, GameObject prefabs, DungeonData.Building record)
     {
         GameObject go = Child(parent, record.type + " " + record.x + " " + record.y);
-        go.AddComponent<BuildingController>();
+        BuildingController controller = go.AddComponent<BuildingController>();
+        controller.LevelIndicator = Child(go, "LevelIndicator");
+        controller.LevelIndicator.SetActive(false);
+        controller.ResourceIcon = Child(go, "ResourceIcon");
+        controller.ResourceIcon.SetActive(false);
         switch (record.type)
         {
             case "library": go.AddComponent<ResearchTimerController>().Prefab = TimerPrefab<ResearchTimer>(prefabs, "ResearchTimer"); break;

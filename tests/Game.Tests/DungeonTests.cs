@@ -71,6 +71,31 @@ public class DungeonTests
     Assert.Null(GameManager.JobManager.GetJobAt(new IntVector2(6, 4)));
   }
 
+  // A rush of at least rush_timer_min_gems waits rush_timer_s, when it can still be called off.
+  [Fact]
+  public void D1_ACostlyRushCountsDownFirstAndCanBeCalledOff()
+  {
+    Scene.Start();
+    GameManager.CoreData.rush_timer_min_gems = 1;
+    uint gems = GameManager.CurrentPlayer.gems;
+    Host.Execute("touch 6 4");
+    Host.Execute("wait 0.5");
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
+    Assert.True(Active("UI Root/DigInfo/RushTimer"));
+    Assert.False(Active("UI Root/DigInfo/ButtonGrid/RushButton"));
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/CancelRushButton");
+    Host.Execute("wait 3");
+    Assert.False(Cube(6, 4).IsFlat);
+    Assert.Equal(gems, GameManager.CurrentPlayer.gems);
+
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
+    Host.Execute("wait 1");
+    Assert.False(Cube(6, 4).IsFlat);
+    Host.Execute("wait 1.1");                    // rush_timer_s: 2 s
+    Assert.True(Cube(6, 4).IsFlat);
+    Assert.True(GameManager.CurrentPlayer.gems < gems);
+  }
+
   [Fact]
   public void D1_HoldOnFloorFillsTheCube()
   {
@@ -87,6 +112,23 @@ public class DungeonTests
     Host.Execute("drag 1 2 1 3");
     Assert.True(Tagged(1, 2));
     Assert.True(Tagged(1, 3));
+  }
+
+  // The tag, cancel and fill messages reach the game-server stand-in: the player it sends back after a sync has them.
+  [Fact]
+  public void D1_TheServerKeepsTheTagsCancelsAndFillsItWasSent()
+  {
+    Scene.Start();
+    Host.Execute("touch 6 3");
+    Host.Execute("touch 1 2");
+    Host.Execute("wait 0.5");
+    Host.Execute("tap UI Root/DigInfo/ButtonGrid/CancelButton");
+    Host.Execute("touch 2 3 1");
+    GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
+    Host.Execute("wait 1");
+    Assert.True(Tagged(6, 3));
+    Assert.False(Tagged(1, 2));
+    Assert.False(Cube(2, 3).IsFlat);
   }
 
   [Fact]
@@ -167,6 +209,21 @@ public class DungeonTests
   }
 
   [Fact]
+  public void D3_CancellingABuildingUnderConstructionRefundsHalfItsCostAndTakesItAway()
+  {
+    StartWith(p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; });
+    uint gold = GameManager.CurrentPlayer.gold;
+    Host.Execute("touch 5 2");
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Cancel/CancelButton");
+    Assert.True(DialogWindow.IsShowing());
+    Assert.NotNull(GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)));
+    UICamera.Click(DialogWindow.Instance.YesButton.gameObject);
+    Assert.Null(GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)));
+    Assert.Equal(gold + 250, GameManager.CurrentPlayer.gold);    // 50 % of 500
+    Assert.False(Active("UI Root/UnitInfo"));
+  }
+
+  [Fact]
   public void D4_ResearchSummonAndTrainingTimersCountDownAndFinish()
   {
     StartWith(p =>
@@ -180,6 +237,7 @@ public class DungeonTests
       p.train_creature_timer.Start(30000, 200);   // twice the speed: 15 s
     });
     Assert.Equal("1m", Text("TimerPanel/ResearchTimer(Clone)/Text"));
+    Assert.True(Engine.FindByPath("TimerPanel/ResearchTimer(Clone)").GetComponent<UIPanel>().enabled);
     Assert.Equal("30s", Text("TimerPanel/SummonTimer(Clone)/Text"));
     Assert.Equal("15s", Text("TimerPanel/TrainTimer(Clone)/Text"));
 
