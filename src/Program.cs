@@ -106,6 +106,7 @@ public static partial class Program
       BuildRaidScene(uiRoot, ui, prefabs);
       BuildGuildScene(uiRoot, ui, prefabs);
       BuildFrameworkScene(uiRoot, ui, prefabs);
+      BuildScoreboardScene(uiRoot, ui, prefabs);
     });
     GameStateMachine.GameState = new LoginState(false);
     // after LoginState's own handler, which enters build mode
@@ -117,6 +118,7 @@ public static partial class Program
   static partial void BuildRaidScene(GameObject uiRoot, BuildUIController ui, GameObject prefabs);
   static partial void BuildGuildScene(GameObject uiRoot, BuildUIController ui, GameObject prefabs);
   static partial void BuildFrameworkScene(GameObject uiRoot, BuildUIController ui, GameObject prefabs);
+  static partial void BuildScoreboardScene(GameObject uiRoot, BuildUIController ui, GameObject prefabs);
 
   static GameObject s_hud;
 

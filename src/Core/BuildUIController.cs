@@ -45,6 +45,12 @@ public class BuildUIController : MonoSingleton<BuildUIController>
     private Building m_selectedUnit;
     private Job m_digJob;
 
+    // the scene's UI starts with no window open
+    private void Awake()
+    {
+        CurrentState = State.Initial;
+    }
+
     // Shows window as the one open window; the back key or the window's close button closes it.
     private void Open(State state, GameObject window, bool pushBackKey = true)
     {
@@ -111,7 +117,11 @@ public class BuildUIController : MonoSingleton<BuildUIController>
     public static void OpenRearmAllWindowClicked() { Instance.Open(State.RearmAll, Instance.RearmAllWindow); }
     public static void OpenLibraryClicked() { Instance.Open(State.Library, Instance.LibraryWindow); }
     public static void OpenTrainingRoomClicked() { Instance.Open(State.TrainingRoom, Instance.TrainingRoomWindow); }
-    public static void OpenWithdrawTroopsClicked() { Instance.Open(State.WithdrawTroops, Instance.WithdrawTroopsWindow); }
+    public static void OpenWithdrawTroopsClicked()
+    {
+        Instance.Open(State.WithdrawTroops, Instance.WithdrawTroopsWindow);
+        Instance.WithdrawTroopsWindow.GetComponent<GuildWindowWithdrawTroopsDialog>().ShowDialog();
+    }
 
     public static void OpenBolsterClicked(Building building)
     {

@@ -8,7 +8,7 @@ using dkprotocol;
 // The connection to the game server (UEP). Each message is serialized to JSON when it is sent, so a request object
 // reused afterwards is sent as it was; the in-process server stand-in answers, and the answers are delivered on a later
 // frame by Pump (GameManager.Update), raising the On...Received events or calling the handlers the game declares for them
-// (GuildController's and TournamentController's Handle*, SpenderConversionOfferController.SurfaceOffer).
+// (GuildController's and TournamentController's Handle*, SpenderConversionOfferController.SurfaceOffer/GrantReward).
 public static class ClientNet
 {
     public enum Compression { None, Zlib }
@@ -125,6 +125,21 @@ public static class ClientNet
             case "Match":
                 DeliverMatch(JObject.Parse(json));
                 break;
+            case "VisitDungeon":
+                JToken visited = JObject.Parse(json)["player"];
+                if (!(GameStateMachine.GameState is VisitDungeonState))
+                    break;
+                if (visited == null)
+                {
+                    GameStateMachine.GameState = new BuildModeState();
+                    break;
+                }
+                GameManager.PvpPlayer = visited.ToObject<PlayerData>();
+                GameManager.DungeonData = GameManager.PvpPlayer.Dungeon;
+                break;
+            case "Replay":
+                GameStateMachine.GameState = new PvpReplayState(JsonConvert.DeserializeObject<ReplayData>(json));
+                break;
             case "CombatResult":
                 if (OnCombatResultReceived != null) OnCombatResultReceived(JsonConvert.DeserializeObject<CombatSummary>(json));
                 break;
@@ -154,6 +169,9 @@ public static class ClientNet
             case "SpenderConversionOffer":
                 JObject offer = JObject.Parse(json);
                 SpenderConversionOfferController.SurfaceOffer(offer.Value<long>("start_time_ms"), offer.Value<long>("duration_ms"));
+                break;
+            case "SpenderConversionReward":
+                SpenderConversionOfferController.GrantReward();
                 break;
             case "TournamentStatusResponse":
                 TournamentController.HandleGuildTournamentStatusResponse(JsonConvert.DeserializeObject<TournamentStatusResponse>(json));
@@ -211,6 +229,7 @@ public static class ClientNet
         PlayerData opponent = match["player"].ToObject<PlayerData>();
         GameManager.CombatType = (CombatType)match.Value<int>("combat_type");
         GameManager.DefenseRaid = match["defense_raid"] != null ? match["defense_raid"].ToObject<PVEDefenseRaidData>() : null;
+        GameManager.AttackRaid = match["attack_raid"] != null ? new global::PVEAttackRaidSummary(match["attack_raid"].ToObject<dkprotocol.PVEAttackRaidSummary>()) : null;
         GameManager.PvpPlayer = GameManager.DefenseRaid == null ? opponent : null;
         GameManager.PvpDungeonData = opponent.Dungeon;
         MatchedPlayerId = opponent.id;
@@ -226,6 +245,12 @@ public static class ClientNet
         foreach (JToken def in Items(root, "spell_defs")) data.AddSpell(def.ToObject<TieredSpellData>());
         if (root["boosts"] != null) data.Boosts = root["boosts"].ToObject<BoostData>();
         if (root["challenges"] != null) data.Challenges = root["challenges"].ToObject<Challenges>();
+        foreach (JToken raid in Items(root, "attack_raid_summaries")) data.AddAttackRaidSummary(new PVEAttackRaidSummary(raid.ToObject<dkprotocol.PVEAttackRaidSummary>()));
+        foreach (JToken raid in Items(root, "defense_raid_summaries")) data.AddDefenseRaidSummary(new DefenseRaidSummary(raid.ToObject<PVEDefenseRaidSummary>()));
+        if (root["scheduled_events"] != null) data.ScheduledEvents = root["scheduled_events"].ToObject<ScheduledEventData>();
+        if (root["achievements"] != null) data.Achievements = root["achievements"].ToObject<AchievementsData>();
+        if (root["guild_achievements"] != null) data.GuildAchievements = root["guild_achievements"].ToObject<GuildAchievementsData>();
+        if (root["guild_perks"] != null) data.GuildPerks = root["guild_perks"].ToObject<GuildPerkData>();
         if (root["store"] != null) data.Store = root["store"].ToObject<StoreData>();
         return data;
     }

@@ -84,7 +84,7 @@ public static class MTXManager
 
     public static bool TransactionContainsReceiptData(ResolutionType type, NimbleBridge_MTXTransaction transaction)
     {
-        if (transaction == null || string.IsNullOrEmpty(transaction.GetItemSku()))
+        if (transaction == null || string.IsNullOrEmpty(transaction.GetItemSku()) || string.IsNullOrEmpty(transaction.GetReceipt()))
             return false;
         return type == ResolutionType.Sku || !string.IsNullOrEmpty(transaction.GetTransactionId());
     }

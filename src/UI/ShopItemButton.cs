@@ -50,7 +50,8 @@ public class ShopItemButton : MonoBehaviour {
     CostLabel.gameObject.SetActive(showCost);
     CostIcon.gameObject.SetActive(showCost && cost > 0);
     if (showCost) {
-      CostLabel.text = cost == 0 ? StringTables.Store["STORE_RESOURCE_COST_FREE"] : DkUtil.FormatAmountText(cost);
+      ShopGemsItemData gems = ItemData as ShopGemsItemData;
+      CostLabel.text = gems != null ? gems.m_localizedPrice : cost == 0 ? StringTables.Store["STORE_RESOURCE_COST_FREE"] : DkUtil.FormatAmountText(cost);
       CostIcon.spriteName = DkUtil.GetResourceSpriteName(resource);
     }
 

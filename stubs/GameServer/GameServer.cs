@@ -6,7 +6,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-// Keeps one player's state as JSON read from the files in data/ (player, CoreData, manifest, guilds, raids, store)
+// Keeps one player's state as JSON read from the files in data/ (player, CoreData, manifest, guilds, raids, replays, store)
 // and answers each message with (replyType, replyJson) pairs, changing the stored player as the message says.
 // A Login starts a session from the files again; the state lives in memory. Messages it has no answer for are
 // recorded in Received.
@@ -18,7 +18,9 @@ public static class GameServer
     private static JObject s_guilds;
     private static JObject s_raids;
     private static JObject s_store;
+    private static JObject s_replays;
     private static JObject s_match;
+    private static long s_clockBaseMS;
     private static readonly List<KeyValuePair<string, string>> s_received = new List<KeyValuePair<string, string>>();
 
     public static string DataDirectory = Path.Combine(AppContext.BaseDirectory, "GameServer", "data");
@@ -38,12 +40,15 @@ public static class GameServer
         s_guilds = Load("guilds");
         s_raids = Load("raids");
         s_store = Load("store");
+        s_replays = Load("replays");
         s_match = null;
+        s_clockBaseMS = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(UnityEngine.Time.realtimeSinceStartup * 1000f);
     }
 
+    // The server's clock runs with the player loop's time (a `wait` moves it too), from the wall clock at the session start.
     private static long NowMS()
     {
-        return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        return s_clockBaseMS + (long)(UnityEngine.Time.realtimeSinceStartup * 1000f);
     }
 
     private static KeyValuePair<string, string> Reply(string type, JToken body)
@@ -95,6 +100,22 @@ public static class GameServer
                 replies.Add(Reply("ServerTime", new JObject { { "time_ms", NowMS() } }));
                 replies.Add(Reply("Player", CurrentPlayer()));
                 break;
+            case "VisitDungeonRequest":
+                JToken visited = s_raids["friends"][msg.Value<string>("user_id") ?? string.Empty];
+                replies.Add(Reply("VisitDungeon", visited != null ? new JObject { { "player", visited["player"] } } : new JObject()));
+                break;
+            case "ReplayRequest":
+                JObject replay = s_replays[msg.Value<string>("replay_name") ?? string.Empty] as JObject;
+                if (replay == null)
+                {
+                    s_received.Add(new KeyValuePair<string, string>(messageType, json));
+                    break;
+                }
+                // the defender is this player: the replay plays on the dungeon as it stands
+                replay = (JObject)replay.DeepClone();
+                replay["player_data"] = CurrentPlayer().ToString(Formatting.None);
+                replies.Add(Reply("Replay", replay));
+                break;
             case "MsgType_PurchaseMana":
             case "MsgType_CombatManaPurchase":
                 long toFill = Math.Max(0L, Get("max_mana") - Get("mana"));
@@ -138,7 +159,16 @@ public static class GameServer
                 ClaimTribute(msg["friends"].Count());
                 break;
             case "MsgType_ValidatePurchaseRequest":
-                replies.Add(Reply("ValidatePurchaseResponse", ValidatePurchase(msg.Value<string>("transaction_id"), msg.Value<string>("sku"))));
+                JObject validation = ValidatePurchase(msg.Value<string>("transaction_id"), msg.Value<string>("sku"));
+                replies.Add(Reply("ValidatePurchaseResponse", validation));
+                // the first purchase while the spender offer runs wins the offer's imp
+                if (validation.Value<bool>("success") && s_player["spender_conversion_offer_start_time"] != null && Get("spender_conversion_offer_start_time") >= 0
+                    && NowMS() < Get("spender_conversion_offer_start_time") + Get("spender_conversion_offer_duration_ms"))
+                {
+                    s_player["spender_conversion_offer_start_time"] = -1;
+                    Change("num_imps", 1);
+                    replies.Add(Reply("SpenderConversionReward", new JObject()));
+                }
                 break;
             case "MsgType_SlotSpinRequest":
                 replies.Add(Reply("SlotSpinResponse", new JObject()));
@@ -161,8 +191,16 @@ public static class GameServer
                 replies.Add(Reply("Match", Match(messageType, msg)));
                 break;
             case "MsgType_SpellCast":
-                JToken spell = Array(s_player, "spells").FirstOrDefault(s => s.Value<string>("spell") == msg.Value<string>("name"));
-                if (spell != null) spell["experience"] = spell.Value<long>("experience") + 1;
+                JToken spell = (s_coreData["spell_defs"] ?? new JArray()).FirstOrDefault(d => d.Value<string>("spell_name") == msg.Value<string>("name"));
+                JToken tier = spell != null ? spell["tiers"].ElementAtOrDefault(msg.Value<int>("tier")) : null;
+                if (tier != null) Change("mana", -tier.Value<long>("mana_cost"));
+                break;
+            case "MsgType_WaveComplete":
+                JToken waves = s_match != null && s_match["defense_raid"] != null ? s_match["defense_raid"]["waves"] : new JArray();
+                int done = s_match != null ? s_match.Value<int>("waves_completed") : 0;
+                JToken waveReward = done < waves.Count() ? waves[done]["reward"] : null;
+                if (waveReward != null) Change("mana", waveReward.Value<long>("mana"), "max_mana");
+                if (s_match != null) s_match["waves_completed"] = done + 1;
                 break;
             case "MsgType_CombatEnd":
                 if (s_match == null)
@@ -200,15 +238,22 @@ public static class GameServer
         return (JArray)owner[name];
     }
 
-    // The player as it stands now: dig jobs whose time is up have become floor.
+    // The player as it stands now: dig jobs whose time is up have become floor, and what was buried there is the player's.
     private static JObject CurrentPlayer()
     {
         JArray tags = Array(s_player["dungeon"], "dig_tags");
         foreach (JToken tag in tags.ToList())
         {
             if (tag.Value<long>("start_time") + tag.Value<long>("duration_ms") > NowMS()) continue;
-            Rocks()[tag["position"].Value<int>("x")][tag["position"].Value<int>("y")] = 0; // DTT_FLOOR
+            int x = tag["position"].Value<int>("x"), y = tag["position"].Value<int>("y");
+            Rocks()[x][y] = 0; // DTT_FLOOR
             tag.Remove();
+            foreach (JToken buried in Array(s_player["dungeon"], "resources").Where(r => r.Value<int>("x") == x && r.Value<int>("y") == y).ToList())
+            {
+                if (buried.Value<int>("resource_type") == 0) Change("gold", buried.Value<long>("amount"), "max_gold"); // DCRT_GOLD
+                else Change("stone", buried.Value<long>("amount"), "max_stone");
+                buried.Remove();
+            }
         }
         return s_player;
     }
@@ -306,7 +351,7 @@ public static class GameServer
             long own = guild != null ? score(guild) : 0;
             rank = s_guilds["guilds"].Count(g => score(g) > own);
         }
-        return new JObject { { "leaderboard_type", msg["leaderboard_type"] }, { "score_type", msg["score_type"] }, { "rank", rank }, { "own_score", new JObject { { "rank", rank } } } };
+        return new JObject { { "leaderboard_type", msg["leaderboard_type"] }, { "score_type", msg["score_type"] }, { "rank", rank } };
     }
 
     private static JArray Rocks()
@@ -339,15 +384,16 @@ public static class GameServer
         {
             JArray players = (JArray)s_raids["pvp"];
             ulong target = msg.Value<ulong>("target_player_id");
-            JToken found = players.FirstOrDefault(p => p["player"].Value<ulong>("id") == target) ?? players[0];
-            match["combat_type"] = msg.Value<bool>("raid_self") ? 4 : 1; // CT_TRIAL, CT_PVP
+            JToken friend = s_raids["friends"][msg.Value<string>("target_friend_id") ?? string.Empty];
+            JToken found = friend ?? players.FirstOrDefault(p => p["player"].Value<ulong>("id") == target) ?? players[0];
+            match["combat_type"] = msg.Value<bool>("raid_self") || friend != null ? 4 : 1; // CT_TRIAL, CT_PVP
             if (target == 0 && !msg.Value<bool>("raid_self") && string.IsNullOrEmpty(msg.Value<string>("target_friend_id")))
             {
                 long[] costs = ConstArray("matchmaking_gold_cost");
                 JToken heart = s_player["dungeon"]["buildings"].FirstOrDefault(b => b.Value<string>("type") == "dungeon_heart");
                 if (costs.Length > 0) Change("gold", -costs[Math.Max(0, Math.Min(heart != null ? heart.Value<int>("tier") : 0, costs.Length - 1))]);
             }
-            match["player"] = msg.Value<bool>("raid_self") ? s_player : found["player"];
+            match["player"] = msg.Value<bool>("raid_self") ? s_player.DeepClone() : found["player"];
         }
         else if (messageType == "MsgType_RequestPveMatch")
         {
@@ -355,7 +401,17 @@ public static class GameServer
             JToken raid = s_raids["pve"][msg.Value<string>("raid_name") ?? string.Empty];
             match["raid_name"] = msg["raid_name"];
             match["combat_type"] = type == 1 ? 2 : type == 2 ? 3 : 4; // CT_PVE_ATTACK, CT_PVE_DEFENSE, CT_TRIAL
-            match["player"] = type == 1 && raid != null ? raid["player"] : s_player;
+            match["player"] = s_player.DeepClone();
+            if (type == 1 && raid != null)
+            {
+                // the campaign dungeon holds the loot the player has not taken yet
+                JObject opponent = (JObject)raid["player"].DeepClone();
+                JToken record = Array(s_player, "completed_pve_raids").FirstOrDefault(r => r.Value<string>("raid_name") == msg.Value<string>("raid_name"));
+                opponent["gold"] = Math.Max(0L, opponent.Value<long>("gold") - (record != null ? record.Value<long>("gold_plundered") : 0));
+                opponent["stone"] = Math.Max(0L, opponent.Value<long>("stone") - (record != null ? record.Value<long>("stone_plundered") : 0));
+                match["player"] = opponent;
+                match["attack_raid"] = new JObject { { "dungeon_name", msg["raid_name"] }, { "gold", opponent["gold"] }, { "stone", opponent["stone"] } };
+            }
             if (type == 2 && raid != null) match["defense_raid"] = raid["defense_raid"];
         }
         else
@@ -390,7 +446,7 @@ public static class GameServer
             JArray records = Array(s_player, "completed_pve_raids");
             string name = s_match.Value<string>("raid_name");
             JToken record = records.FirstOrDefault(r => r.Value<string>("raid_name") == name);
-            if (record == null) records.Add(record = new JObject { { "raid_name", name }, { "type", combatType == 2 ? 1 : 2 } });
+            if (record == null) records.Add(record = new JObject { { "raid_name", name }, { "type", combatType == 2 ? 0 : 1 } }); // RAID_ATTACK, RAID_DEFEND
             record["gold_plundered"] = record.Value<long>("gold_plundered") + Math.Max(0L, summary.Value<long>("gold"));
             record["stone_plundered"] = record.Value<long>("stone_plundered") + Math.Max(0L, summary.Value<long>("stone"));
             record["victory"] = record.Value<bool>("victory") || summary.Value<bool>("victory");
@@ -489,6 +545,7 @@ public static class GameServer
             default: // MsgType_ResetArmyWithdrawalCooldownRequest
                 if (guild == null) return new JObject { { "status", 1 } };
                 Change("gems", -(s_coreData["core_data"]["guild_variables"]?.Value<long?>("withdrawal_accelerate_cost") ?? 200));
+                s_player["guild_minion_withdrawl_cooldown_timer"] = new JObject();
                 return new JObject { { "status", 0 } };
         }
     }
@@ -531,6 +588,7 @@ public static class GameServer
             reply["cooldown_duration_ms"] = duration;
             reply["cooldown_speed_percent"] = 100;
             reply["cooldown_speed_change_timestamp_ms"] = NowMS();
+            s_player["guild_minion_withdrawl_cooldown_timer"] = new JObject { { "start_time_ms", NowMS() }, { "duration_ms", duration }, { "speed_change_time_ms", NowMS() } };
         }
         return reply;
     }

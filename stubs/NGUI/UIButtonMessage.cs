@@ -10,7 +10,7 @@ public class UIButtonMessage : MonoBehaviour
 
   public string functionName = "";
   public Trigger trigger = Trigger.OnClick;
-  GameObject m_target;
+  [SerializeField] GameObject m_target;
 
   public GameObject target { get { return m_target; } set { m_target = value; } }
 

@@ -29,6 +29,7 @@ namespace UnityEngine
     public void SendMessage(string method, object value, SendMessageOptions options) { m_gameObject.SendMessage(method, value, options); }
     public void BroadcastMessage(string method) { m_gameObject.BroadcastMessage(method); }
     public void BroadcastMessage(string method, object value) { m_gameObject.BroadcastMessage(method, value); }
+    public void BroadcastMessage(string method, SendMessageOptions options) { m_gameObject.BroadcastMessage(method, null, options); }
     public void BroadcastMessage(string method, object value, SendMessageOptions options) { m_gameObject.BroadcastMessage(method, value, options); }
   }
 

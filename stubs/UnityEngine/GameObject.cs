@@ -73,6 +73,7 @@ namespace UnityEngine
     }
     public void BroadcastMessage(string method) { BroadcastMessage(method, null, SendMessageOptions.RequireReceiver); }
     public void BroadcastMessage(string method, object value) { BroadcastMessage(method, value, SendMessageOptions.RequireReceiver); }
+    public void BroadcastMessage(string method, SendMessageOptions options) { BroadcastMessage(method, null, options); }
     public void BroadcastMessage(string method, object value, SendMessageOptions options)
     {
       bool any = false;

@@ -9,11 +9,31 @@ using Xunit;
 // The game's messages to the game-server stand-in and the replies ClientNet hands to their handlers: guilds (G1),
 // dreadstone conversion (S5), e-mail sign-up (F4), matches (R2), tournament news at login (G6). The stored player
 // stays in step: a sync after the change brings the same values back.
-public class ServerTests
+public class ServerTests : IDisposable
 {
+  // What a raid or a guild reply leaves in the game's statics goes with the test (the next scene starts at home).
+  public void Dispose()
+  {
+    GameManager.CombatManager = null;
+    GameManager.CombatType = default(CombatType);
+    GameManager.PvpPlayer = null;
+    GameManager.PvpDungeonData = null;
+    GameManager.AttackRaid = null;
+    GameManager.DefenseRaid = null;
+    GameManager.GuildData = null;
+  }
+
   static void Frames()
   {
     Engine.Run(0.2f);
+  }
+
+  // The scene after the login, its player synced once: the login news (a tournament reward) are paid on the server
+  // at login, and on the client only when the reward pop-up runs.
+  static void Start()
+  {
+    Scene.Start();
+    Resync();
   }
 
   static PlayerData Resync()
@@ -40,7 +60,7 @@ public class ServerTests
   [Fact]
   public void GuildSearchFindsTheGuildAndJoinAndQuitChangeThePlayersGuild()
   {
-    Scene.Start();
+    Start();
     List<GuildSearchData> found = null;
     Action<GuildSearchResponse.ResponseStatus, List<GuildSearchData>> onFound = (status, results) => found = results;
     GuildController.GuildSearchResultReceived += onFound;
@@ -68,7 +88,7 @@ public class ServerTests
   [Fact]
   public void AnInvitationOnlyGuildRefusesTheJoin()
   {
-    Scene.Start();
+    Start();
     JoinGuildResponse response = null;
     Action<JoinGuildResponse> onJoin = r => response = r;
     GuildController.GuildJoinResponseReceived += onJoin;
@@ -83,7 +103,7 @@ public class ServerTests
   [Fact]
   public void CreatingAGuildCostsItsGemsOnceAndChatReachesTheGuild()
   {
-    Scene.Start();
+    Start();
     uint gems = GameManager.CurrentPlayer.gems;
     GuildController.SendCreateGuildRequest("Dread Pact", 2, GuildRecord.GuildRecruitingStatus.InvitationOnly);
     Frames();
@@ -107,7 +127,7 @@ public class ServerTests
   [Fact]
   public void ConvertedDreadstonesBecomeGemsAndStaySo()
   {
-    Scene.Start();
+    Start();
     PlayerData player = GameManager.CurrentPlayer;
     uint stones = player.dreadstones, gems = player.gems;
 
@@ -137,7 +157,7 @@ public class ServerTests
   [Fact]
   public void EmailSignUpIsAnsweredOkAndGrantsTheGemsOnce()
   {
-    Scene.Start();
+    Start();
     uint gems = GameManager.CurrentPlayer.gems;
     GameObject go = Inactive("EmailDialogWindowTest");
     EmailDialogWindow window = go.AddComponent<EmailDialogWindow>();
@@ -162,7 +182,7 @@ public class ServerTests
   [Fact]
   public void APvpRaidRequestIsAnsweredWithTheOpponentAndEntersTheRaid()
   {
-    Scene.Start();
+    Start();
     uint gold = GameManager.CurrentPlayer.gold;
     uint cost = GameManager.DungeonData.GetMatchmakingGoldCost();
     RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
@@ -174,6 +194,41 @@ public class ServerTests
     Assert.Same(GameManager.PvpPlayer.Dungeon, GameManager.DungeonData);
     Assert.Equal(gold - cost, GameManager.CurrentPlayer.gold);
     Assert.Equal(gold - cost, Resync().gold);
+  }
+
+  [Fact]
+  public void ACampaignRaidIsAnsweredWithItsLootAndTheCombatResultIsRecorded()
+  {
+    Start();
+    RaidSelectUtils.StartRaid(new SelectedRaid("raid_goblin_camp", RaidType.RAID_ATTACK, SelectedRaid.RaidMode.PVE_RAID));
+    Frames();
+    Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
+    Assert.Equal(CombatType.CT_PVE_ATTACK, GameManager.CombatType);
+    Assert.Equal("raid_goblin_camp", GameManager.AttackRaid.dungeon_name);
+    Assert.Equal(GameManager.PvpPlayer.gold, GameManager.AttackRaid.gold_reward);
+
+    CombatManager combat = GameManager.CombatManager = new CombatManager();
+    bool results = false;
+    combat.OnCombatResults += () => results = true;
+    combat.SendCombatEnd();
+    Frames();
+    Assert.True(results);
+    Assert.Contains(Resync().completed_pve_raids, r => r.raid_name == "raid_goblin_camp" && r.type == RaidType.RAID_ATTACK);
+  }
+
+  [Fact]
+  public void ADugOutRockAndItsBuriedGoldAreTheServersToo()
+  {
+    Start();
+    uint gold = GameManager.CurrentPlayer.gold;
+    Host.Execute("touch 1 4");
+    Host.Execute("wait 2");
+    Assert.Equal(gold + 150, GameManager.CurrentPlayer.gold);
+
+    PlayerData synced = Resync();
+    Assert.Equal(gold + 150, synced.gold);
+    Assert.Equal(DungeonTileType.DTT_FLOOR, synced.Dungeon.rocks[1, 4]);
+    Assert.Empty(synced.Dungeon.dig_tags);
   }
 
   [Fact]

@@ -111,6 +111,7 @@ public class ChallengeWindow : MonoBehaviour
         }
 
         m_displayedItems.Clear();
+        m_selectedItem = null;
 
         DkUtil.PopulateGrid<ChallengeData, ChallengeListItem>(ItemGrid.transform, ChallengePrefab, GetDisplayList(), InitListItem);
 

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using dkprotocol;
+using UnityEngine;
+using Xunit;
+
+// R1-R4: choosing a raid, run through the program's own scene and typed commands: the raid select screen, the campaign
+// list, the challenge window, and the schedule, clock and ambient colours they rest on.
+public class RaidSelectTests
+{
+  const string c_window = "UI Root/RaidWindow";
+  const string c_select = c_window + "/SelectView";
+  const string c_rows = c_window + "/CampaignView/ScrollPanel/Grid/";
+
+  static long Ms(string utc) { return DkUtil.ParseTimeToSyncMS(utc); }
+
+  static GameObject Find(string path) { return GameObject.Find(path); }
+
+  // The scene at a given server time (the daily raid and the events follow the clock), with the raid window opened.
+  static void OpenRaidWindow(string utc)
+  {
+    Scene.Start();
+    SyncClock.SyncToRemote(Ms(utc));
+    SyncClock.TickClock(0);
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Engine.Run(0.1f);
+  }
+
+  // R1: the buttons with their loot and bonus text, the daily raid counting down and expiring, the info flip, a PvP
+  // start refused for too little gold, and the close.
+  [Fact]
+  public void RaidSelectScreenShowsItsRaidsAndRefusesPvpWithoutGold()
+  {
+    OpenRaidWindow("2026-12-10T23:59:58Z");
+    Assert.Equal(BuildUIController.State.Raid, BuildUIController.CurrentState);
+    string pvp = c_select + "/Grid/PvpRaidGridButton/PvpButton/PrimaryView/";
+    Assert.Equal("10/20", Scene.Label(pvp + "BaseSlot/DailyLoot/Count"));
+    Assert.Equal("1", Scene.Label(pvp + "WinStreak/Count"));
+    Assert.Equal(StringTables.Ui["RAID_BUTTON_SKIP"] + ":\nIron Gate", Scene.Label(c_select + "/ChallengeButton/PrimaryView/Label"));
+    string daily = c_select + "/Grid/EventRaidGridButton/ScheduledRaidButton/PrimaryView/";
+    Assert.Equal("5", Scene.Label(daily + "Loot/GemCount"));
+    Assert.Equal("100", Scene.Label(daily + "Loot/GrindCount"));
+    Assert.Null(Find(c_select + "/Grid/PveRaidGridButton/CampaignButton"));
+
+    // two seconds later the daily raid is over: the campaign button takes its place, with the loot left in the current raid
+    Host.Execute("wait 2");
+    Assert.Null(Find(c_select + "/Grid/EventRaidGridButton/ScheduledRaidButton"));
+    string pve = c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/";
+    Assert.Equal("50", Scene.Label(pve + "Loot/GoldCount"));
+    Assert.Equal("0", Scene.Label(pve + "Loot/StoneCount"));
+    Assert.Equal("UI/raid/icon_raid_single_defense", Find(pve + "IconFit/RaidIcon").GetComponent<UIImage>().ImageName);
+
+    Host.Execute("tap " + c_select + "/Grid/PvpRaidGridButton/PvpButton/InfoButton");
+    Assert.NotNull(Find(c_select + "/Grid/PvpRaidGridButton/PvpButton/InfoView"));
+    Assert.Null(Find(c_select + "/Grid/PvpRaidGridButton/PvpButton/PrimaryView"));
+    Host.Execute("tap " + c_select + "/Grid/PvpRaidGridButton/PvpButton/InfoButton");
+    Assert.NotNull(Find(pvp));
+
+    PlayerData player = GameManager.CurrentPlayer;
+    player.DeductResource(ResourceMeter.Resource.Gold, player.gold - (GameManager.DungeonData.GetMatchmakingGoldCost() - 1), "test");
+    uint gold = player.gold;
+    Host.Execute("tap " + c_select + "/Grid/PvpRaidGridButton/PvpButton");
+    Engine.Run(0.1f);
+    Assert.Equal(StringTables.Ui["DIALOG_CANT_RAID_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Assert.Equal(gold, player.gold);
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+
+    Host.Execute("tap " + c_window + "/CloseButton");
+    Assert.Null(Find(c_window));
+    Assert.Equal(BuildUIController.State.Initial, BuildUIController.CurrentState);
+  }
+
+  // R2: a row per campaign raid (complete, loot left, locked with its immortal); back returns to the select view; a
+  // start goes to the server stand-in, whose match puts the game into the raid.
+  [Fact]
+  public void CampaignListShowsTheRaidsAndStartsOne()
+  {
+    OpenRaidWindow("2026-12-10T12:00:00Z");
+    Host.Execute("tap " + c_select + "/Grid/PveRaidGridButton/CampaignSmallButton");
+    Host.Execute("wait 2");
+    Assert.NotNull(Find(c_rows + "raid_goblin_camp/CompleteLabel"));
+    Assert.Equal("Goblin Camp", Scene.Label(c_rows + "raid_goblin_camp/Attack/RaidNameLabel"));
+    Assert.Equal("50", Scene.Label(c_rows + "raid_first_defense/Defense/Resources/AvailablePlunder/Gold/Label"));
+    Assert.Equal("0", Scene.Label(c_rows + "raid_first_defense/Defense/Resources/AvailablePlunder/Stone/Label"));
+    Assert.NotNull(Find(c_rows + "raid_troll_bridge/Attack/LockedIcon"));
+    Assert.Null(Find(c_rows + "raid_troll_bridge/Attack/StartRaidButton"));
+    UISprite immortal = Find(c_rows + "raid_troll_bridge/Attack/ImmortalIcon").GetComponent<UISprite>();
+    Assert.True(immortal.enabled && immortal.grayscale);
+    Assert.Equal("portrait_troll", immortal.spriteName);
+
+    Host.Execute("tap " + c_window + "/BackButton");
+    Assert.Null(Find(c_window + "/CampaignView"));
+    Assert.NotNull(Find(c_select));
+    Host.Execute("tap " + c_select + "/Grid/PveRaidGridButton/CampaignSmallButton");
+
+    Host.Execute("tap " + c_rows + "raid_first_defense/Defense/StartRaidButton");
+    Engine.Run(0.2f);
+    Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
+    Assert.Equal(CombatType.CT_PVE_DEFENSE, GameManager.CombatType);
+    Assert.Equal("raid_first_defense", GameManager.DefenseRaid.raid_name);
+    Assert.Null(Find(c_window));
+  }
+
+  // R3: the challenge window from the raid select screen: available and completed tabs, a locked row can't be
+  // requested, the selected one is requested from the server stand-in.
+  [Fact]
+  public void ChallengeWindowListsSelectsAndRequests()
+  {
+    OpenRaidWindow("2026-12-10T12:00:00Z");
+    Host.Execute("tap " + c_select + "/ChallengeButton");
+    Engine.Run(0.1f);
+    const string w = "UI Root/ChallengeWindow/";
+    Assert.Equal(BuildUIController.State.Challenge, BuildUIController.CurrentState);
+    Assert.Equal("Iron Gate", Scene.Label(w + "ScrollPanel/Grid/ChallengeListItem0/NameLabel"));
+    Assert.NotNull(Find(w + "ScrollPanel/Grid/ChallengeListItem0/SelectedBorder"));
+    Assert.NotNull(Find(w + "ScrollPanel/Grid/ChallengeListItem1/LockedIcon"));
+    Assert.Equal("Get past the spike trap to the heart.", Scene.Label(w + "InfoPanel/Content/DescriptionLabel"));
+
+    Host.Execute("tap " + w + "CompletedTab");
+    Assert.Equal("First Blood", Scene.Label(w + "ScrollPanel/Grid/ChallengeListItem0/NameLabel"));
+    Assert.NotNull(Find(w + "ScrollPanel/Grid/ChallengeListItem0/CompletedIcon"));
+    Assert.Null(Find(w + "SelectButton"));
+
+    Host.Execute("tap " + w + "AvailableTab");
+    Host.Execute("tap " + w + "ScrollPanel/Grid/ChallengeListItem1");
+    Assert.Equal("Deep Vault", Scene.Label(w + "InfoPanel/Content/TitleLabel"));
+    Assert.Null(Find(w + "SelectButton"));
+    Host.Execute("tap " + w + "ScrollPanel/Grid/ChallengeListItem0");
+    Host.Execute("tap " + w + "SelectButton");
+    Engine.Run(0.2f);
+    Assert.Equal("chal_iron_gate", GameManager.ChallengeData.challenge_name);
+    Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
+    Assert.Equal("Iron Gate", GameManager.PvpPlayer.dungeon_name);
+  }
+
+  // R4: the event that is on at the clock's time, the ambient colours from Resources, and the raid icon fitted to its slot.
+  [Fact]
+  public void ScheduleFollowsTheClockAndTheIconIsFitted()
+  {
+    OpenRaidWindow("2030-01-01T00:00:00Z");
+    Assert.Null(GameManager.CoreData.CurrentEvent);
+    Transform fit = Find(c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/IconFit").transform;
+    Assert.Equal(new Vector3(0.375f, 0.375f, 0.375f), fit.localScale);
+    Assert.Null(fit.GetComponent<RaidSelectScale>());
+
+    SyncClock.SyncToRemote(Ms("2026-12-24T00:00:00Z"));
+    Assert.Equal("winter_festival", GameManager.CoreData.CurrentEvent.key);
+    SyncClock.TickClock(0);
+    SyncClock.TickClock(1000L * 60 * 60 * 24 * 30);
+    Assert.Null(GameManager.CoreData.CurrentEvent);
+
+    Color[] colors = PVEAmbientColorManager.GetDungeonColorSet("Goblin Camp", 0);
+    Assert.Equal(2, colors.Length);
+    Assert.Equal(new Color(1f, 128f / 255f, 64f / 255f, 1f), colors[0]);
+    Assert.Single(PVEAmbientColorManager.GetDungeonColorSet("Goblin Camp", 1));
+    Assert.Empty(PVEAmbientColorManager.GetDungeonColorSet("Goblin Camp", 2));
+    Assert.Empty(PVEAmbientColorManager.GetDungeonColorSet("Nowhere", 0));
+    Assert.Equal(2.5f, PVEAmbientColorManager.GetDungeonColorDuration());
+  }
+
+  // Loot left never goes below zero; a row is open when it is the first or has been won; the campaign button shows the
+  // latest won raid, and the total progress (1..100 %) once the last one is won.
+  [Fact]
+  public void LootLeftUnlockOrderAndProgress()
+  {
+    Scene.Start();
+    SyncClock.SyncToRemote(Ms("2030-01-01T00:00:00Z"));
+    List<PlayerData.CompletedPVERaidRecord> records = GameManager.CurrentPlayer.completed_pve_raids;
+    records.Clear();
+    records.Add(new PlayerData.CompletedPVERaidRecord { raid_name = "raid_first_defense", type = RaidType.RAID_DEFEND, gold_plundered = 999, stone_plundered = 10, victory = true });
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    string pve = c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/";
+    Assert.Equal("0", Scene.Label(pve + "Loot/GoldCount"));
+    Assert.Equal("40", Scene.Label(pve + "Loot/StoneCount"));
+
+    Host.Execute("tap " + c_select + "/Grid/PveRaidGridButton/CampaignButton");
+    Host.Execute("wait 3");
+    Assert.NotNull(Find(c_rows + "raid_goblin_camp/Attack/StartRaidButton"));
+    Assert.NotNull(Find(c_rows + "raid_first_defense/Defense/StartRaidButton"));
+    Assert.Null(Find(c_rows + "raid_troll_bridge/Attack/StartRaidButton"));
+    Assert.Equal("1,500", Scene.Label(c_rows + "raid_troll_bridge/Attack/Resources/AvailablePlunder/Gold/Label"));
+
+    // once the last raid is won the button shows the plundered share of all campaign loot (the immortal's price included)
+    records.Add(new PlayerData.CompletedPVERaidRecord { raid_name = "raid_troll_bridge", type = RaidType.RAID_ATTACK, gold_plundered = 750, stone_plundered = 450, victory = true });
+    Host.Execute("tap " + c_window + "/CloseButton");
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Assert.Null(Find(pve + "Loot"));
+    uint total = 800 + 400 + 100 + 50 + 1500 + 900 + GameManager.CoreData.capture_immortal_gold_cost;
+    uint done = 999 + 10 + 750 + 450;
+    Assert.Equal(StringTables.Ui["RAID_PVE_TOTAL_PROGRESS", (uint)Math.Floor(done * 100.0 / total)], Scene.Label(pve + "Progress/Progress"));
+  }
+}
