@@ -124,7 +124,7 @@ public static partial class Program
 
   static void ShowHud(PlayerData player)
   {
-    if (s_hud && GameStateMachine.GameState is BuildModeState) s_hud.SetActive(true);
+    if (s_hud && (GameStateMachine.GameState is BuildModeState || GameStateMachine.GameState is SyncState)) s_hud.SetActive(true);
   }
 
   /// A button the scene wires to a handler by name (NGUI's UIButtonMessage).
@@ -133,7 +133,7 @@ public static partial class Program
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
     UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-    message.target = target;
+    message.target = target != null ? target : go;
     message.functionName = functionName;
     return go;
   }

@@ -36,6 +36,8 @@ public class BuildUIController : MonoSingleton<BuildUIController>
     public UnitInfoWindow UnitInfoWindow;
     public DigInfo DigInfo;
     public AchievementUnlockedWindow AchievementUnlockedWindow;
+    public RewardWindow RewardWindow;
+    public DelayedPurchaseButton SpeedUpButton;
 
     public static State CurrentState { get; private set; }
     public static RaidState LastRaidState = RaidState.NONE;
@@ -161,6 +163,18 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         ClientNet.RequestReplay(replayName);
     }
 
+    // A reward the server granted: the chest pops up in turn with the other pop-ups; claiming it lets the next one come.
+    public static void ShowReward(RewardData reward, string reason)
+    {
+        ActionQueue.QueueAction(() =>
+        {
+            Instance.RewardWindow.SetData(reward, reason);
+            Instance.RewardWindow.OnClaim += ActionQueue.CallNextAction;
+            Instance.RewardWindow.Show();
+            return false;
+        });
+    }
+
     public static void CloseRateMyAppWindow()
     {
         if (Instance.RateMyAppWindow != null) Instance.RateMyAppWindow.SetActive(false);
@@ -197,6 +211,14 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         ui.UnitInfo.gameObject.SetActive(true);
         ui.UnitInfo.SetUnit(building);
         RepositionUnitInfo();
+        // a building under construction offers its speed-up purchase
+        if (ui.SpeedUpButton == null) return;
+        BuildJob job = GameManager.JobManager != null ? GameManager.JobManager.GetJobAt(building.Tile) as BuildJob : null;
+        ui.SpeedUpButton.HideButton();
+        if (job == null) return;
+        ui.SpeedUpButton.building = building.BuildingController;
+        ui.SpeedUpButton.SetCost((int)job.RushGems());
+        ui.SpeedUpButton.ShowButton();
     }
 
     public static void HideUnitInfo()
@@ -204,6 +226,7 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         BuildUIController ui = Instance;
         ui.m_selectedUnit = null;
         if (ui.UnitInfo != null) ui.UnitInfo.gameObject.SetActive(false);
+        if (ui.SpeedUpButton != null) ui.SpeedUpButton.HideButton();
     }
 
     // Keeps the popup over its building on screen.

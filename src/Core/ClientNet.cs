@@ -154,6 +154,10 @@ public static class ClientNet
                     GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Dreadstones, grant.Value<uint>("dreadstones"), grant.Value<string>("source"));
                 }
                 break;
+            case "Reward":
+                JObject granted = JObject.Parse(json);
+                BuildUIController.ShowReward(granted.ToObject<RewardData>(), granted.Value<string>("reason"));
+                break;
             case "SubmitEmailAddressResponse":
                 if (OnSubmitEmailAddressResponseReceived != null) OnSubmitEmailAddressResponseReceived(JsonConvert.DeserializeObject<SubmitEmailAddressResponse>(json).status);
                 break;
@@ -172,6 +176,10 @@ public static class ClientNet
                 break;
             case "SpenderConversionReward":
                 SpenderConversionOfferController.GrantReward();
+                break;
+            case "AchievementUnlocked":
+                JObject achievement = JObject.Parse(json);
+                if (GameManager.CurrentPlayer != null) GameManager.CurrentPlayer.UnlockAchievement(achievement.Value<string>("key"), achievement.Value<uint>("rank"));
                 break;
             case "TournamentStatusResponse":
                 TournamentController.HandleGuildTournamentStatusResponse(JsonConvert.DeserializeObject<TournamentStatusResponse>(json));

@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using dkprotocol;
 
@@ -122,6 +123,14 @@ public class BuildModeState : IGameState
     {
         DungeonScene.Build();
         LoadingScreen.SetState(LoadingScreen.State.Null);
+        BuildUIController.Instance.StartCoroutine(QueueHomePopups());
+    }
+
+    // The home's pop-ups queue the frame after it has loaded, behind the news the login brought.
+    private static IEnumerator QueueHomePopups()
+    {
+        yield return null;
+        ReplayDialogWindow.TryShow();
     }
 }
 
@@ -189,6 +198,7 @@ public class PvpRaidState : IGameState
 
     public void OnLoadStateView()
     {
+        RaidScene.Build();
         LoadingScreen.SetState(LoadingScreen.State.Null);
     }
 }

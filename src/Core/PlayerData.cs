@@ -294,6 +294,12 @@ public class PlayerData
         return cached_achievements;
     }
 
+    // The server reports an achievement rank (1-based) the player reached.
+    public void UnlockAchievement(string key, uint rank)
+    {
+        if (AchievementUnlocked != null) AchievementUnlocked(key, rank);
+    }
+
     // The notifications whose time window holds the current server time.
     public List<NotificationData.Message> CollectAllNotificationMessages()
     {

@@ -65,6 +65,8 @@ public static class DungeonScene
         {
             Transform go = buildings.transform.Find(building.Type + " " + building.Tile.x + " " + building.Tile.y);
             go.GetComponent<BuildingController>().SetBuilding(building);
+            building.BuildingMeshController = go.gameObject.AddComponent<BuildingMeshController>();
+            building.BuildingMeshController.Position = building.Tile;
             if (building.BuildStartTime > 0)
             {
                 JobTimer(go.gameObject);
@@ -137,7 +139,7 @@ public static class DungeonScene
         GameObject go = Child(parent, record.type + " " + record.x + " " + record.y);
         BuildingController controller = go.AddComponent<BuildingController>();
         controller.LevelIndicator = Child(go, "LevelIndicator");
-        controller.LevelIndicator.SetActive(false);
+        controller.LevelIndicator.SetActive(GameSettingsWindow.LevelBadges);
         controller.ResourceIcon = Child(go, "ResourceIcon");
         controller.ResourceIcon.SetActive(false);
         switch (record.type)

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The raid's deploy bar: one DeployButton per creature of the player's army; one selected at a time.
+// The raid's deploy bar: one DeployButton per creature of the player's army and one for the active immortal; one
+// selected at a time.
 public class DeployWindow : MonoBehaviour
 {
 	public UIGrid Grid;
@@ -17,16 +18,20 @@ public class DeployWindow : MonoBehaviour
 		set { Bar.SetActive(value); }
 	}
 
+	// Filled once a raid: the buttons keep their counts when the bar hides and shows again (during a spell).
 	private void OnEnable()
 	{
 		ArmyData army = (GameManager.CurrentPlayer != null) ? GameManager.CurrentPlayer.army : null;
-		if (army == null)
+		if (army == null || m_buttons.Count > 0)
 			return;
 
-		m_buttons.Clear();
-		DkUtil.PopulateGrid<ArmyData.ArmyCreature, DeployButton>(Grid.transform, ButtonPrefab, army.army_list, (button, creature, index) =>
+		List<ArmyData.ArmyCreature> units = new List<ArmyData.ArmyCreature>(army.army_list);
+		ArmyData.OwnedImmortal immortal = army.GetActiveImmortal();
+		if (immortal != null)
+			units.Add(new ArmyData.ArmyCreature { creature = immortal.immortal_type, count = 1 });
+		DkUtil.PopulateGrid<ArmyData.ArmyCreature, DeployButton>(Grid.transform, ButtonPrefab, units, (button, creature, index) =>
 		{
-			button.SetArmyCreature(creature, MinionType.MT_MINION, army);
+			button.SetArmyCreature(creature, index < army.army_list.Count ? MinionType.MT_MINION : MinionType.MT_ACTIVE_IMMORTAL, army);
 			button.OnPressed = OnButtonPressed;
 			m_buttons.Add(button);
 		});

@@ -16,6 +16,7 @@ public class ShopWindow : MonoBehaviour {
   private void Awake() {
     View.Parent = this;
     View.ItemClicked = OnItemClicked;
+    View.ItemInfoClicked = OnItemInfoClicked;
   }
 
   public void Show(ShopData.Category category) {
@@ -62,6 +63,19 @@ public class ShopWindow : MonoBehaviour {
     } else if (data is ShopBuildingItemData) {
       PlaceBuilding((ShopBuildingItemData)data);
     }
+  }
+
+  // A building's info button zooms its item in front of the others; back zooms it out again.
+  private void OnItemInfoClicked(ShopItemButton button) {
+    View.SavePreviousGridPosition();
+    View.HideButtons(button.ItemData);
+    View.FocusOnButton(button);
+    BackKeyController.PushNavigationCallback(CloseItemInfo);
+  }
+
+  private void CloseItemInfo() {
+    View.ResetFocusedButton();
+    View.RevealButtons();
   }
 
   private void BuyResource(ShopResourceItemData item) {

@@ -203,13 +203,15 @@ public static class GameServer
                 if (s_match != null) s_match["waves_completed"] = done + 1;
                 break;
             case "MsgType_CombatEnd":
-                if (s_match == null)
+                // a PvP opponent skipped ("next") before any unit or spell was used has no result
+                if (s_match == null || (s_match.Value<int>("combat_type") == 1 && !(msg["creatures"] ?? new JObject()).HasValues && !(msg["spells"] ?? new JObject()).HasValues))
                 {
                     replies.Add(Reply("CombatResultFailed", new JObject()));
                     break;
                 }
-                EndCombat(msg);
+                JToken chest = EndCombat(msg);
                 replies.Add(Reply("CombatResult", msg));
+                if (chest != null) replies.Add(Reply("Reward", chest));
                 break;
             case "MsgType_GuildInfoRequest":
             case "MsgType_GuildSearchRequest":
@@ -258,9 +260,11 @@ public static class GameServer
         return s_player;
     }
 
-    // What the player's data holds for the login: the guild tournament news (a reward is paid once) and the spender offer.
+    // What the player's data holds for the login: the achievements unlocked, the guild tournament news (a reward is paid once) and the spender offer.
     private static void AddLoginNews(List<KeyValuePair<string, string>> replies)
     {
+        foreach (JToken unlocked in Array(s_player, "unlocked_achievements")) replies.Add(Reply("AchievementUnlocked", unlocked));
+        s_player.Remove("unlocked_achievements");
         JObject tournament = s_player["tournament"] as JObject;
         if (tournament != null)
         {
@@ -394,6 +398,7 @@ public static class GameServer
                 if (costs.Length > 0) Change("gold", -costs[Math.Max(0, Math.Min(heart != null ? heart.Value<int>("tier") : 0, costs.Length - 1))]);
             }
             match["player"] = msg.Value<bool>("raid_self") ? s_player.DeepClone() : found["player"];
+            match["revenge"] = target != 0;
         }
         else if (messageType == "MsgType_RequestPveMatch")
         {
@@ -426,8 +431,24 @@ public static class GameServer
     }
 
     // The combat's result on the player: resources taken, trophies, the streak, the creatures deployed gone, campaign records.
-    private static void EndCombat(JObject summary)
+    // Returns the reward chest the result earned (the first clear of a challenge), else null.
+    private static JToken EndCombat(JObject summary)
     {
+        if (s_match.Value<int>("combat_type") == 1)
+        {
+            // a PvP result allows the defender's revenge unless it was one; a win in a streak pays its bonus on the loot
+            summary["allow_revenge"] = !s_match.Value<bool>("revenge");
+            JToken streak = (s_coreData["core_data"]["win_streak_raid_bonuses"] ?? new JArray()).LastOrDefault(b => b.Value<long>("streak") <= Get("win_streak") + 1);
+            long gold = Math.Max(0L, summary.Value<long>("gold")) * (streak != null ? streak.Value<long>("bonus_percent") : 0) / 100;
+            long stone = Math.Max(0L, summary.Value<long>("stone")) * (streak != null ? streak.Value<long>("bonus_percent") : 0) / 100;
+            if (summary.Value<bool>("victory") && gold + stone > 0)
+            {
+                summary["gold"] = summary.Value<long>("gold") + gold;
+                summary["stone"] = summary.Value<long>("stone") + stone;
+                summary["resource_bonus_awarded"] = true;
+                summary["resource_bonuses"] = new JArray(new JObject { { "type", "SCOREBOARD_RESOURCE_BONUS_WIN_STREAK" }, { "gold", gold }, { "stone", stone } });
+            }
+        }
         Change("gold", summary.Value<long>("gold"), "max_gold");
         Change("stone", summary.Value<long>("stone"), "max_stone");
         Change("gems", summary.Value<long>("gems"));
@@ -441,6 +462,20 @@ public static class GameServer
             if (entry != null) entry["count"] = Math.Max(0L, entry.Value<long>("count") - used.Value.Value<long>());
         }
         int combatType = s_match.Value<int>("combat_type");
+        JToken chest = null;
+        if (combatType == 6 && summary.Value<bool>("victory"))
+        {
+            // the first clear of a challenge pays its gem reward, which the client shows in the reward chest
+            string cleared = s_match.Value<string>("challenge_name");
+            JToken challenge = (s_coreData["challenges"]["challenges"] ?? new JArray()).FirstOrDefault(c => c.Value<string>("challenge_name") == cleared);
+            JArray done = Array(s_player, "completed_challenges");
+            if (challenge != null && !done.Any(c => c.Value<string>() == cleared))
+            {
+                done.Add(cleared);
+                Change("gems", challenge.Value<long>("gem_reward"));
+                chest = new JObject { { "gems", challenge["gem_reward"] }, { "reason", "challenge_" + cleared } };
+            }
+        }
         if (combatType == 2 || combatType == 3)
         {
             JArray records = Array(s_player, "completed_pve_raids");
@@ -452,6 +487,7 @@ public static class GameServer
             record["victory"] = record.Value<bool>("victory") || summary.Value<bool>("victory");
         }
         s_match = null;
+        return chest;
     }
 
     #region guilds

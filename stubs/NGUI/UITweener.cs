@@ -78,13 +78,12 @@ public abstract class UITweener : MonoBehaviour
     OnUpdate(val, isFinished);
   }
 
-  // Starts playing towards the end (forward) or the start.
+  // Starts playing towards the end (forward) or the start, from the next frame on (NGUI 2.x).
   public void Play(bool forward)
   {
     m_amountPerDelta = Math.Abs(amountPerDelta);
     if (!forward) m_amountPerDelta = -m_amountPerDelta;
     enabled = true;
-    Update();
   }
 
   // Back to the start of the direction it plays in; the delay counts again.

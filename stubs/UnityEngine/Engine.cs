@@ -397,9 +397,10 @@ namespace UnityEngine
       for (int i = 0; i < frames; i++) Step(1f / framesPerSecond);
     }
 
-    /// The player is closing: every behaviour gets OnApplicationQuit, as in Unity.
+    /// The player is closing: as on a phone, the app is paused first; then every behaviour gets OnApplicationQuit.
     public static void Quit()
     {
+      foreach (Component c in s_components.ToList()) if (!c.m_destroyed) Call(c, "OnApplicationPause", true);
       foreach (Component c in s_components.ToList()) if (!c.m_destroyed) Call(c, "OnApplicationQuit");
     }
 

@@ -67,6 +67,16 @@ namespace UnityEngine
             UICamera.Click(go);
             return "";
           }
+          case "type":
+          {
+            // the device keyboard: the last word is the text put in the field at path
+            int i = rest.LastIndexOf(' ');
+            GameObject go = Engine.FindByPath(rest.Substring(0, i));
+            UIInput field = go != null ? go.GetComponent<UIInput>() : null;
+            if (field == null) return "no text field at " + rest.Substring(0, i) + "\n";
+            field.text = rest.Substring(i + 1);
+            return "";
+          }
           case "touch":
           case "drag":
           {
@@ -80,7 +90,7 @@ namespace UnityEngine
             Engine.Step(1f / FramesPerSecond);
             return "";
           }
-          default: return "unknown command: " + cmd + " (look, tap, hold, touch, drag, wait, quit)\n";
+          default: return "unknown command: " + cmd + " (look, tap, hold, type, touch, drag, wait, quit)\n";
         }
       }
       catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)

@@ -18,6 +18,16 @@ public class ShopTests
     return View.Buttons.First(b => b.ItemData.Name == name);
   }
 
+  // The program as freshly installed, outside any raid (a test that ended inside one leaves its combat type behind),
+  // once the login's achievement pop-ups have run (the tournament splash stays up; it holds back the tournament reward).
+  static void Start()
+  {
+    GameManager.CombatType = default(dkprotocol.CombatType);
+    PlayerPrefs.DeleteAll();
+    Scene.Start();
+    Engine.Run(7f);
+  }
+
   static PlayerData Resync()
   {
     GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
@@ -35,7 +45,7 @@ public class ShopTests
   [Fact]
   public void CategoriesOpenAndResourcePacksAreBought()
   {
-    Scene.Start();
+    Start();
     Host.Execute("tap UI Root/HUD/ShopButton");
     Assert.Equal(6, View.Buttons.Count);
     Assert.Equal("Rooms", Scene.Label(c_grid + "ShopItemButton0/NameLabel"));
@@ -59,8 +69,19 @@ public class ShopTests
     Assert.Equal(gems - quarter.GemCost, player.gems);
     Host.Execute("tap UI Root/DialogWindow/Window/NoButton");
 
+    // a building's info zooms it in front of the others, back zooms it out
     Host.Execute("tap UI Root/HUD/ShopButton");
     Host.Execute("tap " + c_grid + "ShopItemButton0");
+    Host.Execute("tap " + Path(Item("gold_mine")) + "/InfoButton");
+    Engine.Run(0.5f);
+    Assert.Equal(1.2f, Item("gold_mine").transform.localScale.x, 3);
+    Assert.True(Item("library").Overlay.activeSelf);
+    Assert.False(Item("gold_mine").Overlay.activeSelf);
+    BackKeyController.GoBack();
+    Engine.Run(0.5f);
+    Assert.Equal(1f, Item("gold_mine").transform.localScale.x, 3);
+    Assert.False(Item("library").Overlay.activeSelf);
+
     Host.Execute("tap " + Path(Item("gold_mine")));
     Assert.Equal(BuildUIController.State.BuildingPlacement, BuildUIController.CurrentState);
     Assert.False(Ui.ShopWindow.gameObject.activeSelf);
@@ -71,7 +92,7 @@ public class ShopTests
   [Fact]
   public void UnpaidGemPurchaseGrantsNothing()
   {
-    Scene.Start();
+    Start();
     Host.Execute("tap UI Root/HUD/GemsMeter/AddResourceButton");
     Assert.Equal(ShopData.Category.Gems, Ui.ShopWindow.Category);
     uint gems = GameManager.CurrentPlayer.gems;
@@ -90,7 +111,7 @@ public class ShopTests
   [Fact]
   public void PaidGemPurchaseGrantsOnceAndIsFinalized()
   {
-    Scene.Start();
+    Start();
     Host.Execute("tap UI Root/HUD/GemsMeter/AddResourceButton");
     uint gems = GameManager.CurrentPlayer.gems;
     NimbleBridge_MTX.PayPurchases = true;
@@ -120,7 +141,7 @@ public class ShopTests
   [Fact]
   public void DreadstonesConvertToGems()
   {
-    Scene.Start();
+    Start();
     // the login news are paid on the server at login, on the client by their pop-up: a sync brings both in step
     PlayerData player = Resync();
     uint dreadstones = player.Dreadstones, gems = player.gems;
@@ -144,13 +165,135 @@ public class ShopTests
     Assert.Equal(gems + (uint)held, Resync().gems);
   }
 
+  // S7: the player's data carries a spender offer: the window shows once the UI is idle, the HUD banner and timer
+  // follow it; continue tells the server and opens the gem shop; a first purchase then wins the imp.
+  [Fact]
+  public void SpenderOfferShowsAndItsRewardGrantsAnImp()
+  {
+    string data = GameServer.DataDirectory;
+    string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dk-shop-data-" + Environment.ProcessId);
+    Directory.CreateDirectory(copy);
+    foreach (string file in Directory.GetFiles(data)) File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
+    JObject stored = JObject.Parse(File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
+    stored["spender_conversion_offer_start_time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    stored["spender_conversion_offer_duration_ms"] = 3600000;
+    File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), stored.ToString());
+    GameServer.DataDirectory = copy;
+    try
+    {
+      Start();
+      // the offer waits for the login's tournament news to be seen
+      Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+      Host.Execute("tap UI Root/TournamentQualifiedSplash/Splash/BackButton");
+      Host.Execute("tap UI Root/TournamentWinnerPanel/TournamentWinnerSplash/ReturnToDungeonButton");
+      Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+      Engine.Run(0.5f);
+      Assert.Equal(StringTables.Ui["NEW_USER_CONVERSION_BUNDLE_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
+      Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/OfferPose"));
+      Assert.Equal(StringTables.Store["STORE_IMP_BUNDLE_02"], Scene.Label("UI Root/HUD/SpenderOfferBanner/BannerLabel"));
+
+      Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+      Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+      Assert.Equal(ShopData.Category.Gems, Ui.ShopWindow.Category);
+      Assert.True(Ui.ShopWindow.gameObject.activeSelf);
+
+      uint imps = (uint)GameManager.CurrentPlayer.num_imps;
+      NimbleBridge_MTX.PayPurchases = true;
+      try
+      {
+        Host.Execute("tap " + Path(Item("Pile of gems")));
+        Engine.Run(1f);
+      }
+      finally
+      {
+        NimbleBridge_MTX.PayPurchases = false;
+      }
+      Assert.Equal(StringTables.Ui["NEW_USER_BUNDLE_AWARD_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
+      Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/CelebrationPose"));
+      Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+      Assert.Equal(imps + 1, (uint)GameManager.CurrentPlayer.num_imps);
+      Assert.Equal(ShopData.Category.Imps, Ui.ShopWindow.Category);
+      Assert.Null(GameObject.Find("UI Root/HUD/SpenderOfferBanner"));
+    }
+    finally
+    {
+      GameServer.DataDirectory = data;
+    }
+  }
+
+  // S4: a building under construction offers its speed-up: too few gems ask for gems; a first tap starts the
+  // countdown, a second calls it off, and when the countdown ends the build is finished for its gems.
+  [Fact]
+  public void SpeedUpCountsDownCancelsAndRushesTheBuilding()
+  {
+    Action<PlayerData> underConstruction = p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; };
+    ClientNet.OnPlayerReceived += underConstruction;
+    try { Start(); }
+    finally { ClientNet.OnPlayerReceived -= underConstruction; }
+    PlayerData player = GameManager.CurrentPlayer;
+    IntVector2 tile = new IntVector2(5, 2);
+    uint cost = GameManager.JobManager.GetJobAt(tile).RushGems();
+    GameManager.CoreData.rush_timer_min_gems = cost;
+
+    uint gems = player.gems;
+    player.DeductResource(ResourceMeter.Resource.Gems, gems - (cost - 1), "test");
+    Host.Execute("touch 5 2");
+    Host.Execute("tap UI Root/SpeedUpButton");
+    Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_GEMS_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Host.Execute("tap UI Root/DialogWindow/Window/NoButton");
+    player.AddResource(ResourceMeter.Resource.Gems, gems - (cost - 1), "test");
+
+    Host.Execute("tap UI Root/SpeedUpButton");
+    Assert.NotNull(GameObject.Find("UI Root/SpeedUpButton/CancelLabel"));
+    Host.Execute("tap UI Root/SpeedUpButton");
+    Assert.Null(GameObject.Find("UI Root/SpeedUpButton/CancelLabel"));
+    Host.Execute("wait 3");
+    Assert.Equal(-1, GameManager.Layout.GetBuildingAt(tile).Tier);
+    Assert.Equal(gems, player.gems);
+
+    Host.Execute("tap UI Root/SpeedUpButton");
+    Host.Execute("wait 3");
+    Assert.Equal(0, GameManager.Layout.GetBuildingAt(tile).Tier);
+    Assert.Equal(gems - cost, player.gems);
+    Assert.Null(GameObject.Find("UI Root/SpeedUpButton"));
+  }
+
+  // S6: a cost shows its resource's icon and amount (or "free"), coloured by the scheme for what the player can
+  // afford, and follows the player's resource as it changes.
+  [Fact]
+  public void CostDisplayColoursWhatThePlayerCanAfford()
+  {
+    Start();
+    GameObject go = new GameObject("CostDisplay");
+    go.transform.SetParent(GameObject.Find("UI Root").transform, false);
+    CostDisplay display = go.AddComponent<CostDisplay>();
+    display.ParentObject = go;
+    display.Icon = new GameObject("Icon").AddComponent<UISprite>();
+    display.Label = new GameObject("Label").AddComponent<UILabel>();
+    PlayerData player = GameManager.CurrentPlayer;
+
+    display.SetCost(new Currency(player.gold + 1, ResourceMeter.Resource.Gold));
+    Assert.Equal(DkUtil.GetResourceSpriteName(ResourceMeter.Resource.Gold), display.Icon.spriteName);
+    Assert.Equal(StringTables.Ui["GENERIC_NUMBER_FORMAT", player.gold + 1], display.Label.text);
+    Assert.Equal(ImmortalWindowColorScheme.GetColor(ImmortalWindowColorScheme.PurchaseCost.Options.NotAffordable), display.Label.color);
+    Assert.False(display.CanAfford);
+    player.AddResource(ResourceMeter.Resource.Gold, 1, "test");
+    Assert.Equal(ImmortalWindowColorScheme.GetColor(ImmortalWindowColorScheme.PurchaseCost.Options.Affordable), display.Label.color);
+    Assert.True(display.CanAfford);
+
+    typeof(CostDisplay).GetField("m_displayZeroCostAsFree", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(display, true);
+    display.SetCost(new Currency(0, ResourceMeter.Resource.Gems));
+    Assert.Equal(StringTables.Store["STORE_RESOURCE_COST_FREE"], display.Label.text);
+    Assert.Equal(DkUtil.GetResourceSpriteName(ResourceMeter.Resource.Gems), display.Icon.spriteName);
+  }
+
   // The rules under the shop: resource packs are 100/50/25 % of free storage at CoreData's price; StoreData
   // finds offers by sell id or product id and hides the invisible ones; buildings sort maxed last, affordable
   // first; gem packs by owned quantity.
   [Fact]
   public void PacksStoreOffersAndSorting()
   {
-    Scene.Start();
+    Start();
     PlayerData player = GameManager.CurrentPlayer;
     GameManager.ShopData.UpdateResourceCategory(GameManager.CoreData);
     uint free = player.MaxGold - player.gold;

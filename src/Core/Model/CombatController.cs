@@ -39,6 +39,9 @@ public class CombatController : InputListener
 
     private void Update()
     {
+        // a defense raid begins on its own: the raiders deploy themselves
+        if (GameManager.DefenseRaid != null && GameManager.CombatManager != null && !GameManager.CombatManager.Started && !m_ended)
+            GameManager.CombatManager.StartCombat(CombatManager.CombatStartReason.DEPLOY);
         if (GameManager.CombatManager == null || !GameManager.CombatManager.Started || m_ended || TurnController.Instance.Paused)
             return;
         ConsumeSeconds(Time.deltaTime);

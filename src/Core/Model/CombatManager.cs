@@ -184,9 +184,10 @@ public class CombatManager
         m_summary = BuildSummary();
         if (OnCombatEnd != null)
             OnCombatEnd();
+        SendCombatEnd();
     }
 
-    // The turn after the end, the result goes to the server once.
+    // The result goes to the server once, at the end (the turns pause then).
     public void UpdateCombatComplete()
     {
         if (m_ended && !m_sentEnd)

@@ -321,6 +321,7 @@ public class VictoryDefeatResources : VictoryDefeatWidget {
 
     private void StartRevealBonus() {
         VictoryDefeatIcons.BonusStarDisplayCompleted -= StartRevealBonus;
+        StopAllCoroutines();
         AudioController.PostEvent(AudioController.Ui.ResourceIcon, 0);
         StartCoroutine(RevealBonus());
     }
