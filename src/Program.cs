@@ -34,6 +34,11 @@ public static partial class Program
       GameObject hud = Child(uiRoot, "HUD");
       hud.SetActive(false);
       s_hud = hud;
+      s_playerInfo = Child(hud, "PlayerNameAndLevel").AddComponent<NameAndLevelDisplay>();
+      s_playerInfo.NameGroup = Child(s_playerInfo.gameObject, "NameGroup");
+      s_playerInfo.UnitName = Child(s_playerInfo.NameGroup, "NameLabel").AddComponent<UILabel>();
+      s_playerInfo.LevelGroup = Child(s_playerInfo.gameObject, "LevelGroup");
+      s_playerInfo.UnitLevel = Child(s_playerInfo.LevelGroup, "LevelLabel").AddComponent<UILabel>();
       Meter<ResourceMeter>(hud, "GoldMeter", ResourceMeter.Resource.Gold);
       Meter<ResourceMeter>(hud, "StoneMeter", ResourceMeter.Resource.Stone);
       Meter<ResourceMeter>(hud, "GemsMeter", ResourceMeter.Resource.Gems);
@@ -122,9 +127,15 @@ public static partial class Program
 
   static GameObject s_hud;
 
+  static NameAndLevelDisplay s_playerInfo;
+
   static void ShowHud(PlayerData player)
   {
     if (s_hud && (GameStateMachine.GameState is BuildModeState || GameStateMachine.GameState is SyncState)) s_hud.SetActive(true);
+    // the HUD's name plate: the player's dungeon and level
+    s_playerInfo.UnitName.text = player.dungeon_name;
+    s_playerInfo.UnitLevel.text = player.Level.ToString();
+    s_playerInfo.Refresh();
   }
 
   /// A button the scene wires to a handler by name (NGUI's UIButtonMessage).

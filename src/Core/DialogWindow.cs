@@ -173,7 +173,7 @@ public class DialogWindow : MonoSingleton<DialogWindow>
         if (background != null) background.color = param.ButtonColor;
     }
 
-    // Closes the dialog, runs the chosen button's callback, then shows the next queued dialog.
+    // Closes the dialog, runs the chosen button's callback (or, closed without a button, the on-closed one), then shows the next queued dialog.
     private void Dismiss(DialogButtonParams chosen)
     {
         Request request = m_current;
@@ -183,7 +183,7 @@ public class DialogWindow : MonoSingleton<DialogWindow>
         if (WindowRoot != null) WindowRoot.SetActive(false);
         AudioController.PostEvent(AudioController.Ui.PopupClose, 0f);
         if (chosen != null && chosen.Callback != null) chosen.Callback();
-        if (request.OnClosed != null) request.OnClosed();
+        else if (chosen == null && request.OnClosed != null) request.OnClosed();
         if (m_current == null && s_queue.Count > 0) Display(s_queue.Dequeue());
     }
 

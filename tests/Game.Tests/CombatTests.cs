@@ -223,4 +223,28 @@ public class CombatTests
     Assert.True(GameManager.CombatManager.GetCombatSummary().victory);
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
   }
+
+  // C3 rules: an arc projectile flies over turns to its target, hits it and splashes the enemies next to it with its
+  // status (here slow); a creature that dies leaves a tombstone.
+  [Fact]
+  public void C3_ArcProjectileHitsSplashesAndAppliesItsStatusADeathLeavesATombstone()
+  {
+    EnterPvpRaid();
+    Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton0");
+    Host.Execute("touch 1 3");
+    Host.Execute("touch 1 4");
+    Creature target = At(1, 3), neighbour = At(1, 4);
+    int hp = target.HitPoints, neighbourHp = neighbour.HitPoints;
+    Building post = BuildingAt(4, 4);
+    ArcProjectile.FireProjectile(post, target, 50, DamageType.DT_NORMAL, 500, 1f, 1, TurnManager.TURN_MS, Creature.TeamType.Defensive, StatusFlag.STATUS_SLOW, 2000);
+    Assert.Equal(hp, target.HitPoints);                       // still in the air
+    Host.Execute("wait 1");
+    Assert.True(target.HitPoints <= hp - 50);
+    Assert.True(neighbour.HitPoints <= neighbourHp - 50);
+    Assert.Equal(StatusFlag.STATUS_SLOW, (StatusFlag)typeof(Creature).GetField("m_status", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target));
+
+    target.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
+    Host.Execute("wait 0.5");
+    Assert.True(Active("Dungeon/Tombstones/Tombstones/tombstone(Clone)"));
+  }
 }

@@ -15,6 +15,8 @@ public class HomeScreenTests
     Assert.Equal(DkUtil.FormatAmountText((uint)player["gold"]), Scene.Label("UI Root/HUD/GoldMeter/ValueLabel"));
     Assert.Equal(DkUtil.FormatAmountText((uint)player["stone"]), Scene.Label("UI Root/HUD/StoneMeter/ValueLabel"));
     Assert.Equal(DkUtil.FormatAmountText((uint)player["gems"]), Scene.Label("UI Root/HUD/GemsMeter/ValueLabel"));
+    Assert.Equal((string)player["dungeon_name"], Scene.Label("UI Root/HUD/PlayerNameAndLevel/NameGroup/NameLabel"));
+    Assert.Equal(GameManager.CurrentPlayer.Level.ToString(), Scene.Label("UI Root/HUD/PlayerNameAndLevel/LevelGroup/LevelLabel"));
     Assert.IsType<BuildModeState>(GameStateMachine.GameState);
   }
 }
