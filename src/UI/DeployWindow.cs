@@ -32,6 +32,8 @@ public class DeployWindow : MonoBehaviour
 		DkUtil.PopulateGrid<ArmyData.ArmyCreature, DeployButton>(Grid.transform, ButtonPrefab, units, (button, creature, index) =>
 		{
 			button.SetArmyCreature(creature, index < army.army_list.Count ? MinionType.MT_MINION : MinionType.MT_ACTIVE_IMMORTAL, army);
+			// a recovering immortal's button shows its recovery time until it can fight again
+			button.TimerEnabled = index >= army.army_list.Count;
 			button.OnPressed = OnButtonPressed;
 			m_buttons.Add(button);
 		});

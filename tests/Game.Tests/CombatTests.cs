@@ -224,27 +224,97 @@ public class CombatTests
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
   }
 
-  // C3 rules: an arc projectile flies over turns to its target, hits it and splashes the enemies next to it with its
-  // status (here slow); a creature that dies leaves a tombstone.
+  // C3: the spike trap at 4,1 fires an arc shot at the nearest attacker in range: it flies, lands, hurts the target
+  // and splashes the one beside it, and slows them; a creature that dies leaves a tombstone.
   [Fact]
-  public void C3_ArcProjectileHitsSplashesAndAppliesItsStatusADeathLeavesATombstone()
+  public void C3_TrapProjectileFliesHitsSplashesAndSlowsADeathLeavesATombstone()
+  {
+    EnterPvpRaid();
+    Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton0");
+    Host.Execute("touch 4 2");
+    Creature target = At(4, 2);
+    int hp = target.HitPoints;
+    Host.Execute("touch 4 3");
+    Creature neighbour = At(4, 3);
+    Assert.True(Active("Dungeon/Projectiles/spike_trap_projectile"));   // in the air
+    Host.Execute("wait 1");
+    Assert.False(Active("Dungeon/Projectiles/spike_trap_projectile"));  // landed
+    Assert.True(target.HitPoints <= hp - 30);
+    Assert.True(neighbour.HitPoints <= hp - 30);
+    Assert.Equal(StatusFlag.STATUS_SLOW, typeof(Creature).GetField("m_status", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target));
+    target.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
+    Host.Execute("wait 0.5");
+    Assert.True(Active("Dungeon/Tombstones/Tombstones/tombstone(Clone)"));
+  }
+
+  // Rules: turns tick every 250 ms once the combat started; paused, neither the turns nor the raid clock run.
+  [Fact]
+  public void TurnsTickEvery250msAndCatchUpAfterAPause()
   {
     EnterPvpRaid();
     Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton0");
     Host.Execute("touch 1 3");
-    Host.Execute("touch 1 4");
-    Creature target = At(1, 3), neighbour = At(1, 4);
-    int hp = target.HitPoints, neighbourHp = neighbour.HitPoints;
-    Building post = BuildingAt(4, 4);
-    ArcProjectile.FireProjectile(post, target, 50, DamageType.DT_NORMAL, 500, 1f, 1, TurnManager.TURN_MS, Creature.TeamType.Defensive, StatusFlag.STATUS_SLOW, 2000);
-    Assert.Equal(hp, target.HitPoints);                       // still in the air
+    uint turn = GameManager.TurnManager.TurnNum;
     Host.Execute("wait 1");
-    Assert.True(target.HitPoints <= hp - 50);
-    Assert.True(neighbour.HitPoints <= neighbourHp - 50);
-    Assert.Equal(StatusFlag.STATUS_SLOW, (StatusFlag)typeof(Creature).GetField("m_status", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target));
+    Assert.InRange(GameManager.TurnManager.TurnNum - turn, 3u, 5u);
+    TurnController turns = TurnController.Instance;
+    turns.PauseTurnTick(TurnController.ResumeCatchUpType.NONE);
+    turn = GameManager.TurnManager.TurnNum;
+    string clock = Text("TimerWindow/TimerObject/TimeLabel");
+    Host.Execute("wait 2");
+    Assert.Equal(turn, GameManager.TurnManager.TurnNum);
+    Assert.Equal(clock, Text("TimerWindow/TimerObject/TimeLabel"));
+    turns.ResumeTurnTick();
+    Host.Execute("wait 1");
+    Assert.InRange(GameManager.TurnManager.TurnNum - turn, 3u, 5u);
+    Assert.NotEqual(clock, Text("TimerWindow/TimerObject/TimeLabel"));
+  }
 
-    target.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
+  // Rules: each deploy takes one of the army's count; the last one greys the button out, a tap then deploys nothing;
+  // when every unit is deployed and none stands the army is gone and the combat ends.
+  [Fact]
+  public void ArmyCountsDownAndTheCombatEndsWhenTheArmyIsGone()
+  {
+    EnterPvpRaid();
+    string button = c_ui + "DeployWindow/Bar/Grid/DeployButton0";
+    int[][] tiles = { new[] { 1, 2 }, new[] { 1, 3 }, new[] { 1, 4 }, new[] { 2, 1 }, new[] { 3, 1 }, new[] { 2, 4 } };
+    foreach (int[] t in tiles)
+    {
+      Host.Execute("tap " + button);
+      Host.Execute("touch " + t[0] + " " + t[1]);
+    }
+    Assert.Equal("x0", Text("DeployWindow/Bar/Grid/DeployButton0/CountLabel"));
+    Assert.True(Active(button + "/NoUnitsOverlay"));
+    Host.Execute("tap " + button);
+    Host.Execute("touch 3 4");
+    Assert.Equal(6, GameManager.CreatureManager.Creatures.FindAll(c => c.Team == Creature.TeamType.Offensive).Count);
+    Assert.Equal(6, GameManager.CombatManager.GetMinionsDeployed());
+    Assert.False(GameManager.CombatManager.CheckForArmyDestroyed());
+    foreach (Creature c in GameManager.CreatureManager.Creatures.FindAll(c => c.Team == Creature.TeamType.Offensive))
+      c.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
     Host.Execute("wait 0.5");
-    Assert.True(Active("Dungeon/Tombstones/Tombstones/tombstone(Clone)"));
+    Assert.True(Active(c_ui + "VictoryDefeatWindow"));
+    Assert.False(GameManager.CombatManager.GetCombatSummary().victory);
+  }
+
+  // Rules: an immortal still recovering from its last raid has its button greyed with the recovery time; it cannot
+  // be deployed until it has recovered.
+  [Fact]
+  public void ARecoveringImmortalWaitsOutItsCooldown()
+  {
+    EnterPvpRaid(p => { WithImmortal(p); p.army.owned_immortals[0].knockdown_timer.Start(2000, 100); });
+    string knight = c_ui + "DeployWindow/Bar/Grid/DeployButton1";
+    Host.Execute("wait 0.1");
+    Assert.True(Active(knight + "/ReviveTimer"));
+    Assert.EndsWith("s", Text("DeployWindow/Bar/Grid/DeployButton1/ReviveTimer/TimeLabel"));
+    Host.Execute("tap " + knight);
+    Host.Execute("touch 1 3");
+    Assert.Empty(GameManager.CreatureManager.Creatures.FindAll(c => c.Team == Creature.TeamType.Offensive));
+    GameManager.CurrentPlayer.army.owned_immortals[0].knockdown_timer.Clear();   // recovered (the server's clock)
+    Host.Execute("wait 0.1");
+    Assert.False(Active(knight + "/ReviveTimer"));
+    Host.Execute("tap " + knight);
+    Host.Execute("touch 1 3");
+    Assert.Equal("dark_knight", At(1, 3).Type);
   }
 }

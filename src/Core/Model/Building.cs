@@ -4,8 +4,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-// A building placed in the dungeon: type, tier, footprint and hit points; it takes damage and falls.
-public class Building : IDungeonObject
+// A building placed in the dungeon: type, tier, footprint and hit points; it takes damage and falls. A trap
+// (ProjectileTrap behaviour) fires at the nearest attacker in its range each time it has reloaded.
+public class Building : IDungeonObject, ITurnObject
 {
     public enum BuildingState { Building, Built, Damaged, Destroyed }
 
@@ -19,6 +20,7 @@ public class Building : IDungeonObject
 
     private readonly DungeonData.Building m_record;
     private int m_hitPoints;
+    private int m_reloadMS;
 
     public Building(DungeonData.Building record)
     {
@@ -98,7 +100,47 @@ public class Building : IDungeonObject
     public void FireProjectile(Projectile projectile)
     {
         projectile.Team = Creature.TeamType.Defensive;
+        GameObject prefab = Resources.Load("Projectiles/" + StrippedType) as GameObject;
+        if (prefab != null && GameManager.ProjectileSpawnController != null)
+            GameManager.ProjectileSpawnController.CreateProjectileController(projectile, prefab, Resources.Load("Projectiles/" + StrippedType + "_hit") as GameObject);
     }
+
+    public ProjectileTrap Trap { get { BuildingData data = TierData; return data != null ? DkUtil.FindBehaviorOfType<ProjectileTrap>(data.behaviors) : null; } }
+
+    public void UpkeepUpdate(int turnDeltaMS)
+    {
+        if (m_reloadMS > 0)
+            m_reloadMS -= turnDeltaMS;
+    }
+
+    public void MovementUpdate(int turnDeltaMS) { }
+
+    public void CombatUpdate(int turnDeltaMS)
+    {
+        ProjectileTrap trap = Trap;
+        if (trap == null || Dead || m_reloadMS > 0 || GameManager.CreatureManager == null)
+            return;
+        Creature target = null;
+        int best = int.MaxValue;
+        foreach (Creature creature in GameManager.CreatureManager.Creatures)
+        {
+            int distance = Math.Max(Math.Abs(creature.Tile.x - Tile.x), Math.Abs(creature.Tile.y - Tile.y));
+            if (!creature.Dead && creature.Team == Creature.TeamType.Offensive && distance <= trap.range && distance < best)
+            {
+                target = creature;
+                best = distance;
+            }
+        }
+        if (target == null)
+            return;
+        m_reloadMS = trap.reload_ms;
+        if (trap.arc)
+            ArcProjectile.FireProjectile(this, target, trap.damage, DamageType.DT_NORMAL, trap.lifetime_ms, trap.max_height, trap.splash_radius, turnDeltaMS, Creature.TeamType.Defensive, trap.status, trap.status_ms);
+        else
+            Projectile.FireProjectile(this, target, trap.speed, trap.size, trap.damage, DamageType.DT_NORMAL, turnDeltaMS, Creature.TeamType.Defensive, trap.status, trap.status_ms);
+    }
+
+    public void ReplayUpdate(int turnDeltaMS) { }
 
     public void OnBuildingSelected(bool selected)
     {
@@ -212,6 +254,23 @@ public class BehaviorConverter : JsonConverter
         o["type"] = value.GetType().Name;
         o.WriteTo(writer);
     }
+}
+
+// A trap's shot: damage, range in tiles and reload; an arc shot lands after lifetime_ms with its splash, a straight one
+// flies at speed (1/100 tile a turn); the hit gives its status for status_ms.
+public class ProjectileTrap : BehaviorBase
+{
+    public uint damage;
+    public int range;
+    public int reload_ms;
+    public bool arc;
+    public int lifetime_ms;
+    public float max_height;
+    public int splash_radius;
+    public int speed;
+    public int size;
+    public StatusFlag status;
+    public int status_ms;
 }
 
 // A resource building's production: amount per hour and how much it stores before it must be collected.

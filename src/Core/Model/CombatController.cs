@@ -70,7 +70,7 @@ public class CombatController : InputListener
             GameManager.Layout.RequestPath(ControlledCreature, cube.Position);
             return true;
         }
-        if (CurrentDeployButton == null || !cube.IsPassable || cube.ContainsBuilding)
+        if (CurrentDeployButton == null || CurrentDeployButton.Count == 0 || !cube.IsPassable || cube.ContainsBuilding)
             return false;
         Deploy(CurrentDeployButton, cube.Position);
         return true;
