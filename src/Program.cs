@@ -139,7 +139,7 @@ public static partial class Program
   }
 
   /// A button the scene wires to a handler by name (NGUI's UIButtonMessage).
-  static GameObject Message(GameObject parent, string name, GameObject target, string functionName)
+  internal static GameObject Message(GameObject parent, string name, GameObject target, string functionName)
   {
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
@@ -250,7 +250,7 @@ public static partial class Program
   }
 
   /// A window or popup the scene holds hidden until it is opened.
-  static GameObject Hidden(GameObject parent, string name)
+  internal static GameObject Hidden(GameObject parent, string name)
   {
     GameObject go = Child(parent, name);
     go.SetActive(false);
@@ -271,11 +271,16 @@ public static partial class Program
     target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
   }
 
-  static GameObject Child(GameObject parent, string name)
+  internal static GameObject Child(GameObject parent, string name)
   {
     GameObject go = new GameObject(name);
     go.transform.SetParent(parent.transform, false);
     return go;
+  }
+
+  internal static T Widget<T>(GameObject parent, string name) where T : Component
+  {
+    return Child(parent, name).AddComponent<T>();
   }
 
   static T Meter<T>(GameObject parent, string name, ResourceMeter.Resource resource) where T : ResourceMeter

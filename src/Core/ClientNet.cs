@@ -154,6 +154,11 @@ public static class ClientNet
                     GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Dreadstones, grant.Value<uint>("dreadstones"), grant.Value<string>("source"));
                 }
                 break;
+            case "BoostGranted":
+                JObject boost = JObject.Parse(json);
+                if (GameManager.CurrentPlayer != null)
+                    GameManager.CurrentPlayer.GrantBoost(boost.Value<uint>("boost_id"), boost.Value<ulong>("end_time_ms"), boost.Value<long>("cooldown_ms"));
+                break;
             case "Reward":
                 JObject granted = JObject.Parse(json);
                 BuildUIController.ShowReward(granted.ToObject<RewardData>(), granted.Value<string>("reason"));

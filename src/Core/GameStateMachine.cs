@@ -198,8 +198,7 @@ public class PvpRaidState : IGameState
 
     public void OnLoadStateView()
     {
-        RaidScene.Build();
-        LoadingScreen.SetState(LoadingScreen.State.Null);
+        LoadingScreen.SetState(LoadingScreen.State.LoadingRaid);
     }
 }
 

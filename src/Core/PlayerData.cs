@@ -279,6 +279,13 @@ public class PlayerData
         return record != null && record.victory;
     }
 
+    // A boost the server granted: active until endTime (ms); the raid's boost bar slides out.
+    public void GrantBoost(uint boostId, ulong endTime, long cooldown)
+    {
+        active_boosts.Add(new ActiveBoost { boost_id = boostId, end_time_ms = (long)endTime });
+        if (BoostGranted != null) BoostGranted(boostId, endTime, cooldown);
+    }
+
     public bool IsBoostActive(BoostType type)
     {
         return active_boosts.Exists(b => b.type == type && b.end_time_ms > SyncClock.Current);

@@ -17,30 +17,30 @@ public static class DungeonScene
         Engine.LoadScene(() =>
         {
             GameObject dungeon = new GameObject("Dungeon");
-            GameObject prefabs = Child(dungeon, "Prefabs");
+            GameObject prefabs = Program.Child(dungeon, "Prefabs");
             prefabs.SetActive(false);
 
             dungeon.AddComponent<DungeonLayoutController>();
             DigController dig = dungeon.AddComponent<DigController>();
             dig.DigTag = DigTagPrefab(prefabs);
-            dig.TutorialDigTag = Child(prefabs, "TutorialDigTag").AddComponent<DigTag>();
+            dig.TutorialDigTag = Program.Child(prefabs, "TutorialDigTag").AddComponent<DigTag>();
             foreach (string effect in new[] { "DigEffect", "FillEffect", "GoldVfx", "StoneVfx", "GemVfx" })
-                typeof(DigController).GetField(effect).SetValue(dig, Child(prefabs, effect));
+                typeof(DigController).GetField(effect).SetValue(dig, Program.Child(prefabs, effect));
             DungeonMeshController mesh = dungeon.AddComponent<DungeonMeshController>();
             FillMesh(mesh);
             dungeon.AddComponent<BuildManager>();
             BuildController build = dungeon.AddComponent<BuildController>();
-            build.Arrows = Child(dungeon, "SelectionArrows").AddComponent<SelectionArrows>();
+            build.Arrows = Program.Child(dungeon, "SelectionArrows").AddComponent<SelectionArrows>();
             build.Arrows.gameObject.SetActive(false);
             dungeon.AddComponent<TurnController>();
             dungeon.AddComponent<DungeonPointer>();
-            Child(dungeon, "Effects").AddComponent<EffectController>();
+            Program.Child(dungeon, "Effects").AddComponent<EffectController>();
 
             DungeonTileType[,] rocks = GameManager.DungeonData.rocks;
-            CameraController camera = Child(dungeon, "Camera").AddComponent<CameraController>();
+            CameraController camera = Program.Child(dungeon, "Camera").AddComponent<CameraController>();
             camera.LookAt = new Vector3(rocks.GetLength(0) * 0.5f, 0f, rocks.GetLength(1) * 0.5f);
 
-            buildings = Child(dungeon, "Buildings");
+            buildings = Program.Child(dungeon, "Buildings");
             foreach (DungeonData.Building record in GameManager.DungeonData.buildings)
                 BuildingObject(buildings, prefabs, record);
 
@@ -54,8 +54,8 @@ public static class DungeonScene
             ui.UnitInfoWindow = UnitInfoWindow(uiRoot);
             if (Object.FindObjectOfType(typeof(CenterScreenMessage)) == null)
             {
-                GameObject messages = Child(uiRoot, "CenterScreenMessage");
-                messages.AddComponent<CenterScreenMessage>().MessageLabel = Widget<UILabel>(messages, "MessageLabel");
+                GameObject messages = Program.Child(uiRoot, "CenterScreenMessage");
+                messages.AddComponent<CenterScreenMessage>().MessageLabel = Program.Widget<UILabel>(messages, "MessageLabel");
             }
         });
 
@@ -75,32 +75,13 @@ public static class DungeonScene
         }
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
 
-    static GameObject Button(GameObject parent, string name, GameObject target, string handler)
-    {
-        GameObject go = Child(parent, name);
-        go.AddComponent<UIButton>();
-        UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-        message.target = target;
-        message.functionName = handler;
-        return go;
-    }
 
-    static T Widget<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name).AddComponent<T>();
-    }
 
     // The flag on a tagged cube, with the dig timer floating over it (it finds the job at its tile).
     static DigTag DigTagPrefab(GameObject prefabs)
     {
-        DigTag tag = Child(prefabs, "DigTag").AddComponent<DigTag>();
+        DigTag tag = Program.Child(prefabs, "DigTag").AddComponent<DigTag>();
         JobTimer(tag.gameObject);
         return tag;
     }
@@ -108,10 +89,10 @@ public static class DungeonScene
     // The timer over a dig or build job: fill bar, time left, the accelerate icon after a rush; a tap selects the job.
     static DigTimerController JobTimer(GameObject parent)
     {
-        DigTimerController timer = Child(parent, "JobTimer").AddComponent<DigTimerController>();
-        timer.Foreground = Widget<UISprite>(timer.gameObject, "Foreground");
-        timer.Label = Widget<UILabel>(timer.gameObject, "Label");
-        timer.AccelerateIcon = Child(timer.gameObject, "AccelerateIcon");
+        DigTimerController timer = Program.Child(parent, "JobTimer").AddComponent<DigTimerController>();
+        timer.Foreground = Program.Widget<UISprite>(timer.gameObject, "Foreground");
+        timer.Label = Program.Widget<UILabel>(timer.gameObject, "Label");
+        timer.AccelerateIcon = Program.Child(timer.gameObject, "AccelerateIcon");
         timer.AccelerateSprite = timer.AccelerateIcon.AddComponent<UISprite>();
         timer.AccelerateSprite.spriteName = "icon_accelerate";
         timer.AccelerateIcon.SetActive(false);
@@ -136,11 +117,11 @@ public static class DungeonScene
     // A building's scene object; the library, heart and training room carry their floating timer.
     static void BuildingObject(GameObject parent, GameObject prefabs, DungeonData.Building record)
     {
-        GameObject go = Child(parent, record.type + " " + record.x + " " + record.y);
+        GameObject go = Program.Child(parent, record.type + " " + record.x + " " + record.y);
         BuildingController controller = go.AddComponent<BuildingController>();
-        controller.LevelIndicator = Child(go, "LevelIndicator");
+        controller.LevelIndicator = Program.Child(go, "LevelIndicator");
         controller.LevelIndicator.SetActive(GameSettingsWindow.LevelBadges);
-        controller.ResourceIcon = Child(go, "ResourceIcon");
+        controller.ResourceIcon = Program.Child(go, "ResourceIcon");
         controller.ResourceIcon.SetActive(false);
         switch (record.type)
         {
@@ -152,29 +133,29 @@ public static class DungeonScene
 
     static T TimerPrefab<T>(GameObject prefabs, string name) where T : SecondaryTimer
     {
-        GameObject go = Child(prefabs, name);
+        GameObject go = Program.Child(prefabs, name);
         go.AddComponent<UIPanel>();
         T timer = go.AddComponent<T>();
         timer.FloatingController = go.AddComponent<FloatingUIController>();
-        timer.IconBackground = Widget<UISprite>(go, "IconBackground");
-        timer.Icon = Widget<UISprite>(go, "Icon");
-        timer.Slider = Widget<UISlider>(go, "Slider");
-        timer.Text = Widget<UILabel>(go, "Text");
+        timer.IconBackground = Program.Widget<UISprite>(go, "IconBackground");
+        timer.Icon = Program.Widget<UISprite>(go, "Icon");
+        timer.Slider = Program.Widget<UISlider>(go, "Slider");
+        timer.Text = Program.Widget<UILabel>(go, "Text");
         return timer;
     }
 
     // The dig-tag popup: tile kind, rush (with its gem cost), cancel, and the rush countdown with its cancel.
     static DigInfo DigInfoPopup(GameObject uiRoot)
     {
-        GameObject go = Child(uiRoot, "DigInfo");
+        GameObject go = Program.Child(uiRoot, "DigInfo");
         DigInfo info = go.AddComponent<DigInfo>();
-        info.Label = Widget<UILabel>(go, "Label");
-        info.ButtonGrid = Child(go, "ButtonGrid").AddComponent<UIGrid>();
-        info.RushButton = Button(info.ButtonGrid.gameObject, "RushButton", go, "OnRushClicked");
-        info.CostLabel = Widget<UILabel>(info.RushButton, "CostLabel");
-        info.CancelButton = Button(info.ButtonGrid.gameObject, "CancelButton", go, "OnCancelClicked");
-        info.CancelRushButton = Button(info.ButtonGrid.gameObject, "CancelRushButton", go, "OnCancelRushClicked");
-        info.RushTimer = Child(go, "RushTimer");
+        info.Label = Program.Widget<UILabel>(go, "Label");
+        info.ButtonGrid = Program.Child(go, "ButtonGrid").AddComponent<UIGrid>();
+        info.RushButton = Program.Message(info.ButtonGrid.gameObject, "RushButton", go, "OnRushClicked");
+        info.CostLabel = Program.Widget<UILabel>(info.RushButton, "CostLabel");
+        info.CancelButton = Program.Message(info.ButtonGrid.gameObject, "CancelButton", go, "OnCancelClicked");
+        info.CancelRushButton = Program.Message(info.ButtonGrid.gameObject, "CancelRushButton", go, "OnCancelRushClicked");
+        info.RushTimer = Program.Child(go, "RushTimer");
         info.RushTimerSlider = info.RushTimer.AddComponent<UISlider>();
         go.SetActive(false);
         return info;
@@ -192,24 +173,24 @@ public static class DungeonScene
     // The building popup: name and level, and one slot per button (UnitInfo shows or hides the slot).
     static UnitInfo UnitInfoPopup(GameObject uiRoot)
     {
-        GameObject go = Child(uiRoot, "UnitInfo");
+        GameObject go = Program.Child(uiRoot, "UnitInfo");
         UnitInfo info = go.AddComponent<UnitInfo>();
-        info.UnitName = Child(go, "UnitName").AddComponent<NameAndLevelDisplay>();
-        info.UnitName.NameGroup = Child(info.UnitName.gameObject, "NameGroup");
-        info.UnitName.UnitName = Widget<UILabel>(info.UnitName.NameGroup, "Name");
-        info.UnitName.LevelGroup = Child(info.UnitName.gameObject, "LevelGroup");
-        info.UnitName.UnitLevel = Widget<UILabel>(info.UnitName.LevelGroup, "Level");
-        info.ButtonGrid = Child(go, "ButtonGrid").AddComponent<UIGrid>();
+        info.UnitName = Program.Child(go, "UnitName").AddComponent<NameAndLevelDisplay>();
+        info.UnitName.NameGroup = Program.Child(info.UnitName.gameObject, "NameGroup");
+        info.UnitName.UnitName = Program.Widget<UILabel>(info.UnitName.NameGroup, "Name");
+        info.UnitName.LevelGroup = Program.Child(info.UnitName.gameObject, "LevelGroup");
+        info.UnitName.UnitLevel = Program.Widget<UILabel>(info.UnitName.LevelGroup, "Level");
+        info.ButtonGrid = Program.Child(go, "ButtonGrid").AddComponent<UIGrid>();
         foreach (string[] button in s_unitButtons)
         {
-            GameObject slot = Child(info.ButtonGrid.gameObject, button[0]);
-            GameObject b = Button(slot, button[0] + "Button", go, button[1]);
-            if (button[0] == "Upgrade") b.AddComponent<UpgradeButton>().Description = Widget<UILabel>(b, "Description");
+            GameObject slot = Program.Child(info.ButtonGrid.gameObject, button[0]);
+            GameObject b = Program.Message(slot, button[0] + "Button", go, button[1]);
+            if (button[0] == "Upgrade") b.AddComponent<UpgradeButton>().Description = Program.Widget<UILabel>(b, "Description");
             if (button[0] == "Rearm" || button[0] == "RearmAll") b.AddComponent<RearmButton>();
             typeof(UnitInfo).GetField(button[0] + "Button").SetValue(info, b.GetComponent<UIButton>());
         }
-        info.RushCost = Widget<UILabel>(info.RushButton.gameObject, "RushCost");
-        info.RushTimer = Child(go, "RushTimer");
+        info.RushCost = Program.Widget<UILabel>(info.RushButton.gameObject, "RushCost");
+        info.RushTimer = Program.Child(go, "RushTimer");
         info.RushTimerSlider = info.RushTimer.AddComponent<UISlider>();
         go.SetActive(false);
         return info;
@@ -218,14 +199,14 @@ public static class DungeonScene
     // The building detail window; its close button goes back through the back key.
     static UnitInfoWindow UnitInfoWindow(GameObject uiRoot)
     {
-        GameObject go = Child(uiRoot, "UnitInfoWindow");
+        GameObject go = Program.Child(uiRoot, "UnitInfoWindow");
         UnitInfoWindow window = go.AddComponent<UnitInfoWindow>();
         window.PositionTween = go.AddComponent<TweenPosition>();
-        window.BuildingInfo = Child(go, "BuildingInfo").AddComponent<BuildingInfoDisplay>();
+        window.BuildingInfo = Program.Child(go, "BuildingInfo").AddComponent<BuildingInfoDisplay>();
         foreach (string field in new[] { "NameLabel", "LevelLabel", "HitPointsLabel", "DescriptionLabel" })
-            typeof(BuildingInfoDisplay).GetField(field).SetValue(window.BuildingInfo, Widget<UILabel>(window.BuildingInfo.gameObject, field));
-        Button(window.BuildingInfo.gameObject, "CloseButton", window.BuildingInfo.gameObject, "OnCloseClicked");
-        window.ContentPanel = Child(go, "ContentPanel").AddComponent<UIPanel>();
+            typeof(BuildingInfoDisplay).GetField(field).SetValue(window.BuildingInfo, Program.Widget<UILabel>(window.BuildingInfo.gameObject, field));
+        Program.Message(window.BuildingInfo.gameObject, "CloseButton", window.BuildingInfo.gameObject, "OnCloseClicked");
+        window.ContentPanel = Program.Child(go, "ContentPanel").AddComponent<UIPanel>();
         window.ContentPanel.gameObject.AddComponent<UIPanelStretch>();
         go.SetActive(false);
         return window;

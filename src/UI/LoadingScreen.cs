@@ -20,9 +20,15 @@ public class LoadingScreen : MonoBehaviour
         return s_state;
     }
 
+    // Loading a raid (or its replay) builds the raid's scene, which is then shown.
     public static void SetState(State state)
     {
         s_state = state;
+        if (state == State.LoadingRaid)
+        {
+            RaidScene.Build();
+            s_state = State.Null;
+        }
         if (s_instance != null)
         {
             s_instance.Refresh();

@@ -134,7 +134,10 @@ public static class GameServer
                 if (boost != null)
                 {
                     Change("gems", -boost.Value<long>("gem_cost"));
-                    Array(s_player, "active_boosts").Add(new JObject { { "boost_id", boost["id"] }, { "end_time_ms", NowMS() + boost.Value<long>("duration_s") * 1000 } });
+                    JObject granted = new JObject { { "boost_id", boost["id"] }, { "end_time_ms", NowMS() + boost.Value<long>("duration_s") * 1000 } };
+                    Array(s_player, "active_boosts").Add(granted);
+                    // it cannot be bought again while it lasts
+                    replies.Add(Reply("BoostGranted", new JObject(granted.Properties()) { { "cooldown_ms", boost.Value<long>("duration_s") * 1000 } }));
                 }
                 break;
             case "MsgType_DreadstoneToGemsConversion":

@@ -126,6 +126,8 @@ namespace UnityEngine
         else if (c is UISlider sl) sb.Append(" [slider ").Append(sl.sliderValue.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
         else if (c is UICheckbox cb) sb.Append(cb.isChecked ? " [checked]" : " [unchecked]");
       }
+      int turned = Mathf.RoundToInt(t.localEulerAngles.y) % 360;
+      if (turned != 0) sb.Append(" [turned ").Append(turned).Append(']');
       sb.Append('\n');
       foreach (Transform c in t.m_children.ToList()) Print(c, depth + 1, sb);
     }

@@ -204,6 +204,37 @@ public class CombatTests
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
   }
 
+  // C6: a boost the server grants during the raid slides the collapsed boost bar out; it collapses by itself.
+  [Fact]
+  public void C6_AGrantedBoostSlidesTheBoostBarOut()
+  {
+    EnterPvpRaid();
+    Assert.False(Active(c_ui + "HUD/BoostBar/Grid"));
+    ClientNet.SendMessageToUEP(dkprotocol.MessageType.MsgType_PurchaseBoost, new dkprotocol.PurchaseBoost { boost_id = 1 }, ClientNet.Compression.None);
+    Host.Execute("wait 0.5");
+    Assert.True(Active(c_ui + "HUD/BoostBar/Grid"));
+    Assert.Contains(GameManager.CurrentPlayer.active_boosts, b => b.boost_id == 1 && b.end_time_ms > SyncClock.Current);
+    Host.Execute("wait 10.5");
+    Assert.False(Active(c_ui + "HUD/BoostBar/Grid"));
+  }
+
+  // C6: the rotate button shows only in a replay; a tap turns the camera a quarter, a tap while it turns is ignored.
+  [Fact]
+  public void C6_RotateCameraTurnsTheCameraInAReplay()
+  {
+    EnterPvpRaid();
+    Assert.False(Active(c_ui + "TimerWindow/RotateCameraButton"));
+    ClientNet.RequestReplay("replay_murkdeep_1");
+    Host.Execute("wait 0.2");
+    Transform camera = Engine.FindByPath("Dungeon/Camera").transform;
+    Host.Execute("tap " + c_ui + "TimerWindow/RotateCameraButton");
+    Host.Execute("tap " + c_ui + "TimerWindow/RotateCameraButton");
+    Assert.Equal(90, Mathf.RoundToInt(camera.eulerAngles.y));
+    Host.Execute("wait 0.6");
+    Host.Execute("tap " + c_ui + "TimerWindow/RotateCameraButton");
+    Assert.Equal(180, Mathf.RoundToInt(camera.eulerAngles.y));
+  }
+
   // C5: a defense raid in the own dungeon begins on its own; its wave comes in at the gold mine, the wave counter
   // shows it, the own creatures beat it, the wave reward pops up and the raid ends won after the last wave.
   [Fact]

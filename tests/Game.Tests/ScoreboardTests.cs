@@ -156,6 +156,35 @@ public class ScoreboardTests : System.IDisposable
     Assert.Null(GameObject.Find("UI Root/ReplayWindow"));
   }
 
+  // V3: the replay builds the raid on the defender's dungeon, its turns run and play the recorded actions on their
+  // turns (deploys at 1 and 5, a fireball at 10); after the last one the combat ends on the scoreboard; return goes home.
+  [Fact]
+  public void V3_TheReplayPlaysTheRecordingTurnByTurnThenReturnsHome()
+  {
+    Scene.Start();
+    MenuUIController.ShowReplayWindow();
+    Host.Execute("tap UI Root/ReplayWindow/Scoreboard/ReplayButton");
+    Host.Execute("wait 0.6");
+    Assert.IsType<PvpReplayState>(GameStateMachine.GameState);
+    Assert.False(TurnController.Instance.Paused);
+    Assert.Equal(StringTables.Ui["RAID_BUTTON_REPLAY"], Scene.Label("Dungeon/RaidUI/TimerWindow/EndButton/Label"));
+    Assert.Equal(1, GameObject.Find("Dungeon/Creatures").transform.childCount);
+    Host.Execute("wait 1");
+    Assert.Equal(2, GameObject.Find("Dungeon/Creatures").transform.childCount);
+    Assert.Null(GameObject.Find("Dungeon/RaidUI/VictoryDefeatWindow"));
+    Host.Execute("wait 1.5");
+    Assert.True(GameManager.Replay.BufferExhausted());
+    Assert.Equal(1u, GameManager.CombatManager.GetSpellsUsed()["fireball"]);
+    Assert.NotNull(GameObject.Find("Dungeon/RaidUI/VictoryDefeatWindow"));
+
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");   // skips the reveal
+    Host.Execute("wait 1");
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 0.5");
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Assert.Null(GameManager.Replay);
+  }
+
   [Fact]
   public void V3_RevengeAsksForTheAttackersDungeon()
   {

@@ -39,8 +39,8 @@ public class CombatController : InputListener
 
     private void Update()
     {
-        // a defense raid begins on its own: the raiders deploy themselves
-        if (GameManager.DefenseRaid != null && GameManager.CombatManager != null && !GameManager.CombatManager.Started && !m_ended)
+        // a defense raid or a replay begins on its own: the raiders deploy themselves, the recording plays
+        if ((GameManager.DefenseRaid != null || DkUtil.IsCurrentGameState<PvpReplayState>()) && GameManager.CombatManager != null && !GameManager.CombatManager.Started && !m_ended)
             GameManager.CombatManager.StartCombat(CombatManager.CombatStartReason.DEPLOY);
         if (GameManager.CombatManager == null || !GameManager.CombatManager.Started || m_ended || TurnController.Instance.Paused)
             return;
