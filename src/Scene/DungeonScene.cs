@@ -11,7 +11,7 @@ public static class DungeonScene
         GameObject old = GameObject.Find("Dungeon");
         if (old != null) Object.Destroy(old);
         GameManager.JobManager = new JobManager();
-        if (GameManager.CreatureManager == null) GameManager.CreatureManager = new CreatureManager();
+        GameManager.CreatureManager = new CreatureManager();
         GameObject buildings = null;
 
         Engine.LoadScene(() =>

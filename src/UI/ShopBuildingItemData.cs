@@ -13,6 +13,7 @@ public class ShopBuildingItemData : ShopItemData
       GoldCost = first.gold_cost;
       StoneCost = first.stone_cost;
       DreadstoneCost = first.dreadstone_cost;
+      CombatPointsDeductibleCost = first.combat_points_cost;
     }
   }
 

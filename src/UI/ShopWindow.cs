@@ -7,6 +7,7 @@ public class ShopWindow : MonoBehaviour {
   public ShopView View;
   public UIDraggablePanel ViewDraggablePanel;
   public UILabel TitleLabel;
+  public InsufficientCombatPointsView InsufficientCombatPoints;
 
   private ShopData.Category m_category = ShopData.Category.Main;
   private readonly Stack<ShopData.Category> m_history = new Stack<ShopData.Category>();
@@ -113,6 +114,14 @@ public class ShopWindow : MonoBehaviour {
     }
     if (!item.MeetsRequirements) {
       CenterScreenMessage.QueueCenterMessage(StringTables.CenterScreenMessage["STORE_REQUIREMENTS_NOT_MET"]);
+      return;
+    }
+    // combat points are earned in raids, never bought: the shortfall shows with the premium's bonus instead
+    uint points = DkUtil.GetResourceQuantity(ResourceMeter.Resource.Battle);
+    if (item.CombatPointsDeductibleCost > points) {
+      InsufficientCombatPoints.gameObject.SetActive(true);
+      InsufficientCombatPoints.SetData(item.CombatPointsDeductibleCost - points);
+      InsufficientCombatPoints.CorrectUI();
       return;
     }
     BuildUIController.StartBuildingPlacement(item.Name);

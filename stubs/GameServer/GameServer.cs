@@ -43,6 +43,21 @@ public static class GameServer
         s_replays = Load("replays");
         s_match = null;
         s_clockBaseMS = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(UnityEngine.Time.realtimeSinceStartup * 1000f);
+        StartRunningJobs();
+    }
+
+    // The player file's running research, training and portal summons give their times as ms from the session's start.
+    private static void StartRunningJobs()
+    {
+        if (!string.IsNullOrEmpty(s_player.Value<string>("research_spell"))) s_player["research_spell_start_time"] = NowMS() + Get("research_spell_start_time");
+        if (!string.IsNullOrEmpty(s_player.Value<string>("train_creature"))) StartTimer(s_player["train_creature_timer"]);
+        foreach (JToken portal in Array(s_player, "portals").Where(p => !string.IsNullOrEmpty(p.Value<string>("creature_type")))) StartTimer(portal["summon_timer"]);
+    }
+
+    private static void StartTimer(JToken timer)
+    {
+        timer["start_time_ms"] = NowMS() + timer.Value<long>("start_time_ms");
+        timer["speed_change_time_ms"] = NowMS() + timer.Value<long>("speed_change_time_ms");
     }
 
     // The server's clock runs with the player loop's time (a `wait` moves it too), from the wall clock at the session start.

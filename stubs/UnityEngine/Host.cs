@@ -125,6 +125,7 @@ namespace UnityEngine
         else if (c is UIButton b) sb.Append(b.isEnabled ? " [button]" : " [button disabled]");
         else if (c is UISlider sl) sb.Append(" [slider ").Append(sl.sliderValue.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
         else if (c is UICheckbox cb) sb.Append(cb.isChecked ? " [checked]" : " [unchecked]");
+        else if (c is UIPanel p && !p.enabled) sb.Append(" [panel hidden]");
       }
       int turned = Mathf.RoundToInt(t.localEulerAngles.y) % 360;
       if (turned != 0) sb.Append(" [turned ").Append(turned).Append(']');

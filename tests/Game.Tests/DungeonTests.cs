@@ -226,28 +226,20 @@ public class DungeonTests
   [Fact]
   public void D4_ResearchSummonAndTrainingTimersCountDownAndFinish()
   {
-    StartWith(p =>
-    {
-      p.research_spell = "fireball";
-      p.research_spell_start_time = SyncClock.Current;
-      PlayerData.Portal portal = new PlayerData.Portal { creature_type = "skeleton" };
-      portal.summon_timer.Start(30000, 100);
-      p.portals.Add(portal);
-      p.train_creature = "skeleton";
-      p.train_creature_timer.Start(30000, 200);   // twice the speed: 15 s
-    });
-    Assert.Equal("1m", Text("TimerPanel/ResearchTimer(Clone)/Text"));
+    Scene.Start();                                 // the stand-in's player comes with the three jobs running since the login
+    Assert.Contains(Text("TimerPanel/ResearchTimer(Clone)/Text"), new[] { "1m", "59s" });   // the clock's first tick after the login
     Assert.True(Engine.FindByPath("TimerPanel/ResearchTimer(Clone)").GetComponent<UIPanel>().enabled);
-    Assert.Equal("30s", Text("TimerPanel/SummonTimer(Clone)/Text"));
-    Assert.Equal("15s", Text("TimerPanel/TrainTimer(Clone)/Text"));
+    Assert.Contains(Text("TimerPanel/SummonTimer(Clone)/Text"), new[] { "30s", "29s" });
+    Assert.Contains(Text("TimerPanel/TrainTimer(Clone)/Text"), new[] { "15s", "14s" });
 
     Host.Execute("wait 10");
-    Assert.Equal("50s", Text("TimerPanel/ResearchTimer(Clone)/Text"));
+    Assert.Contains(Text("TimerPanel/ResearchTimer(Clone)/Text"), new[] { "50s", "49s" });
     Host.Execute("wait 6");
     Assert.Equal(2u, GameManager.CurrentPlayer.GetCreatureTier("skeleton"));
     Assert.False(Active("TimerPanel/TrainTimer(Clone)") && Engine.FindByPath("TimerPanel/TrainTimer(Clone)").GetComponent<UIPanel>().enabled);
     Host.Execute("wait 15");
     Assert.Null(GameManager.CurrentPlayer.portals[0].creature_type);
+    Assert.Equal("skeleton", Assert.Single(GameManager.CreatureManager.Creatures).Type);
     Assert.False(Active("TimerPanel/SummonTimer(Clone)"));
     Host.Execute("wait 30");
     Assert.Equal(1, GameManager.CurrentPlayer.GetSpellTier("fireball"));
@@ -295,6 +287,23 @@ public class DungeonTests
     Assert.Equal(arrows.TrapScale, arrows.UpArrow.transform.localScale.x);
     Host.Execute("touch 4 2");                     // bare floor: the selection clears
     Assert.False(Active("Dungeon/SelectionArrows"));
+  }
+
+  // A raid's creatures belong to the raid: home starts with its own creature list.
+  [Fact]
+  public void HomeListsNoneOfTheRaidsCreatures()
+  {
+    Scene.Start();
+    RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
+    Host.Execute("wait 0.5");
+    Host.Execute("tap Dungeon/RaidUI/DeployWindow/Bar/Grid/DeployButton0");
+    Host.Execute("touch 1 3");
+    Host.Execute("wait 1");
+    Assert.NotEmpty(GameManager.CreatureManager.Creatures);
+    GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
+    Host.Execute("wait 1");
+    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
+    Assert.Empty(GameManager.CreatureManager.Creatures);
   }
 
   [Fact]

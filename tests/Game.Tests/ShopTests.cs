@@ -287,6 +287,29 @@ public class ShopTests
     Assert.Equal(DkUtil.GetResourceSpriteName(ResourceMeter.Resource.Gems), display.Icon.spriteName);
   }
 
+  // S8: a building priced in more combat points than the player has stays out of the build cursor: the shop shows
+  // the shortfall and the premium's bonus until closed; with the points, it goes to the cursor.
+  [Fact]
+  public void TooFewCombatPointsShowTheShortfall()
+  {
+    Start();
+    PlayerData player = GameManager.CurrentPlayer;
+    Host.Execute("tap UI Root/HUD/ShopButton");
+    Host.Execute("tap " + c_grid + "ShopItemButton1");
+    ShopItemButton trap = Item("boulder_trap");
+    uint cost = trap.ItemData.CombatPointsDeductibleCost;
+    Assert.True(cost > player.combat_points_deductable);
+    Host.Execute("tap " + Path(trap));
+    Assert.Equal(DkUtil.FormatAmountText(cost - player.combat_points_deductable), Scene.Label("UI Root/ShopWindow/InsufficientCombatPoints/CombatPointsLabel"));
+    Assert.NotEqual(BuildUIController.State.BuildingPlacement, BuildUIController.CurrentState);
+    Host.Execute("tap UI Root/ShopWindow/InsufficientCombatPoints/CloseButton");
+    Assert.Null(GameObject.Find("UI Root/ShopWindow/InsufficientCombatPoints"));
+
+    player.AddResource(ResourceMeter.Resource.Battle, cost, "test");
+    Host.Execute("tap " + Path(trap));
+    Assert.Equal(BuildUIController.State.BuildingPlacement, BuildUIController.CurrentState);
+  }
+
   // The rules under the shop: resource packs are 100/50/25 % of free storage at CoreData's price; StoreData
   // finds offers by sell id or product id and hides the invisible ones; buildings sort maxed last, affordable
   // first; gem packs by owned quantity.

@@ -12,6 +12,7 @@ namespace Dungeons
         public uint gold_cost;
         public uint stone_cost;
         public uint dreadstone_cost;
+        public uint combat_points_cost;
         public uint build_time_s;
         public uint hit_points;
         public uint pop_cap;
@@ -35,6 +36,8 @@ namespace Dungeons
         {
             if (dreadstone_cost > 0)
                 return new Currency(dreadstone_cost, ResourceMeter.Resource.Dreadstones);
+            if (combat_points_cost > 0)
+                return new Currency(combat_points_cost, ResourceMeter.Resource.Battle);
             if (stone_cost > 0)
                 return new Currency(stone_cost, ResourceMeter.Resource.Stone);
             return new Currency(gold_cost, ResourceMeter.Resource.Gold);
