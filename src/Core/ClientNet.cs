@@ -108,6 +108,7 @@ public static class ClientNet
         {
             case "ServerTime":
                 SyncClock.SyncToRemote(JObject.Parse(json).Value<long>("time_ms"));
+                SyncClock.TickClock(0); // the turns count from here: no load time passes on the player loop's clock
                 break;
             case "Manifest":
                 LoginController.CompletedManifest = JsonConvert.DeserializeObject<ManifestData>(json);
