@@ -319,7 +319,9 @@ public class CombatTests
     Host.Execute("tap " + button);
     Host.Execute("touch 3 4");
     Assert.Equal(6, GameManager.CreatureManager.Creatures.FindAll(c => c.Team == Creature.TeamType.Offensive).Count);
-    Assert.Equal(6, GameManager.CombatManager.GetMinionsDeployed());
+    Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton1");   // the player's immortal is in the army too
+    Host.Execute("touch 3 4");
+    Assert.Equal(7, GameManager.CombatManager.GetMinionsDeployed());
     Assert.False(GameManager.CombatManager.CheckForArmyDestroyed());
     foreach (Creature c in GameManager.CreatureManager.Creatures.FindAll(c => c.Team == Creature.TeamType.Offensive))
       c.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
