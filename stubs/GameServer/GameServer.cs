@@ -469,7 +469,7 @@ public static class GameServer
         }
         Change("gold", summary.Value<long>("gold"), "max_gold");
         Change("stone", summary.Value<long>("stone"), "max_stone");
-        Change("gems", summary.Value<long>("gems"));
+        Change("gems", summary.Value<long>("gems") - summary.Value<long>("revive_gems"));
         Change("dreadstones", summary.Value<long>("dreadstone"));
         Change("elo_rating", summary.Value<long>("elo_delta"));
         s_player["win_streak"] = summary.Value<bool>("victory") ? Get("win_streak") + 1 : 0;

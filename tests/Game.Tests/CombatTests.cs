@@ -135,6 +135,16 @@ public class CombatTests
     Assert.Equal(gems - 30, player.gems);
     Assert.Equal("dark_knight", At(1, 4).Type);
     Assert.Equal(DeployButton.DeployButtonBehavior.Control, button.State);
+
+    Host.Execute("tap " + c_ui + "TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 0.5");
+    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
+    Assert.Equal(gems - 30, GameManager.CurrentPlayer.gems);            // the server charged the revive with the result
   }
 
   static Building BuildingAt(int x, int z) { return GameManager.Layout.GetBuildingAt(new IntVector2(x, z)); }

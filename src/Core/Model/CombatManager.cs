@@ -271,9 +271,12 @@ public class CombatManager
         ClientNet.OnCombatResultReceived -= ClientNet_OnCombatResultReceived;
     }
 
+    public uint ReviveGemsSpent;
+
     private CombatSummary BuildSummary()
     {
         CombatSummary summary = new CombatSummary();
+        summary.revive_gems = ReviveGemsSpent;
         PlayerData defender = GameManager.PvpPlayer;
         summary.victory = AchievedVictory();
         summary.damage_percent = (uint)GetDamagePercent(CalculateDamagePercentMode.TOTAL);

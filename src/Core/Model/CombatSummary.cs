@@ -16,6 +16,7 @@ public class CombatSummary
     public int gold;
     public int stone;
     public uint gems;
+    public uint revive_gems; // paid during the raid, charged by the server with the result
     public uint dreadstone;
     public uint battle_points_delta;
     public uint damage_percent;

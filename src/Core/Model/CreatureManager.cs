@@ -201,6 +201,7 @@ public class CreatureManager
             return;
         uint cost = DkUtil.GetReviveImmortalGemCost();
         GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gems, cost, "combat_revive_" + dazed.Type);
+        if (GameManager.CombatManager != null) GameManager.CombatManager.ReviveGemsSpent += cost;
         TelemetryManager.LogReviveImmortal(dazed.Type, cost, true);
         Creature revived = Spawn(dazed.Type, SpawnType.ST_DEPLOY, dazed.Tile, null, dazed.Team, dazed.Tier, dazed.MinionType);
         m_creatures.Remove(dazed);
