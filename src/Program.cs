@@ -101,9 +101,6 @@ public static partial class Program
       ui.WithdrawTroopsWindow = Hidden(uiRoot, "WithdrawTroopsWindow");
       ui.BolsterWindow = Hidden(uiRoot, "BolsterWindow");
       ui.UpgradeBuildingWindow = Hidden(uiRoot, "UpgradeBuildingWindow");
-      ui.UnitInfo = Hidden(uiRoot, "UnitInfo").AddComponent<UnitInfo>();
-      ui.UnitInfoWindow = Hidden(uiRoot, "UnitInfoWindow").AddComponent<UnitInfoWindow>();
-      ui.DigInfo = Hidden(uiRoot, "DigInfo").AddComponent<DigInfo>();
       ui.AchievementUnlockedWindow = Hidden(uiRoot, "AchievementUnlockedWindow").AddComponent<AchievementUnlockedWindow>();
 
       // each area's windows and controllers, in src/Scene/Program.<Area>.cs
@@ -151,7 +148,7 @@ public static partial class Program
 
   static UILabel Label(GameObject parent, string name)
   {
-    return Child(parent, name).AddComponent<UILabel>();
+    return Widget<UILabel>(parent, name);
   }
 
   /// The modal dialog: hidden until a dialog is asked for.
