@@ -80,6 +80,12 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         AudioController.PostEvent(AudioController.Ui.MenuClose, 0f);
     }
 
+    // Leaving home (a raid, a replay, a visit) closes the window that is open, with its overlay.
+    public static void CloseOpenWindowOnLeave()
+    {
+        if (Instance.m_openWindow != null) Instance.CloseOpenWindow();
+    }
+
     private static void OpenShop(ShopData.Category category)
     {
         BuildUIController ui = Instance;

@@ -247,6 +247,13 @@ public static class ClientNet
         GameManager.PvpPlayer = GameManager.DefenseRaid == null ? opponent : null;
         GameManager.PvpDungeonData = opponent.Dungeon;
         MatchedPlayerId = opponent.id;
+        // a challenge is fought with the mana it sets: the player carries its overrides while in it (the sync home
+        // brings the player's own back)
+        if (GameManager.CombatType == CombatType.CombatType_PvpRaid && GameManager.CurrentPlayer != null)
+        {
+            GameManager.CurrentPlayer.challenge_overrides = opponent.challenge_overrides;
+            GameManager.CurrentPlayer.mana = (uint)Math.Max(0, opponent.challenge_overrides.mana);
+        }
         GameStateMachine.GameState = new PvpRaidState();
     }
 

@@ -112,6 +112,7 @@ public class BuildModeState : IGameState
     {
         BuildUIController.HideUnitInfo();
         BuildUIController.HideDigInfo();
+        BuildUIController.CloseOpenWindowOnLeave();
     }
 
     public void OnDisconnect()
@@ -178,12 +179,14 @@ public class SyncState : IGameState
     }
 }
 
-// Attacking another player's (or a PvE) dungeon.
+// Attacking another player's (or a PvE) dungeon. GameManager.DungeonData stays the player's own (the matchmaking
+// cost goes by its heart); the raid's scene lays out the opponent's (PvpDungeonData).
 public class PvpRaidState : IGameState
 {
     public void OnStateBegin()
     {
-        GameManager.DungeonData = GameManager.PvpDungeonData;
+        // the enemy's meters count down from what the opponent holds as the raid begins
+        if (GameManager.PvpPlayer != null) GameManager.PvpPlayer.SetMaxResourcesToCurrent(0);
     }
 
     public void OnStateEnd()

@@ -273,10 +273,20 @@ public class PlayerData
         return completed_pve_raids.Find(r => r.type == type && r.raid_name == raidName);
     }
 
+    // Won, or opened by winning the raid before it in its campaign: the raid list and the PvE button take it as reached.
     public bool HasCompletedPVERaid(RaidType type, string raidName)
     {
         CompletedPVERaidRecord record = GetCompletedPveRecord(type, raidName);
-        return record != null && record.victory;
+        if (record != null && record.victory)
+            return true;
+        foreach (List<PVERaid> campaign in GameManager.CoreData != null ? GameManager.CoreData.pve_campaigns : new List<List<PVERaid>>())
+        {
+            int index = campaign.FindIndex(r => r.type == type && r.raid_name == raidName);
+            CompletedPVERaidRecord previous = index > 0 ? GetCompletedPveRecord(campaign[index - 1].type, campaign[index - 1].raid_name) : null;
+            if (previous != null && previous.victory)
+                return true;
+        }
+        return false;
     }
 
     // A boost the server granted: active until endTime (ms); the raid's boost bar slides out.

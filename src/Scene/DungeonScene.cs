@@ -11,7 +11,6 @@ public static class DungeonScene
         GameObject old = GameObject.Find("Dungeon");
         if (old != null) Object.Destroy(old);
         GameManager.JobManager = new JobManager();
-        GameManager.CreatureManager = new CreatureManager();
         GameObject buildings = null;
 
         Engine.LoadScene(() =>
@@ -19,8 +18,12 @@ public static class DungeonScene
             GameObject dungeon = new GameObject("Dungeon");
             GameObject prefabs = Program.Child(dungeon, "Prefabs");
             prefabs.SetActive(false);
+            foreach (string creature in GameManager.CoreData.creatures)
+                Resources.Add("Creatures/" + creature, Program.Child(prefabs, creature));
 
             dungeon.AddComponent<DungeonLayoutController>();
+            // the home's army, imps and immortals stand in the dungeon (its own creature manager)
+            Program.Child(dungeon, "Creatures").AddComponent<CreatureSpawnControllerBuild>();
             DigController dig = dungeon.AddComponent<DigController>();
             dig.DigTag = DigTagPrefab(prefabs);
             dig.TutorialDigTag = Program.Child(prefabs, "TutorialDigTag").AddComponent<DigTag>();

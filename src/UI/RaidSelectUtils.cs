@@ -70,6 +70,12 @@ public static class RaidSelectUtils
     {
         if (!CanAffordRaid(data.m_mode, targetPlayerId, friendId))
         {
+            // the daily raid's retry costs gems, the others gold
+            if (data.m_mode == SelectedRaid.RaidMode.EXCLUSIVE_RAID)
+            {
+                DialogWindow.ShowGemsPrompt();
+                return;
+            }
             DialogWindow.DialogButtonParams okParams = new DialogWindow.DialogButtonParams(StringTables.Ui["DIALOG_CANT_RAID_OK_BUTTON"], null, DialogWindow.YesButtonColor, string.Empty);
             DialogWindow.ShowModal(StringTables.Ui["DIALOG_CANT_RAID_TITLE"], StringTables.Ui["DIALOG_CANT_RAID_NOT_ENOUGH_GOLD_TEXT"], okParams, false, null, false);
             return;

@@ -211,7 +211,8 @@ public static class GameServer
             case "MsgType_SpellCast":
                 JToken spell = (s_coreData["spell_defs"] ?? new JArray()).FirstOrDefault(d => d.Value<string>("spell_name") == msg.Value<string>("name"));
                 JToken tier = spell != null ? spell["tiers"].ElementAtOrDefault(msg.Value<int>("tier")) : null;
-                if (tier != null) Change("mana", -tier.Value<long>("mana_cost"));
+                // a challenge's mana is its own, not the player's
+                if (tier != null && (s_match == null || s_match.Value<int>("combat_type") != 6)) Change("mana", -tier.Value<long>("mana_cost"));
                 break;
             case "MsgType_WaveComplete":
                 JToken waves = s_match != null && s_match["defense_raid"] != null ? s_match["defense_raid"]["waves"] : new JArray();
@@ -479,6 +480,7 @@ public static class GameServer
             JToken entry = army.FirstOrDefault(c => c.Value<string>("creature") == used.Name);
             if (entry != null) entry["count"] = Math.Max(0L, entry.Value<long>("count") - used.Value.Value<long>());
         }
+        if (summary.Value<bool>("active_immortal_knocked_down")) KnockDown(summary.Value<string>("active_immortal_used"));
         int combatType = s_match.Value<int>("combat_type");
         JToken chest = null;
         if (combatType == 6 && summary.Value<bool>("victory"))
@@ -506,6 +508,18 @@ public static class GameServer
         }
         s_match = null;
         return chest;
+    }
+
+    // The player's immortal that fell in a raid (not revived) recovers for its tier's knock_down_time_m (CoreData).
+    private static void KnockDown(string immortal)
+    {
+        JToken owned = Array(s_player["army"], "owned_immortals").FirstOrDefault(i => i.Value<string>("immortal_type") == immortal);
+        JToken def = (s_coreData["creature_defs"] ?? new JArray()).FirstOrDefault(d => d.Value<string>("unit_name") == immortal);
+        if (owned == null || def == null) return;
+        JToken level = Array(s_player, "creature_tiers").FirstOrDefault(t => t.Value<string>("creature") == immortal);
+        JToken tier = def["tiers"][Math.Min(level != null ? level.Value<int>("tier") : 0, def["tiers"].Count() - 1)];
+        owned["knockdown_timer"] = new JObject { { "start_time_ms", NowMS() }, { "duration_ms", tier.Value<long>("knock_down_time_m") * 60000 },
+            { "speed_percent", 100 }, { "speed_change_time_ms", NowMS() } };
     }
 
     #region guilds

@@ -31,12 +31,14 @@ public class CombatTests
   {
     EnterPvpRaid();
     Assert.True(DkUtil.IsCurrentGameState<PvpRaidState>());
-    Assert.Equal("1:00", Text("TimerWindow/TimerObject/TimeLabel") == "" ? "1:00" : Text("TimerWindow/TimerObject/TimeLabel"));
+    Assert.Equal(StringTables.Ui["RAID_BEGINS_HEADER"], Text("TimerWindow/TimerObject/TimerHeaderLabel"));
+    Assert.Equal(string.Empty, Text("TimerWindow/TimerObject/TimeLabel"));   // the clock has not run yet
     Assert.True(Active(c_ui + "StartTimerWindow"));
     Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton0");
     Host.Execute("touch 1 3");
     Host.Execute("wait 5");
     Assert.False(Active(c_ui + "StartTimerWindow"));
+    Assert.Equal(StringTables.Ui["RAID_ENDS_HEADER"], Text("TimerWindow/TimerObject/TimerHeaderLabel"));
     Assert.Equal("0:55", Text("TimerWindow/TimerObject/TimeLabel"));
 
     Host.Execute("tap " + c_ui + "TimerWindow/EndButton");
@@ -62,7 +64,8 @@ public class CombatTests
     Assert.Null(GameManager.CombatManager);
   }
 
-  // C1: "next" before any action pays the matchmaking gold and brings a new opponent.
+  // C1: "next" before any action pays the matchmaking gold of the player's own heart (tier 1: 100) and brings a new
+  // opponent.
   [Fact]
   public void C1_NextRaidAsksForANewMatch()
   {
@@ -74,7 +77,7 @@ public class CombatTests
     Assert.True(DkUtil.IsCurrentGameState<PvpRaidState>());
     Assert.NotSame(first, GameManager.CombatManager);
     Assert.False(GameManager.CombatManager.Started);
-    Assert.Equal(gold - 50, GameManager.CurrentPlayer.gold);
+    Assert.Equal(gold - 100, GameManager.CurrentPlayer.gold);
     Assert.Equal("x6", Text("DeployWindow/Bar/Grid/DeployButton0/CountLabel"));
   }
 
@@ -116,6 +119,15 @@ public class CombatTests
     Assert.Equal(MinionType.MT_ACTIVE_IMMORTAL, immortal.MinionType);
     DeployButton button = Engine.FindByPath(knight).GetComponent<DeployButton>();
     Assert.Equal(DeployButton.DeployButtonBehavior.Control, button.State);
+    Host.Execute("tap " + skeleton);                                   // the selected skeleton deploys, the knight stays
+    Assert.False(GameManager.CombatController.ShowControlIndicators);
+    Host.Execute("touch 2 4");
+    Assert.Equal("skeleton", At(2, 4).Type);
+    Assert.Same(immortal, At(1, 4));
+    Host.Execute("tap " + knight);                                     // its button selected, taps lead the knight
+    Assert.True(GameManager.CombatController.ShowControlIndicators);
+    Host.Execute("touch 3 4");
+    Assert.Equal("x4", Text("DeployWindow/Bar/Grid/DeployButton0/CountLabel"));
 
     immortal.ReceiveDamage(10000, null, DamageType.DT_NORMAL, string.Empty);
     Host.Execute("wait 0.5");
@@ -145,6 +157,7 @@ public class CombatTests
     Host.Execute("wait 0.5");
     Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
     Assert.Equal(gems - 30, GameManager.CurrentPlayer.gems);            // the server charged the revive with the result
+    Assert.False(GameManager.CurrentPlayer.army.GetActiveImmortal().IsDazed);   // revived: no recovery to wait out
   }
 
   static Building BuildingAt(int x, int z) { return GameManager.Layout.GetBuildingAt(new IntVector2(x, z)); }
@@ -170,6 +183,7 @@ public class CombatTests
     Host.Execute("touch 1 1");
     Assert.Equal(30u, player.mana);
     Assert.Equal(400 - 150, BuildingAt(1, 1).HitPoints);
+    Assert.False(Active(c_ui + "StartTimerWindow"));                  // the cast began the combat
     Host.Execute("wait 2");
     Assert.Null(GameManager.Spellbook.ActiveSpell);
     Assert.True(Active(c_ui + "DeployWindow"));
@@ -190,6 +204,8 @@ public class CombatTests
   {
     EnterPvpRaid();
     Assert.Equal("guild_icon_3", Engine.FindByPath(c_ui + "HUD/EnemyInfo/GuildIcon/Icon").GetComponent<UISprite>().spriteName);
+    Host.Execute("wait 1");
+    Assert.Equal("2,400", Text("HUD/EnemyInfo/EnemyGoldMeter/ValueLabel"));   // what Murkdeep holds, not his storage
     Host.Execute("tap " + c_ui + "HUD/BoostBar/ExpandButton");
     Assert.True(Active(c_ui + "HUD/BoostBar/Grid"));
     Host.Execute("wait 10.5");
@@ -340,14 +356,28 @@ public class CombatTests
     Assert.False(GameManager.CombatManager.GetCombatSummary().victory);
   }
 
-  // Rules: an immortal still recovering from its last raid has its button greyed with the recovery time; it cannot
-  // be deployed until it has recovered.
+  // Rules: an immortal that fell in a raid (not revived) recovers for its tier's knock_down_time_m, which the server
+  // starts with the result; in the next raid its button is greyed with the recovery time and it cannot be deployed
+  // until it has recovered.
   [Fact]
   public void ARecoveringImmortalWaitsOutItsCooldown()
   {
-    EnterPvpRaid(p => { WithImmortal(p); p.army.owned_immortals[0].knockdown_timer.Start(2000, 100); });
+    EnterPvpRaid();
     string knight = c_ui + "DeployWindow/Bar/Grid/DeployButton1";
-    Host.Execute("wait 0.1");
+    Host.Execute("tap " + knight);
+    Host.Execute("touch 1 3");
+    At(1, 3).ReceiveDamage(10000, null, DamageType.DT_NORMAL, string.Empty);
+    Host.Execute("tap " + c_ui + "TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 0.5");
+    ArmyData.OwnedImmortal owned = GameManager.CurrentPlayer.army.GetActiveImmortal();
+    Assert.InRange(owned.CooldownTimeLeftMS, 59 * 60000, 60 * 60000);
+    RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
+    Host.Execute("wait 0.6");
     Assert.True(Active(knight + "/ReviveTimer"));
     Assert.EndsWith("s", Text("DeployWindow/Bar/Grid/DeployButton1/ReviveTimer/TimeLabel"));
     Host.Execute("tap " + knight);

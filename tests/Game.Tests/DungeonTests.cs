@@ -239,7 +239,7 @@ public class DungeonTests
     Assert.False(Active("TimerPanel/TrainTimer(Clone)") && Engine.FindByPath("TimerPanel/TrainTimer(Clone)").GetComponent<UIPanel>().enabled);
     Host.Execute("wait 15");
     Assert.Null(GameManager.CurrentPlayer.portals[0].creature_type);
-    Assert.Equal("skeleton", Assert.Single(GameManager.CreatureManager.Creatures).Type);
+    Assert.Equal(7, GameManager.CreatureManager.Creatures.FindAll(c => c.Type == "skeleton").Count);   // the army's 6 and the summoned one
     Assert.False(Active("TimerPanel/SummonTimer(Clone)"));
     Host.Execute("wait 30");
     Assert.Equal(1, GameManager.CurrentPlayer.GetSpellTier("fireball"));
@@ -289,7 +289,7 @@ public class DungeonTests
     Assert.False(Active("Dungeon/SelectionArrows"));
   }
 
-  // A raid's creatures belong to the raid: home starts with its own creature list.
+  // A raid's creatures belong to the raid: home stands its own army (what is left of it) and counts it against the cap.
   [Fact]
   public void HomeListsNoneOfTheRaidsCreatures()
   {
@@ -300,10 +300,32 @@ public class DungeonTests
     Host.Execute("touch 1 3");
     Host.Execute("wait 1");
     Assert.NotEmpty(GameManager.CreatureManager.Creatures);
-    GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
+    Host.Execute("tap Dungeon/RaidUI/TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");   // skips the reveal
+    Host.Execute("wait 1");
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");   // home after the sync
     Host.Execute("wait 1");
     Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
-    Assert.Empty(GameManager.CreatureManager.Creatures);
+    Assert.DoesNotContain(GameManager.CreatureManager.Creatures, c => c.Team == Creature.TeamType.Offensive);
+    Assert.Equal(5, GameManager.CreatureManager.Creatures.FindAll(c => c.Type == "skeleton").Count);
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Assert.Equal("5/20", Text("UI Root/RaidWindow/SelectView/Army/ArmyValues"));
+  }
+
+  // The home's portal hands its summon over at home only: a raid running past the summon's time leaves it waiting.
+  [Fact]
+  public void TheHomesSummonWaitsForHome()
+  {
+    Scene.Start();
+    RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
+    Host.Execute("wait 0.5");
+    Host.Execute("tap Dungeon/RaidUI/DeployWindow/Bar/Grid/DeployButton0");
+    Host.Execute("touch 1 3");                     // the combat (and its turns) runs
+    Host.Execute("wait 31");
+    Assert.True(DkUtil.IsCurrentGameState<PvpRaidState>());
+    Assert.Equal("skeleton", GameManager.CurrentPlayer.portals[0].creature_type);
   }
 
   [Fact]

@@ -42,13 +42,14 @@ public class RaidSelectTests
     Assert.Equal("100", Scene.Label(daily + "Loot/GrindCount"));
     Assert.Null(Find(c_select + "/Grid/PveRaidGridButton/CampaignButton"));
 
-    // two seconds later the daily raid is over: the campaign button takes its place, with the loot left in the current raid
+    // two seconds later the daily raid is over: the campaign button takes its place, with the loot of the raid the
+    // last win opened (First Defense won: Troll Bridge)
     Host.Execute("wait 2");
     Assert.Null(Find(c_select + "/Grid/EventRaidGridButton/ScheduledRaidButton"));
     string pve = c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/";
-    Assert.Equal("50", Scene.Label(pve + "Loot/GoldCount"));
-    Assert.Equal("0", Scene.Label(pve + "Loot/StoneCount"));
-    Assert.Equal("UI/raid/icon_raid_single_defense", Find(pve + "IconFit/RaidIcon").GetComponent<UIImage>().ImageName);
+    Assert.Equal("1.5K", Scene.Label(pve + "Loot/GoldCount"));
+    Assert.Equal("900", Scene.Label(pve + "Loot/StoneCount"));
+    Assert.Equal("UI/raid/icon_raid_single_attack", Find(pve + "IconFit/RaidIcon").GetComponent<UIImage>().ImageName);
 
     Host.Execute("tap " + c_select + "/Grid/PvpRaidGridButton/PvpButton/InfoButton");
     Assert.NotNull(Find(c_select + "/Grid/PvpRaidGridButton/PvpButton/InfoView"));
@@ -71,8 +72,41 @@ public class RaidSelectTests
     Assert.Equal(BuildUIController.State.Initial, BuildUIController.CurrentState);
   }
 
-  // R2: a row per campaign raid (complete, loot left, locked with its immortal); back returns to the select view; a
-  // start goes to the server stand-in, whose match puts the game into the raid.
+  // R1: the daily raid played once is retried for gems; with too few the gems prompt shows and nothing is spent.
+  [Fact]
+  public void TheDailyRaidsRetryAsksForGemsWhenShort()
+  {
+    const string daily = c_select + "/Grid/EventRaidGridButton/ScheduledRaidButton";
+    OpenRaidWindow("2026-12-20T12:00:00Z");
+    Host.Execute("tap " + daily);
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Engine.Run(0.2f);
+    Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
+    Host.Execute("tap Dungeon/RaidUI/TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap Dungeon/RaidUI/VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 1");
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+
+    SyncClock.SyncToRemote(Ms("2026-12-20T13:00:00Z"));
+    SyncClock.TickClock(0);
+    PlayerData player = GameManager.CurrentPlayer;
+    player.DeductResource(ResourceMeter.Resource.Gems, player.gems - 3, "test");
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Host.Execute("tap " + daily);
+    Assert.Equal(StringTables.Ui["RAID_SCHEDULED_RAID_RETRY_BUTTON"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Engine.Run(0.1f);
+    Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_GEMS_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Assert.Equal(3u, player.gems);
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+  }
+
+  // R2: a row per campaign raid (complete, loot left, opened by the win before it, with its immortal); back returns to
+  // the select view; a start goes to the server stand-in, whose match puts the game into the raid.
   [Fact]
   public void CampaignListShowsTheRaidsAndStartsOne()
   {
@@ -83,10 +117,10 @@ public class RaidSelectTests
     Assert.Equal("Goblin Camp", Scene.Label(c_rows + "raid_goblin_camp/Attack/RaidNameLabel"));
     Assert.Equal("50", Scene.Label(c_rows + "raid_first_defense/Defense/Resources/AvailablePlunder/Gold/Label"));
     Assert.Equal("0", Scene.Label(c_rows + "raid_first_defense/Defense/Resources/AvailablePlunder/Stone/Label"));
-    Assert.NotNull(Find(c_rows + "raid_troll_bridge/Attack/LockedIcon"));
-    Assert.Null(Find(c_rows + "raid_troll_bridge/Attack/StartRaidButton"));
+    Assert.Null(Find(c_rows + "raid_troll_bridge/Attack/LockedIcon"));
+    Assert.NotNull(Find(c_rows + "raid_troll_bridge/Attack/StartRaidButton"));
     UISprite immortal = Find(c_rows + "raid_troll_bridge/Attack/ImmortalIcon").GetComponent<UISprite>();
-    Assert.True(immortal.enabled && immortal.grayscale);
+    Assert.True(immortal.enabled && !immortal.grayscale);
     Assert.Equal("portrait_troll", immortal.spriteName);
 
     Host.Execute("tap " + c_window + "/BackButton");
@@ -132,6 +166,10 @@ public class RaidSelectTests
     Assert.Equal("chal_iron_gate", GameManager.ChallengeData.challenge_name);
     Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
     Assert.Equal("Iron Gate", GameManager.PvpPlayer.dungeon_name);
+    Assert.Null(Find("UI Root/ChallengeWindow"));                       // home's windows close as the raid begins
+    Assert.Null(Find("UI Root/FullscreenOverlay"));
+    Assert.Equal("80", Scene.Label("Dungeon/RaidUI/HUD/ManaBar/ManaMeter/ValueLabel"));   // the challenge's own mana
+    Assert.NotNull(Find("Dungeon/RaidUI/HUD/EnemyInfo/GuildIcon/EmptyGuildIcon"));       // a guildless dungeon
   }
 
   // R4: the event that is on at the clock's time, the ambient colours from Resources, and the raid icon fitted to its slot.
@@ -159,8 +197,8 @@ public class RaidSelectTests
     Assert.Equal(2.5f, PVEAmbientColorManager.GetDungeonColorDuration());
   }
 
-  // Loot left never goes below zero; a row is open when it is the first or has been won; the campaign button shows the
-  // latest won raid, and the total progress (1..100 %) once the last one is won.
+  // Loot left never goes below zero; a row is open when it is the first, has been won or the one before it has been
+  // won; the campaign button shows the latest open raid, and the total progress (1..100 %) once the last one is won.
   [Fact]
   public void LootLeftUnlockOrderAndProgress()
   {
@@ -168,18 +206,24 @@ public class RaidSelectTests
     SyncClock.SyncToRemote(Ms("2030-01-01T00:00:00Z"));
     List<PlayerData.CompletedPVERaidRecord> records = GameManager.CurrentPlayer.completed_pve_raids;
     records.Clear();
-    records.Add(new PlayerData.CompletedPVERaidRecord { raid_name = "raid_first_defense", type = RaidType.RAID_DEFEND, gold_plundered = 999, stone_plundered = 10, victory = true });
+    records.Add(new PlayerData.CompletedPVERaidRecord { raid_name = "raid_goblin_camp", type = RaidType.RAID_ATTACK, gold_plundered = 999, stone_plundered = 10 });
     Host.Execute("tap UI Root/HUD/RaidButton");
     string pve = c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/";
     Assert.Equal("0", Scene.Label(pve + "Loot/GoldCount"));
-    Assert.Equal("40", Scene.Label(pve + "Loot/StoneCount"));
+    Assert.Equal("390", Scene.Label(pve + "Loot/StoneCount"));
 
+    // a raid lost keeps the next one shut; a raid won opens the next one
     Host.Execute("tap " + c_select + "/Grid/PveRaidGridButton/CampaignButton");
     Host.Execute("wait 3");
     Assert.NotNull(Find(c_rows + "raid_goblin_camp/Attack/StartRaidButton"));
-    Assert.NotNull(Find(c_rows + "raid_first_defense/Defense/StartRaidButton"));
+    Assert.Null(Find(c_rows + "raid_first_defense/Defense/StartRaidButton"));
     Assert.Null(Find(c_rows + "raid_troll_bridge/Attack/StartRaidButton"));
     Assert.Equal("1,500", Scene.Label(c_rows + "raid_troll_bridge/Attack/Resources/AvailablePlunder/Gold/Label"));
+    records[0].victory = true;
+    Host.Execute("tap " + c_window + "/CloseButton");
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Assert.Equal("100", Scene.Label(pve + "Loot/GoldCount"));
+    Assert.Equal("UI/raid/icon_raid_single_defense", Find(pve + "IconFit/RaidIcon").GetComponent<UIImage>().ImageName);
 
     // once the last raid is won the button shows the plundered share of all campaign loot (the immortal's price included)
     records.Add(new PlayerData.CompletedPVERaidRecord { raid_name = "raid_troll_bridge", type = RaidType.RAID_ATTACK, gold_plundered = 750, stone_plundered = 450, victory = true });

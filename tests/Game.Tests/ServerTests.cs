@@ -191,7 +191,8 @@ public class ServerTests : IDisposable
     Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
     Assert.Equal(CombatType.CT_PVP, GameManager.CombatType);
     Assert.Equal("Murkdeep", GameManager.PvpPlayer.dungeon_name);
-    Assert.Same(GameManager.PvpPlayer.Dungeon, GameManager.DungeonData);
+    Assert.Same(GameManager.PvpPlayer.Dungeon, GameManager.PvpDungeonData);
+    Assert.Same(GameManager.CurrentPlayer.Dungeon, GameManager.DungeonData);   // the own dungeon: its heart sets the cost
     Assert.Equal(gold - cost, GameManager.CurrentPlayer.gold);
     Assert.Equal(gold - cost, Resync().gold);
   }

@@ -8,7 +8,16 @@ public class CombatController : InputListener
     private bool m_ended;
 
     public DeployButton CurrentDeployButton { get; set; }
-    public Creature ControlledCreature { get; private set; }
+
+    // the deployed immortal follows taps while its button, in its Control state, is the selected one
+    public Creature ControlledCreature
+    {
+        get
+        {
+            DeployButton button = CurrentDeployButton;
+            return button != null && button.State == DeployButton.DeployButtonBehavior.Control ? button.ControlledCreature : null;
+        }
+    }
     public bool ShowControlIndicators { get { return ControlledCreature != null && !ControlledCreature.Dead; } }
 
     private void Awake()
@@ -20,16 +29,28 @@ public class CombatController : InputListener
     private void Start()
     {
         if (GameManager.CombatManager != null)
+        {
+            GameManager.CombatManager.OnCombatStart += CombatManager_OnCombatStart;
             GameManager.CombatManager.OnCombatEnd += CombatManager_OnCombatEnd;
+        }
         RaidUIController.ShowStartTimer();
     }
 
     private void OnDestroy()
     {
         if (GameManager.CombatManager != null)
+        {
+            GameManager.CombatManager.OnCombatStart -= CombatManager_OnCombatStart;
             GameManager.CombatManager.OnCombatEnd -= CombatManager_OnCombatEnd;
+        }
         if (GameManager.CombatController == this)
             GameManager.CombatController = null;
+    }
+
+    // however the combat starts (a deploy, a spell, the defense's raiders), the "Raid begins in:" banner goes
+    private void CombatManager_OnCombatStart()
+    {
+        RaidUIController.HideStartTimer();
     }
 
     private void CombatManager_OnCombatEnd()
@@ -57,7 +78,8 @@ public class CombatController : InputListener
 
     public void CancelImmortalControl()
     {
-        ControlledCreature = null;
+        if (ControlledCreature != null)
+            CurrentDeployButton.SetSelected(false);
     }
 
     public override bool OnTap(int touchId, Vector2 screenPos)
@@ -81,16 +103,11 @@ public class CombatController : InputListener
         Creature creature = GameManager.CreatureManager.SpawnCreature(button.CreatureType, SpawnType.ST_DEPLOY, tile, Creature.TeamType.Offensive, -1, button.MinionType);
         if (creature == null)
             return;
-        if (GameManager.CombatManager.Started == false)
-            RaidUIController.HideStartTimer();
         GameManager.CombatManager.OnCreatureDeployed(creature);
         TelemetryManager.LogDeployMinion(creature.Type, button.MinionType.ToString(), GameManager.CombatType.ToString(), creature.Tier);
         button.DecrementCount();
         if (button.MinionType != MinionType.MT_MINION)
-        {
             button.ControlledCreature = creature;
-            ControlledCreature = creature;
-        }
         button.Deploy(tile);
     }
 }

@@ -23,7 +23,7 @@ public class CombatManager
     public bool Started { get; private set; }
     public bool UserTookAction { get; private set; }
     public bool HaveServerSession { get { return !GameManager.IsCombatTypeTest() && !DkUtil.IsCurrentGameState<PvpReplayState>(); } }
-    public Creature PlayerImmortal { get; private set; }
+    public Creature PlayerImmortal { get; set; }
 
     public void StartCombat(CombatStartReason reason)
     {
@@ -143,7 +143,8 @@ public class CombatManager
         return any;
     }
 
-    // Resource buildings give up their share of the defender's gold/stone as they lose hit points.
+    // Resource buildings give up their share of the defender's gold/stone (what he held as the raid began, his max) as
+    // they lose hit points; what he still holds falls with it (the enemy meters).
     public void UpdateCollectedResources()
     {
         PlayerData defender = GameManager.PvpPlayer;
@@ -165,13 +166,17 @@ public class CombatManager
         foreach (KeyValuePair<DungeonCubeResourceType, List<Building>> entry in holders)
         {
             long pool = entry.Key == DungeonCubeResourceType.DCRT_GOLD
-                ? (long)defender.gold * GameManager.CoreData.percent_gold_in_treasuries / 100
-                : (long)defender.stone * GameManager.CoreData.percent_stone_in_warehouses / 100;
+                ? (long)defender.MaxGold * GameManager.CoreData.percent_gold_in_treasuries / 100
+                : (long)defender.MaxStone * GameManager.CoreData.percent_stone_in_warehouses / 100;
             long taken = 0;
             foreach (Building b in entry.Value)
                 taken += pool / entry.Value.Count * (b.MaxHitPoints - b.HitPoints) / b.MaxHitPoints;
             m_collected[entry.Key] = (int)taken;
         }
+        uint gold = (uint)Math.Max(0L, defender.MaxGold - (long)GetCollectedResource(DungeonCubeResourceType.DCRT_GOLD));
+        uint stone = (uint)Math.Max(0L, defender.MaxStone - (long)GetCollectedResource(DungeonCubeResourceType.DCRT_STONE));
+        if (defender.gold != gold) defender.Gold = gold;
+        if (defender.stone != stone) defender.Stone = stone;
     }
 
     public void EndCombat()
@@ -291,6 +296,7 @@ public class CombatManager
         summary.client_replay_version = GameManager.CoreData.replay_version;
         if (PlayerImmortal != null)
             summary.active_immortal_used = PlayerImmortal.Type;
+        summary.active_immortal_knocked_down = PlayerImmortal != null && PlayerImmortal.Dead;
         if (defender != null)
         {
             summary.player_name = defender.dungeon_name;

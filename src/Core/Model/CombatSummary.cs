@@ -41,6 +41,7 @@ public class CombatSummary
     public int bonus_stone;
     public int bonus_bp;
     public string active_immortal_used;
+    public bool active_immortal_knocked_down; // it fell and was not revived: the server starts its recovery
     public string captured_immortal_used;
     public string guild_banner_used;
     public string captured_target_immortal;

@@ -154,10 +154,10 @@ public class CreatureManager
         }
     }
 
-    // Portals whose summon timer has run out hand over their creature at the heart.
+    // Portals whose summon timer has run out hand over their creature at the heart (of the home dungeon: not in a raid).
     public void UpdateSummonJobs()
     {
-        if (GameManager.CurrentPlayer == null || GameManager.CurrentPlayer.portals == null || GameManager.Layout == null)
+        if (!DkUtil.IsCurrentGameState<BuildModeState>() || GameManager.CurrentPlayer == null || GameManager.CurrentPlayer.portals == null || GameManager.Layout == null)
             return;
         List<PlayerData.Portal> portals = GameManager.CurrentPlayer.portals;
         for (int i = 0; i < portals.Count; i++)
@@ -204,6 +204,7 @@ public class CreatureManager
         if (GameManager.CombatManager != null) GameManager.CombatManager.ReviveGemsSpent += cost;
         TelemetryManager.LogReviveImmortal(dazed.Type, cost, true);
         Creature revived = Spawn(dazed.Type, SpawnType.ST_DEPLOY, dazed.Tile, null, dazed.Team, dazed.Tier, dazed.MinionType);
+        if (GameManager.CombatManager != null && GameManager.CombatManager.PlayerImmortal == dazed) GameManager.CombatManager.PlayerImmortal = revived;
         m_creatures.Remove(dazed);
         if (CreatureRevived != null)
             CreatureRevived(dazed, revived);

@@ -215,10 +215,12 @@ public class DungeonLayout
 public class DungeonLayoutController : MonoBehaviour
 {
     public DungeonLayout Layout { get; private set; }
+    // the dungeon laid out: the one the scene gives (a raid's), else the shown one
+    public DungeonData Dungeon { get; set; }
 
     private void Awake()
     {
-        DungeonData data = GameManager.DungeonData;
+        DungeonData data = Dungeon ?? GameManager.DungeonData;
         Layout = new DungeonLayout(data.rocks);
         GameManager.Layout = Layout;
         foreach (DungeonData.CubeResource found in data.resources)
