@@ -15,12 +15,12 @@ public class EmailDialogWindow : MonoBehaviour {
     {
         TitleLabel.text = StringTables.Ui.GetValue( "EMAIL_DIALOG_TITLE", GameManager.CoreData.email_sign_up_gem_reward_amount );
         RegisterForEvents();
-        BackKeyController.PushNavigationCallback( Close, BackKeyController.BackKeyCallbackKey.NONE );
     }
 
     private void OnEnable()
     {
         BothChecked( true );
+        BackKeyController.PushNavigationCallback( Close, BackKeyController.BackKeyCallbackKey.NONE );
     }
 
     private void OnDestroy()

@@ -127,16 +127,14 @@ public static class ClientNet
                 DeliverMatch(JObject.Parse(json));
                 break;
             case "VisitDungeon":
-                JToken visited = JObject.Parse(json)["player"];
-                if (!(GameStateMachine.GameState is VisitDungeonState))
-                    break;
-                if (visited == null)
-                {
-                    GameStateMachine.GameState = new BuildModeState();
-                    break;
-                }
-                GameManager.PvpPlayer = visited.ToObject<PlayerData>();
-                GameManager.DungeonData = GameManager.PvpPlayer.Dungeon;
+                VisitDungeonState visit = GameStateMachine.GameState as VisitDungeonState;
+                if (visit != null) visit.ShowDungeon(JObject.Parse(json)["player"].ToObject<PlayerData>());
+                break;
+            case "FriendNotFound":
+                // no player is linked to that friend: the visit (back home) or the test is refused
+                if (GameStateMachine.GameState is VisitDungeonState) GameStateMachine.GameState = new BuildModeState();
+                DialogWindow.ShowModal(StringTables.Guild["DIALOG_FRIEND_UNAVAILABLE_TITLE"], StringTables.Guild["DIALOG_USER_NOT_LINKED"],
+                    new DialogWindow.DialogButtonParams(StringTables.Ui["DIALOG_YES"], null));
                 break;
             case "Replay":
                 GameStateMachine.GameState = new PvpReplayState(JsonConvert.DeserializeObject<ReplayData>(json));

@@ -457,10 +457,12 @@ public static class DkUtil
             new DialogWindow.DialogButtonParams(StringTables.Ui["DIALOG_NO"], null, DialogWindow.NoButtonColor), false);
     }
 
-    // A PvP raid during a running guild tournament asks first, since its result counts for the guild.
+    // A PvP raid while the player's guild plays a guild tournament (qualifier or tournament running) asks first, since its
+    // result counts for the guild.
     public static void CheckNotifyTournamentStatus(Action startRaid)
     {
-        if (GameManager.GuildData == null || !GameManager.GuildData.IsInGuild() || GameManager.GuildData.tournamentStatus == null)
+        GuildTournamentData.Status status = GameManager.GuildData != null && GameManager.GuildData.IsInGuild() ? GameManager.GuildData.tournamentStatus : null;
+        if (status == null || (status.state != TournamentState.TOURNAMENT_STATE_QUALIFIER && status.state != TournamentState.TOURNAMENT_STATE_RUNNING))
         {
             startRaid();
             return;

@@ -227,7 +227,8 @@ public class PvpScoreboardState : IGameState
     }
 }
 
-// Visiting a friend's dungeon from the friends list.
+// Visiting a friend's dungeon from the friends list: the friend's dungeon shows in place of the home one, to look at
+// only, without the home HUD and window; the back key goes home.
 public class VisitDungeonState : IGameState
 {
     private readonly string m_userId;
@@ -247,6 +248,7 @@ public class VisitDungeonState : IGameState
     public void OnStateEnd()
     {
         GameManager.PvpPlayer = null;
+        BackKeyController.RemoveAllLastWithTarget(this);
     }
 
     public void OnDisconnect()
@@ -257,5 +259,25 @@ public class VisitDungeonState : IGameState
     public void OnLoadStateView()
     {
         LoadingScreen.SetState(LoadingScreen.State.LoadingBuild);
+    }
+
+    // The server's answer: the friend's dungeon.
+    public void ShowDungeon(PlayerData friend)
+    {
+        GameManager.PvpPlayer = friend;
+        GameManager.DungeonData = friend.Dungeon;
+        BuildUIController.Instance.CloseOpenWindow();
+        GameObject hud = GameObject.Find("UI Root/HUD");
+        if (hud != null) hud.SetActive(false);
+        DungeonScene.Build();
+        GameManager.DigController.enabled = GameManager.BuildController.enabled = false;
+        LoadingScreen.SetState(LoadingScreen.State.Null);
+        BackKeyController.PushNavigationCallback(GoHome);
+    }
+
+    // Home again: the player is fetched, which shows the HUD, and build mode builds the home dungeon.
+    private void GoHome()
+    {
+        GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
     }
 }

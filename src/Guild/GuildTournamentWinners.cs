@@ -29,6 +29,23 @@ public class GuildTournamentWinners : MonoBehaviour
         Populate();
     }
 
+    // The "your guild" line follows the player's guild, which the server may send after the results.
+    private void OnEnable()
+    {
+        GuildController.GuildDataReceived += OnGuildDataReceived;
+        Populate();
+    }
+
+    private void OnDisable()
+    {
+        GuildController.GuildDataReceived -= OnGuildDataReceived;
+    }
+
+    private void OnGuildDataReceived(GuildData data)
+    {
+        Populate();
+    }
+
     private void Populate()
     {
         DkUtil.PopulateGrid<TournamentEntry, GuildListItem>(EntryGrid.transform, EntryPrefab, m_entries, (item, entry, index) =>

@@ -4,6 +4,7 @@ using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
+using UnityEngine.SocialPlatforms.Impl;
 
 // The game's door to the social services: Facebook (login, friends, invites) and the device's game
 // platform (Google Play Games, or GameCircle on Amazon devices) through Unity's Social API.
@@ -145,10 +146,10 @@ public class SocialController : MonoSingleton<SocialController>
             PlatformFriends.Clear();
             if (success)
             {
-                foreach (IUserProfile profile in Social.localUser.friends)
+                foreach (UserProfile profile in Social.localUser.friends)
                 {
-                    // the platform lists the friends who play this game
-                    PlatformFriends.Add(new DkUserProfile(0, profile, true));
+                    // the platform's record says whether the friend plays this game, and the friend's Elo
+                    PlatformFriends.Add(new DkUserProfile(profile.elo, profile, profile.plays));
                 }
             }
         });

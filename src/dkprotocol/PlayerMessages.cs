@@ -37,6 +37,7 @@ namespace dkprotocol
         public enum ResponseStatus
         {
             OK = 0,
+            ERROR_ALREADY_SIGNED_UP = 1,    // the sign-up reward was given before
         }
 
         public ResponseStatus status;

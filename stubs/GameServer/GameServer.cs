@@ -117,7 +117,7 @@ public static class GameServer
                 break;
             case "VisitDungeonRequest":
                 JToken visited = s_raids["friends"][msg.Value<string>("user_id") ?? string.Empty];
-                replies.Add(Reply("VisitDungeon", visited != null ? new JObject { { "player", visited["player"] } } : new JObject()));
+                replies.Add(visited != null ? Reply("VisitDungeon", new JObject { { "player", visited["player"] } }) : FriendNotFound(msg.Value<string>("user_id")));
                 break;
             case "ReplayRequest":
                 JObject replay = s_replays[msg.Value<string>("replay_name") ?? string.Empty] as JObject;
@@ -161,14 +161,15 @@ public static class GameServer
                 Change("gems", stones);
                 break;
             case "MsgType_SubmitEmailAddressRequest":
-                if (!s_player.Value<bool>("email_reward_claimed"))
+                bool signedUp = s_player.Value<bool>("email_reward_claimed");
+                if (!signedUp)
                 {
                     long gems = Const("email_sign_up_gem_reward_amount", 5);
                     Change("gems", gems);
                     s_player["email_reward_claimed"] = true;
                     replies.Add(Reply("ResourceGrant", new JObject { { "gems", gems }, { "source", "email_sign_up" } }));
                 }
-                replies.Add(Reply("SubmitEmailAddressResponse", new JObject { { "status", 0 } }));
+                replies.Add(Reply("SubmitEmailAddressResponse", new JObject { { "status", signedUp ? 1 : 0 } })); // 1: ERROR_ALREADY_SIGNED_UP
                 break;
             case "MsgType_DisplayedSpenderConversionOffer":
                 s_player["acknowledged_spender_conversion_offer"] = true;
@@ -206,7 +207,8 @@ public static class GameServer
             case "MsgType_RequestPvpMatch":
             case "MsgType_RequestPveMatch":
             case "MsgType_ChallengePlayerDataRequest":
-                replies.Add(Reply("Match", Match(messageType, msg)));
+                JObject match = Match(messageType, msg);
+                replies.Add(match != null ? Reply("Match", match) : FriendNotFound(msg.Value<string>("target_friend_id")));
                 break;
             case "MsgType_SpellCast":
                 JToken spell = (s_coreData["spell_defs"] ?? new JArray()).FirstOrDefault(d => d.Value<string>("spell_name") == msg.Value<string>("name"));
@@ -398,7 +400,8 @@ public static class GameServer
             { "duration_ms", Const("mine_time_" + kinds[kind], 1) * 1000 } });
     }
 
-    // The opponent of a match from raids.json: a PvP player, a campaign raid by name, or a challenge by name.
+    // The opponent of a match from raids.json: a PvP player, a friend's dungeon by the friend's id (null when no player
+    // of the game is linked to that id), a campaign raid by name, or a challenge by name.
     private static JObject Match(string messageType, JObject msg)
     {
         JObject match = new JObject();
@@ -407,6 +410,7 @@ public static class GameServer
             JArray players = (JArray)s_raids["pvp"];
             ulong target = msg.Value<ulong>("target_player_id");
             JToken friend = s_raids["friends"][msg.Value<string>("target_friend_id") ?? string.Empty];
+            if (friend == null && !string.IsNullOrEmpty(msg.Value<string>("target_friend_id"))) return null;
             JToken found = friend ?? players.FirstOrDefault(p => p["player"].Value<ulong>("id") == target) ?? players[0];
             match["combat_type"] = msg.Value<bool>("raid_self") || friend != null ? 4 : 1; // CT_TRIAL, CT_PVP
             if (target == 0 && !msg.Value<bool>("raid_self") && string.IsNullOrEmpty(msg.Value<string>("target_friend_id")))
@@ -446,6 +450,12 @@ public static class GameServer
         }
         s_match = match;
         return match;
+    }
+
+    // The refusal of a visit or test of a friend with no dungeon on the server (no player linked to that id).
+    private static KeyValuePair<string, string> FriendNotFound(string friendId)
+    {
+        return Reply("FriendNotFound", new JObject { { "user_id", friendId } });
     }
 
     // The combat's result on the player: resources taken, trophies, the streak, the creatures deployed gone, campaign records.

@@ -3,7 +3,8 @@ using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
 
-// Each service's part of the file: {"logged_in": bool, "accept_login": bool, "friends": [{"id", "name"}]}.
+// Each service's part of the file: {"logged_in": bool, "accept_login": bool, "friends": [{"id", "name"}]}; a Google friend
+// also says whether the friend plays the game ("plays") and the friend's Elo ("elo").
 internal static class SocialData
 {
     internal const float c_replyDelay = 0.1f;

@@ -24,11 +24,17 @@ namespace UnityEngine.SocialPlatforms.Impl
 {
     public class UserProfile : IUserProfile
     {
-        public UserProfile(string id, string userName)
+        public UserProfile(string id, string userName, bool plays, uint elo)
         {
             this.id = id;
             this.userName = userName;
+            this.plays = plays;
+            this.elo = elo;
         }
+
+        // What the platform's record of the friend says: plays this game, with this Elo.
+        public bool plays { get; private set; }
+        public uint elo { get; private set; }
 
         public string userName { get; private set; }
         public string id { get; private set; }
@@ -62,7 +68,7 @@ namespace UnityEngine.SocialPlatforms.Impl
             Engine.After(SocialData.c_replyDelay, () =>
             {
                 JToken list = SocialData.Section("google")["friends"] ?? new JArray();
-                friends = success ? list.Select(f => (IUserProfile)new UserProfile((string)f["id"], (string)f["name"])).ToArray() : new IUserProfile[0];
+                friends = success ? list.Select(f => (IUserProfile)new UserProfile((string)f["id"], (string)f["name"], (bool?)f["plays"] ?? false, (uint?)f["elo"] ?? 0)).ToArray() : new IUserProfile[0];
                 callback(success);
             });
         }

@@ -120,7 +120,8 @@ public class FrameworkTests
     PlayerPrefs.DeleteKey("platform_ringtone_installed");
   }
 
-  // F4: a malformed address is refused with the error label; a good one is sent and the reply closes the dialog with the gems message.
+  // F4: a malformed address is refused with the error label; a good one is sent and the reply closes the dialog with the gems
+  // message; reopened, it closes again, and a second sign-up is refused.
   [Fact]
   public void EmailSignUpRefusesAMalformedAddressAndSendsAGoodOne()
   {
@@ -142,6 +143,16 @@ public class FrameworkTests
     string gained = StringTables.CenterScreenMessage["GAINED_GEMS_FROM_EMAIL_SIGN_UP", GameManager.CoreData.email_sign_up_gem_reward_amount];
     for (int i = 0; i < 10 && Scene.Label("UI Root/CenterScreenMessage/MessageLabel") != gained; ++i) Engine.Run(1f); // after messages queued before
     Assert.Equal(gained, Scene.Label("UI Root/CenterScreenMessage/MessageLabel"));
+
+    // reopened: a second sign-up earns nothing and says so; the close button still closes it
+    uint gems = GameManager.CurrentPlayer.gems;
+    Tap("UI Root/SettingsMenu/EmailSignUpButton");
+    Tap("UI Root/EmailDialogWindow/SubmitButton");
+    Engine.Run(0.2f);
+    Assert.Equal(StringTables.Ui["EMAIL_DIALOG_ERROR"], Scene.Label("UI Root/EmailDialogWindow/ErrorLabel"));
+    Assert.Equal(gems, GameManager.CurrentPlayer.gems);
+    Tap("UI Root/EmailDialogWindow/CloseButton");
+    Assert.Null(GameObject.Find("UI Root/EmailDialogWindow"));
   }
 
   // F5: once home, what's new shows the new features, and when it is closed the rate-the-app window takes its turn.

@@ -140,6 +140,36 @@ public class GuildTests
     Assert.Equal("24:00:00", Scene.Label(c_friends + "/TributePanel/TributeClaimButton/Label"));
   }
 
+  // G2: a visit shows the friend's dungeon in place of home, without the HUD and the guild window, to look at only; the
+  // back key goes home. A test of a friend no player is linked to is refused.
+  [Fact]
+  public void G2_VisitAFriendsDungeonAndGoHome()
+  {
+    Scene.Start();
+    OpenGuildWindow();
+    ShowPlatformFriends();
+    string friend = c_friendGrid + "/" + (int)GuildInviteRequest.ThirdParty.PLAY + "0";
+    Host.Execute("tap " + friend);
+    Host.Execute("tap " + friend + "/VisitButton");
+    Engine.Run(0.5f);
+    Assert.NotNull(GameObject.Find("Dungeon/Buildings/dungeon_heart 2 2"));
+    Assert.Null(GameObject.Find("Dungeon/Buildings/guild_lair 4 5"));
+    Assert.Null(GameObject.Find("UI Root/HUD") ?? GameObject.Find(c_window));
+    Host.Execute("touch 2 2");
+    Assert.Null(GameObject.Find("UI Root/UnitInfo"));
+
+    BackKeyController.GoBack();
+    Engine.Run(0.5f);
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Assert.NotNull(GameObject.Find("Dungeon/Buildings/guild_lair 4 5"));
+    Assert.NotNull(GameObject.Find("UI Root/HUD"));
+
+    RaidSelectUtils.StartRaid(new SelectedRaid(null, null, SelectedRaid.RaidMode.TEST_FRIEND), false, 0, "100007385", GuildInviteRequest.ThirdParty.Facebook);
+    Engine.Run(0.5f);
+    Assert.Equal(StringTables.Guild["DIALOG_USER_NOT_LINKED"], Scene.Label(c_dialog + "/TextLabel"));
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+  }
+
   // G3: withdrawn creatures leave the guild's deposit for the lair and start the cooldown; a rush spends gems after the confirm.
   [Fact]
   public void G3_WithdrawStartsTheCooldownAndARushEndsIt()
@@ -208,8 +238,8 @@ public class GuildTests
     Assert.Null(GameObject.Find("UI Root/AchievementUnlockedWindow/Window"));
   }
 
-  // G6: the login's tournament news (here with a winner reward in the player's data): the qualified splash, then the
-  // winner splash, then the reward, granted once.
+  // G6: the login's tournament news (here for a member of Night Legion, with a winner reward in the player's data): the
+  // qualified splash, then the winner splash marking the player's guild, then the reward, granted once.
   [Fact]
   public void G6_SplashesInTurnAndTheRewardOnce()
   {
@@ -218,6 +248,7 @@ public class GuildTests
     foreach (string file in System.IO.Directory.GetFiles(data)) System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
     Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
     json["tournament"]["reward"] = new Newtonsoft.Json.Linq.JObject { { "gems", 100 }, { "dreadstones", 10 } };
+    json["guild_id"] = 1;
     System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), json.ToString());
     GameServer.DataDirectory = copy;
     try
@@ -234,6 +265,8 @@ public class GuildTests
 
     Host.Execute("tap UI Root/TournamentQualifiedSplash/Splash/BackButton");
     Assert.Equal("1. Night Legion", Scene.Label("UI Root/TournamentWinnerPanel/TournamentWinnerSplash/GuildTournament/EntryGrid/GuildListItem0/Title"));
+    Assert.Equal(StringTables.Tournament["GUILD_TOURNAMENT_RESULTS_YOUR_GUILD"], Scene.Label("UI Root/TournamentWinnerPanel/TournamentWinnerSplash/GuildTournament/EntryGrid/GuildListItem0/Value"));
+    Assert.Equal("", Scene.Label("UI Root/TournamentWinnerPanel/TournamentWinnerSplash/GuildTournament/EntryGrid/GuildListItem1/Value"));
     Host.Execute("tap UI Root/TournamentWinnerPanel/TournamentWinnerSplash/ReturnToDungeonButton");
     Assert.Equal(StringTables.Ui["DIALOG_TOURNAMENT_WINNER_TEXT", "100", "10"], Scene.Label(c_dialog + "/TextLabel"));
     Host.Execute("tap " + c_dialog + "/YesButton");
@@ -244,6 +277,22 @@ public class GuildTests
     Assert.Equal(gems + 100, GameManager.CurrentPlayer.gems);
     Assert.Null(GameObject.Find(c_dialog));
     Assert.Equal(7, PlayerPrefs.GetInt("last_qualified_tournament_id", -1));
+  }
+
+  // G6: a PvP raid asks the tournament question only while the guild plays a tournament; Night Legion's qualifier has
+  // ended, so its member's raid starts at once.
+  [Fact]
+  public void PvpRaidAsksNoTournamentQuestionOutsideATournament()
+  {
+    Scene.Start();
+    JoinNightLegion();
+    Host.Execute("tap " + c_window + "/CloseButton");
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Engine.Run(0.1f);
+    Host.Execute("tap UI Root/RaidWindow/SelectView/Grid/PvpRaidGridButton/PvpButton");
+    Engine.Run(0.2f);
+    Assert.Equal(TournamentState.TOURNAMENT_STATE_QUALIFIER_ENDED, GameManager.GuildData.tournamentStatus.state);
+    Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
   }
 
   // Invites: only the leader and the co-leader get the invite button; a friend who doesn't play only gets the challenge.
@@ -261,10 +310,10 @@ public class GuildTests
       Assert.Equal(rank != 0, item.InviteButton.activeSelf);
       Assert.True(item.VisitButton.activeSelf && item.TestButton.activeSelf);
     }
-    item.ShowChallenge = true;
-    item.ShowButtons();
-    Assert.False(item.InviteButton.activeSelf || item.VisitButton.activeSelf || item.TestButton.activeSelf);
-    Assert.True(item.ChallengeButton.activeSelf);
+    GuildWindowFriendItem other = GameObject.Find(c_friendGrid + "/21").GetComponent<GuildWindowFriendItem>();   // doesn't play, by the social data
+    other.ShowButtons();
+    Assert.False(other.InviteButton.activeSelf || other.VisitButton.activeSelf || other.TestButton.activeSelf);
+    Assert.True(other.ChallengeButton.activeSelf);
   }
 
   // Tribute timing: claimable once a day from the last claim, counting down in between.
