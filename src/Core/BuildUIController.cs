@@ -70,7 +70,7 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         AudioController.PostEvent(AudioController.Ui.MenuOpen, 0f);
     }
 
-    public void CloseOpenWindow()
+    private void CloseOpenWindow()
     {
         BackKeyController.RemoveAllLastWithTarget(this);
         if (m_openWindow != null) m_openWindow.SetActive(false);

@@ -269,7 +269,6 @@ public class VisitDungeonState : IGameState
     {
         GameManager.PvpPlayer = friend;
         GameManager.DungeonData = friend.Dungeon;
-        BuildUIController.Instance.CloseOpenWindow();
         GameObject hud = GameObject.Find("UI Root/HUD");
         if (hud != null) hud.SetActive(false);
         DungeonScene.Build();
