@@ -187,6 +187,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 			return;
 		}
 		MonoSingleton<RaidUIController>.Instance.m_retryChallenge = true;
+		GameManager.CurrentPlayer.PostRaidUpdate(GameManager.CombatManager.GetCombatSummary());
 		MonoSingleton<RaidUIController>.Instance.SetState(State.PendingMatch);
 	}
 

@@ -371,7 +371,7 @@ public class PlayerData
         if (data.captured_immortal != null) army.captured_immortal = data.captured_immortal;
     }
 
-    // The raid's result lands on the player: loot, trophies and the win streak.
+    // The raid's result lands on the player: loot, trophies, the win streak (counted in PvP raids) and the army it used up.
     public void PostRaidUpdate(CombatSummary summary)
     {
         if (summary == null) return;
@@ -381,6 +381,7 @@ public class PlayerData
         if (summary.dreadstone > 0) AddResource(ResourceMeter.Resource.Dreadstones, (uint)summary.dreadstone, "raid");
         if (summary.elo_delta > 0) AddResource(ResourceMeter.Resource.ELORating, (uint)summary.elo_delta, "raid");
         else if (summary.elo_delta < 0) DeductResource(ResourceMeter.Resource.ELORating, (uint)(-summary.elo_delta), "raid");
-        win_streak = summary.victory ? win_streak + 1 : 0;
+        if (GameManager.CombatType == CombatType.CT_PVP) win_streak = summary.victory ? win_streak + 1 : 0;
+        foreach (KeyValuePair<string, uint> used in summary.creatures) army.Remove(used.Key, (int)used.Value, ArmyType.ARMY_HOME);
     }
 }

@@ -12,6 +12,34 @@ public static partial class Program
     ReplayDialog(uiRoot, prefabs);
     ReplayScoreboard(uiRoot.transform.Find("ReplayWindow").gameObject, prefabs);
     ui.RewardWindow = Reward(uiRoot, prefabs);
+    // the unit, spell and mana icons the scoreboards load by name, once CoreData has named the units and spells
+    GameManager.PlayerDataSet -= IconPlaceholders;
+    GameManager.PlayerDataSet += IconPlaceholders;
+  }
+
+  /// An effect (art the port lacks): a blank object whose particle system plays once, for a second, when it is played.
+  internal static GameObject Effect(GameObject parent, string name)
+  {
+    GameObject go = Child(parent, name);
+    ParticleSystem particles = go.AddComponent<ParticleSystem>();
+    particles.loop = false;
+    particles.duration = 1f;
+    return go;
+  }
+
+  /// The icon images (art the port lacks): a blank texture under each name the scoreboard items load.
+  static void IconPlaceholders()
+  {
+    if (GameManager.CoreData == null) return;
+    List<string> names = new List<string> { "icon_mana" };
+    foreach (string creature in GameManager.CoreData.creatures) names.Add(DkUtil.GetCreatureSpriteName(creature, true));
+    foreach (string spell in GameManager.CoreData.spells)
+    {
+      names.Add(DkUtil.GetSpellSpriteName(spell, DkUtil.SpellSpriteType.Default));
+      names.Add(DkUtil.GetSpellSpriteName(spell, DkUtil.SpellSpriteType.VictorySmall));
+    }
+    foreach (string name in names)
+      if (Resources.Load(name) == null) Resources.Add(name, new Texture2D(64, 64) { name = name });
   }
 
   /// The reward chest: a 3D chest over the HUD, tapped open; the payout fades in before it is added.
@@ -52,8 +80,8 @@ public static partial class Program
     fade.callWhenFinished = "BackgroundInFinished";
     fade.enabled = true;
     Message(window.Background, "SkipScreen", go, "OnSkipScreenClicked");
-    window.VictoryVFX = Child(templates, "VictoryVFX");
-    window.DefeatVFX = Child(templates, "DefeatVFX");
+    window.VictoryVFX = Effect(templates, "VictoryVFX");
+    window.DefeatVFX = Effect(templates, "DefeatVFX");
 
     window.HeaderWidget = Header(go);
     window.IconWidget = Icons(go, templates);
@@ -308,13 +336,21 @@ public static partial class Program
     return view;
   }
 
-  /// The battle replays window (MenuUIController.ReplayWindow): the scoreboard of a defence with revenge and replay.
+  /// The battle replays window (MenuUIController.ReplayWindow): a scrolling list of the defences' scoreboards, each
+  /// with revenge and replay.
   static void ReplayScoreboard(GameObject replayWindow, GameObject prefabs)
   {
     ReplayWindow replays = replayWindow.AddComponent<ReplayWindow>();
     Message(replayWindow, "CloseButton", replayWindow, "OnCloseClicked");
-    ReplayScoreboardWindow board = Child(replayWindow, "Scoreboard").AddComponent<ReplayScoreboardWindow>();
-    replays.Scoreboard = board;
+    GameObject scroll = Child(replayWindow, "ScrollPanel");
+    scroll.AddComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 600f, 400f);
+    replays.DraggablePanel = scroll.AddComponent<UIDraggablePanel>();
+    replays.DraggablePanel.scale = new Vector3(0f, 1f, 0f);
+    replays.Grid = Child(scroll, "Grid").AddComponent<UIGrid>();
+    replays.Grid.arrangement = UIGrid.Arrangement.Vertical;
+    replays.Grid.cellHeight = 400f;
+    ReplayScoreboardWindow board = Child(prefabs, "Scoreboard").AddComponent<ReplayScoreboardWindow>();
+    replays.ScoreboardPrefab = board;
     GameObject go = board.gameObject;
     board.Background = go.AddComponent<UISprite>();
     board.Background.spriteName = "scoreboard_background";
@@ -350,7 +386,8 @@ public static partial class Program
     board.RevengeBonus = Child(board.RevengeButton, "RevengeBonus");
     board.RevengeBonusRevengeLabel = Label(board.RevengeBonus, "RevengeLabel");
     board.RevengeBonusGemsLabel = Label(board.RevengeBonus, "GemsLabel");
-    board.DragPanelContents = new UIDragPanelContents[0];
+    // a drag on the scoreboard scrolls the list
+    board.DragPanelContents = new UIDragPanelContents[] { go.AddComponent<UIDragPanelContents>() };
   }
 
   // A second message on a button: after its own handler, the window holding it closes.

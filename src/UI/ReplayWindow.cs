@@ -1,26 +1,29 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
-// The battle replays window (opened by MenuUIController): the scoreboard of the latest defence, with its
-// revenge and replay buttons; raises WindowClosed when it is hidden.
+// The battle replays window (opened by MenuUIController): a scrolling list of the player's defences, newest first,
+// a scoreboard each with its revenge and replay buttons; raises WindowClosed when it is hidden.
 public class ReplayWindow : MonoBehaviour
 {
     public static event Action WindowClosed;
 
-    public ReplayScoreboardWindow Scoreboard;
+    public UIDraggablePanel DraggablePanel;
+    public UIGrid Grid;
+    public ReplayScoreboardWindow ScoreboardPrefab;
 
     private void OnEnable()
     {
-        CombatSummary latest = null;
-        if (GameManager.CurrentPlayer != null)
+        List<CombatSummary> summaries = new List<CombatSummary>();
+        if (GameManager.CurrentPlayer != null) summaries.AddRange(GameManager.CurrentPlayer.combat_summaries);
+        summaries.Sort((a, b) => b.attack_time.CompareTo(a.attack_time));
+        DkUtil.PopulateGrid(Grid.transform, ScoreboardPrefab, summaries, (board, summary, index) =>
         {
-            foreach (CombatSummary summary in GameManager.CurrentPlayer.combat_summaries)
-            {
-                if (latest == null || summary.attack_time > latest.attack_time) latest = summary;
-            }
-        }
-        Scoreboard.gameObject.SetActive(latest != null);
-        if (latest != null) Scoreboard.SetContent(latest, latest.raid_type);
+            board.DraggablePanel = DraggablePanel;
+            board.SetContent(summary, summary.raid_type);
+        });
+        Grid.Reposition();
+        DraggablePanel.ResetPosition();
     }
 
     private void OnCloseClicked()

@@ -20,6 +20,7 @@ public static class GameServer
     private static JObject s_store;
     private static JObject s_replays;
     private static JObject s_match;
+    private static JObject s_resupply;
     private static long s_clockBaseMS;
     private static readonly List<KeyValuePair<string, string>> s_received = new List<KeyValuePair<string, string>>();
 
@@ -42,6 +43,7 @@ public static class GameServer
         s_store = Load("store");
         s_replays = Load("replays");
         s_match = null;
+        s_resupply = null;
         s_clockBaseMS = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(UnityEngine.Time.realtimeSinceStartup * 1000f);
         StartRunningJobs();
     }
@@ -112,6 +114,7 @@ public static class GameServer
                 AddLoginNews(replies);
                 break;
             case "RequestPlayer":
+                if (msg.Value<bool>("resupplied")) Resupply();
                 replies.Add(Reply("ServerTime", new JObject { { "time_ms", NowMS() } }));
                 replies.Add(Reply("Player", CurrentPlayer()));
                 break;
@@ -134,8 +137,7 @@ public static class GameServer
             case "MsgType_PurchaseMana":
             case "MsgType_CombatManaPurchase":
                 long toFill = Math.Max(0L, Get("max_mana") - Get("mana"));
-                long manaCost = toFill == 0 ? 0 : Const("refill_mana_gem_cost_base", 0) + Math.Max(1L, (long)(toFill * s_coreData["core_data"].Value<float?>("refill_mana_gem_cost_per_mana").GetValueOrDefault(1f)));
-                Change("gems", -manaCost);
+                Change("gems", -ManaGemCost(toFill));
                 s_player["mana"] = Get("max_mana");
                 break;
             case "MsgType_PurchaseResources":
@@ -217,7 +219,15 @@ public static class GameServer
                 JToken waves = s_match != null && s_match["defense_raid"] != null ? s_match["defense_raid"]["waves"] : new JArray();
                 int done = s_match != null ? s_match.Value<int>("waves_completed") : 0;
                 JToken waveReward = done < waves.Count() ? waves[done]["reward"] : null;
-                if (waveReward != null) Change("mana", waveReward.Value<long>("mana"), "max_mana");
+                if (waveReward != null)
+                {
+                    // the wave's reward is the player's at once; the combat's result counts it in its loot
+                    Change("mana", waveReward.Value<long>("mana"), "max_mana");
+                    Change("gold", waveReward.Value<long>("gold"), "max_gold");
+                    Change("stone", waveReward.Value<long>("stone"), "max_stone");
+                    s_match["granted_gold"] = s_match.Value<long>("granted_gold") + waveReward.Value<long>("gold");
+                    s_match["granted_stone"] = s_match.Value<long>("granted_stone") + waveReward.Value<long>("stone");
+                }
                 if (s_match != null) s_match["waves_completed"] = done + 1;
                 break;
             case "MsgType_CombatEnd":
@@ -302,6 +312,43 @@ public static class GameServer
             replies.Add(Reply("SpenderConversionOffer", new JObject {
                 { "start_time_ms", s_player["spender_conversion_offer_start_time"] },
                 { "duration_ms", s_player["spender_conversion_offer_duration_ms"] } }));
+        }
+    }
+
+    // The gems a mana refill costs (CoreData's refill_mana_gem_cost_*).
+    private static long ManaGemCost(long toFill)
+    {
+        return toFill == 0 ? 0 : Const("refill_mana_gem_cost_base", 0) + Math.Max(1L, (long)(toFill * s_coreData["core_data"].Value<float?>("refill_mana_gem_cost_per_mana").GetValueOrDefault(1f)));
+    }
+
+    // The resupply after a raid, as the client's offer prices it: the creatures the raid used (their gold at the
+    // player's tier, in gems as a resource pack) and the missing mana; paid in gems, it puts both back.
+    private static void Resupply()
+    {
+        JObject used = s_resupply;
+        s_resupply = null;
+        if (used == null) return;
+        long gold = 0;
+        List<JProperty> units = new List<JProperty>();
+        foreach (JProperty unit in used.Properties())
+        {
+            JToken def = s_coreData["creature_defs"].FirstOrDefault(d => d.Value<string>("unit_name") == unit.Name);
+            if (def == null || def.Value<bool>("immortal")) continue;
+            JToken tier = Array(s_player, "creature_tiers").FirstOrDefault(t => t.Value<string>("creature") == unit.Name);
+            JArray tiers = (JArray)def["tiers"];
+            gold += tiers[Math.Min(tier != null ? tier.Value<int>("tier") : 0, tiers.Count - 1)].Value<long>("gold_cost") * unit.Value.Value<long>();
+            units.Add(unit);
+        }
+        long cost = ResourceGemCost(gold) + ManaGemCost(Math.Max(0L, Get("max_mana") - Get("mana")));
+        if (Get("gems") < cost) return;
+        Change("gems", -cost);
+        s_player["mana"] = Math.Max(Get("max_mana"), Get("mana"));
+        JArray army = Array(s_player["army"], "army_list");
+        foreach (JProperty unit in units)
+        {
+            JToken entry = army.FirstOrDefault(c => c.Value<string>("creature") == unit.Name);
+            if (entry == null) army.Add(entry = new JObject { { "creature", unit.Name }, { "count", 0 } });
+            entry["count"] = entry.Value<long>("count") + unit.Value.Value<long>();
         }
     }
 
@@ -401,6 +448,9 @@ public static class GameServer
     // The opponent of a match from raids.json: a PvP player, a campaign raid by name, or a challenge by name.
     private static JObject Match(string messageType, JObject msg)
     {
+        // the offer after a raid lasts until the next match
+        if (msg.Value<bool>("request_resupply")) Resupply();
+        s_resupply = null;
         JObject match = new JObject();
         if (messageType == "MsgType_RequestPvpMatch")
         {
@@ -467,18 +517,20 @@ public static class GameServer
                 summary["resource_bonuses"] = new JArray(new JObject { { "type", "SCOREBOARD_RESOURCE_BONUS_WIN_STREAK" }, { "gold", gold }, { "stone", stone } });
             }
         }
-        Change("gold", summary.Value<long>("gold"), "max_gold");
-        Change("stone", summary.Value<long>("stone"), "max_stone");
+        // a defense's wave rewards in its loot were granted as each wave fell
+        Change("gold", summary.Value<long>("gold") - s_match.Value<long>("granted_gold"), "max_gold");
+        Change("stone", summary.Value<long>("stone") - s_match.Value<long>("granted_stone"), "max_stone");
         Change("gems", summary.Value<long>("gems") - summary.Value<long>("revive_gems"));
         Change("dreadstones", summary.Value<long>("dreadstone"));
         Change("elo_rating", summary.Value<long>("elo_delta"));
-        s_player["win_streak"] = summary.Value<bool>("victory") ? Get("win_streak") + 1 : 0;
+        if (s_match.Value<int>("combat_type") == 1) s_player["win_streak"] = summary.Value<bool>("victory") ? Get("win_streak") + 1 : 0;
         JArray army = Array(s_player["army"], "army_list");
         foreach (JProperty used in (summary["creatures"] as JObject ?? new JObject()).Properties())
         {
             JToken entry = army.FirstOrDefault(c => c.Value<string>("creature") == used.Name);
             if (entry != null) entry["count"] = Math.Max(0L, entry.Value<long>("count") - used.Value.Value<long>());
         }
+        s_resupply = (JObject)(summary["creatures"] as JObject ?? new JObject()).DeepClone();
         int combatType = s_match.Value<int>("combat_type");
         JToken chest = null;
         if (combatType == 6 && summary.Value<bool>("victory"))

@@ -58,7 +58,12 @@ namespace UnityEngine
 
     static void Wake(Component c)
     {
-      if (!c.m_awoken) { c.m_awoken = true; Call(c, "Awake"); }
+      if (!c.m_awoken)
+      {
+        c.m_awoken = true;
+        Call(c, "Awake");
+        if (c is ParticleSystem ps && ps.playOnAwake) ps.Play();
+      }
       if (c is Behaviour b && b.enabled && !c.m_destroyed && c.gameObject.activeInHierarchy) Call(c, "OnEnable");
     }
 
@@ -254,9 +259,11 @@ namespace UnityEngine
       if (o.m_destroyed) return;
       if (o is GameObject go)
       {
-        foreach (Transform t in Transform.Walk(go.transform, true).Reverse().ToList())
+        // the subtree as it stands: its transforms are destroyed with the other components
+        List<Transform> subtree = Transform.Walk(go.transform, true).ToList();
+        foreach (Transform t in Enumerable.Reverse(subtree))
           foreach (Component c in t.gameObject.m_components.ToList()) DestroyComponent(c);
-        foreach (Transform t in Transform.Walk(go.transform, true).ToList()) { t.gameObject.m_destroyed = true; s_objects.Remove(t.gameObject); }
+        foreach (Transform t in subtree) { t.gameObject.m_destroyed = true; s_objects.Remove(t.gameObject); }
         if (go.transform.parent != null) go.transform.parent.m_children.Remove(go.transform);
         s_roots.Remove(go);
       }
@@ -278,6 +285,7 @@ namespace UnityEngine
     // ---- instantiate ---------------------------------------------------------------------
     internal static Object Clone(Object original, Transform parent)
     {
+      if (original is Material material) return new Material(material) { name = material.name + "(Clone)" };
       GameObject src = original is GameObject g ? g : ((Component)original).gameObject;
       var map = new Dictionary<Object, Object>();
       var made = new List<Component>();

@@ -103,12 +103,18 @@ namespace UnityEngine
     public void Stop() { playing = null; }
   }
 
+  /// Plays from Play(), or from when its object wakes when playOnAwake: for its duration, or until Stop when it loops.
+  /// Emits and draws nothing.
   public class ParticleSystem : Component
   {
-    public bool isPlaying { get; private set; }
+    public bool playOnAwake = true;
+    public bool loop = true;
+    public float duration = 5f;
+    float m_startTime = -1f;
+    public bool isPlaying { get { return m_startTime >= 0f && (loop || Time.time < m_startTime + duration); } }
     public float time;
-    public void Play() { isPlaying = true; time = 0f; }
-    public void Stop() { isPlaying = false; }
+    public void Play() { m_startTime = Time.time; time = 0f; }
+    public void Stop() { m_startTime = -1f; }
     public void Clear() { time = 0f; }
   }
 }

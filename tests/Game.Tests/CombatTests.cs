@@ -149,8 +149,8 @@ public class CombatTests
 
   static Building BuildingAt(int x, int z) { return GameManager.Layout.GetBuildingAt(new IntVector2(x, z)); }
 
-  // C4: the spellbook bar has the known fireball; cast on a tile it spends its mana, tells the server and burns the
-  // buildings there; with too little mana its button is off and a tap does nothing.
+  // C4: the spellbook bar has the known fireball; cast on a tile it spends its mana, tells the server, flashes the
+  // screen and burns the buildings there, whose loot floats up; with too little mana its button is off and a tap does nothing.
   [Fact]
   public void C4_SpellCastOnATileSpendsManaAndIsRefusedWithoutIt()
   {
@@ -170,7 +170,10 @@ public class CombatTests
     Host.Execute("touch 1 1");
     Assert.Equal(30u, player.mana);
     Assert.Equal(400 - 150, BuildingAt(1, 1).HitPoints);
+    Assert.Equal("spell_flash(Clone)", Engine.FindByPath(c_ui + "ScreenGradient").GetComponent<Renderer>().material.name);
     Host.Execute("wait 2");
+    // the mine holds half of the 20% of Murkdeep's 2,400 gold kept in store: 150 of its 400 hit points give up 90
+    Assert.Equal("+90", Engine.FindByPath("Dungeon/LootTextPanel/gold_mine 1 1 gold/Label").GetComponent<UILabel>().text);
     Assert.Null(GameManager.Spellbook.ActiveSpell);
     Assert.True(Active(c_ui + "DeployWindow"));
     string sent = GameServer.Handle("RequestPlayer", "{}").Find(r => r.Key == "Player").Value;
@@ -211,6 +214,7 @@ public class CombatTests
     Host.Execute("wait 0.5");
     Assert.True(GameManager.CombatManager.GetCombatSummary().destroyed_heart);
     Assert.True(GameManager.CombatManager.GetCombatSummary().victory);
+    Assert.Equal(23, GameManager.CombatManager.GetCombatSummary().elo_delta);   // Elo 410 against 560, as the HUD's meter
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
   }
 
@@ -246,7 +250,8 @@ public class CombatTests
   }
 
   // C5: a defense raid in the own dungeon begins on its own; its wave comes in at the gold mine, the wave counter
-  // shows it, the own creatures beat it, the wave reward pops up and the raid ends won after the last wave.
+  // shows it, the own creatures beat it, the wave reward pops up and the raid ends won after the last wave; home, the
+  // reward is the player's.
   [Fact]
   public void C5_DefenseRaidWavesCounterRewardAndEnd()
   {
@@ -262,11 +267,21 @@ public class CombatTests
     Assert.Equal("100", Text("WaveReward/Resources/Grid/Gold/Display/Gold/Label"));
     Assert.False(Active(c_ui + "WaveReward/Resources/Grid/Mana"));
     Assert.True(GameManager.CombatManager.GetCombatSummary().victory);
+    Assert.Equal(100, GameManager.CombatManager.GetCombatSummary().gold);   // the wave's reward is the raid's loot
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
+    uint gold = GameManager.CurrentPlayer.gold, streak = GameManager.CurrentPlayer.win_streak;
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
+    Host.Execute("wait 0.5");
+    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
+    Assert.Equal(gold + 100, GameManager.CurrentPlayer.gold);            // granted once, by the server
+    Assert.Equal(streak, GameManager.CurrentPlayer.win_streak);          // the streak counts PvP raids only
   }
 
   // C3: the spike trap at 4,1 fires an arc shot at the nearest attacker in range: it flies, lands, hurts the target
-  // and splashes the one beside it, and slows them; a creature that dies leaves a tombstone.
+  // and splashes the one beside it, and slows them; a creature that dies leaves a tombstone. Spawns, hits and deaths
+  // play their effects under Dungeon/Effects until played out.
   [Fact]
   public void C3_TrapProjectileFliesHitsSplashesAndSlowsADeathLeavesATombstone()
   {
@@ -274,18 +289,28 @@ public class CombatTests
     Host.Execute("tap " + c_ui + "DeployWindow/Bar/Grid/DeployButton0");
     Host.Execute("touch 4 2");
     Creature target = At(4, 2);
+    Assert.True(Active("Dungeon/Effects/skeleton_spawn"));
     int hp = target.HitPoints;
     Host.Execute("touch 4 3");
     Creature neighbour = At(4, 3);
     Assert.True(Active("Dungeon/Projectiles/spike_trap_projectile"));   // in the air
-    Host.Execute("wait 1");
+    bool hitEffect = false;
+    for (int i = 0; i < 10; i++)
+    {
+      Host.Execute("wait 0.1");
+      hitEffect |= Active("Dungeon/Effects/spike_trap_hit");
+    }
     Assert.False(Active("Dungeon/Projectiles/spike_trap_projectile"));  // landed
+    Assert.True(hitEffect);                                             // and played its hit
     Assert.True(target.HitPoints <= hp - 30);
     Assert.True(neighbour.HitPoints <= hp - 30);
     Assert.Equal(StatusFlag.STATUS_SLOW, typeof(Creature).GetField("m_status", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target));
     target.ReceiveDamage(1000, null, DamageType.DT_NORMAL, string.Empty);
     Host.Execute("wait 0.5");
     Assert.True(Active("Dungeon/Tombstones/Tombstones/tombstone(Clone)"));
+    Assert.True(Active("Dungeon/Effects/skeleton_death"));
+    Host.Execute("wait 1");
+    Assert.False(Active("Dungeon/Effects/skeleton_death"));               // played out
   }
 
   // Rules: turns tick every 250 ms once the combat started; paused, neither the turns nor the raid clock run.

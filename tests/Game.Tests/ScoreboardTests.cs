@@ -92,22 +92,35 @@ public class ScoreboardTests : System.IDisposable
     Assert.Equal("330", Text(window, "Resources/TotalResources/GoldCell/GoldMeter/Value"));
   }
 
+  // V1: the Iron Gate challenge played and lost (one skeleton, then End): Retry starts it again with the army that is left.
   [Fact]
   public void V1_RetryAfterALostChallengeRequestsTheChallengeAgain()
   {
     Scene.Start();
-    GameManager.ChallengeData = new ChallengeData { challenge_name = "chal_iron_gate" };
-    CombatSummary lost = Summary();
-    lost.victory = false;
-    VictoryDefeatWindow window = OpenScoreboard(lost, new CombatManager());
-    Engine.Run(0.5f);
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap UI Root/RaidWindow/SelectView/ChallengeButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap UI Root/ChallengeWindow/SelectButton");
+    Host.Execute("wait 2");
+    string raid = "Dungeon/RaidUI/", deploy = raid + "DeployWindow/Bar/Grid/DeployButton0";
+    Host.Execute("tap " + deploy);
+    Host.Execute("touch 1 3");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + raid + "TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    VictoryDefeatWindow window = Engine.FindByPath(raid + "VictoryDefeatWindow").GetComponent<VictoryDefeatWindow>();
+    Assert.False(GameManager.CombatManager.GetCombatSummary().victory);
+    Assert.Equal(1u, GameManager.CombatManager.GetCombatSummary().creatures["skeleton"]);
     Assert.True(window.RetryButtonAnchor.activeSelf);
     Assert.Equal(StringTables.Challenges["CHAL_END_SCREEN_FAILED_TITLE"], Text(window, "Header/Container/VictoryDefeatLabel"));
 
-    Host.Execute("tap UI Root/VictoryDefeatWindow/RetryButtonAnchor/RetryButton");
+    Host.Execute("tap " + raid + "VictoryDefeatWindow/RetryButtonAnchor/RetryButton");
     Engine.Run(0.5f);
     Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
     Assert.Equal("Iron Gate", GameManager.PvpPlayer.dungeon_name);
+    Assert.Equal(StringTables.Ui["GENERIC_MULTIPLE_FORMAT", 5], Scene.Label(deploy + "/CountLabel"));   // the skeleton spent is gone
   }
 
   [Fact]
@@ -134,6 +147,45 @@ public class ScoreboardTests : System.IDisposable
     Assert.Equal(missing.gem_cost - 1, GameManager.CurrentPlayer.gems);
   }
 
+  // V2: a PvP raid played (two skeletons, a fireball) and lost: its scoreboard shows the units' icons and the trophies
+  // lost; the resupply is paid, the next raid has the whole army, and home after it the server charged the same gems.
+  [Fact]
+  public void V2_AResupplyAfterAPlayedRaidRefillsTheArmyAndTheServerChargesTheSame()
+  {
+    Scene.Start();
+    string raid = "Dungeon/RaidUI/", deploy = raid + "DeployWindow/Bar/Grid/DeployButton0", board = raid + "VictoryDefeatWindow/";
+    RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
+    Host.Execute("wait 0.5");
+    Host.Execute("tap " + deploy);
+    Host.Execute("touch 1 3");
+    Host.Execute("touch 1 4");
+    Host.Execute("tap " + raid + "HUD/Spellbook/Grid/fireball");
+    Host.Execute("touch 4 4");
+    Host.Execute("wait 2");
+    Host.Execute("tap " + raid + "TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    Host.Execute("tap " + board + "Background/SkipScreen");
+    Host.Execute("wait 1");
+    Assert.Equal(-9, GameManager.CombatManager.GetCombatSummary().elo_delta);   // Elo 410 against 560
+    Assert.Equal("-9", Scene.Label(board + "Items/Root/TrophyLabel"));
+    Assert.Equal("icon_skeleton", Engine.FindByPath(board + "Icons/Root/Grid/Icon0/IconView/Icon").GetComponent<UITexture>().mainTexture.name);
+
+    uint gems = GameManager.CurrentPlayer.gems, cost = GameManager.CombatManager.GetResupplyData().gem_cost;
+    Host.Execute("tap " + board + "SummonButtonAnchor/ResupplyButton");
+    Host.Execute("tap " + board + "ResupplyWindow/ConfirmButton");
+    Host.Execute("wait 1");
+    Assert.Equal(StringTables.Ui["GENERIC_MULTIPLE_FORMAT", 6], Scene.Label(deploy + "/CountLabel"));
+    Host.Execute("tap " + raid + "TimerWindow/EndButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Host.Execute("wait 1");
+    PlayerData player = GameManager.CurrentPlayer;
+    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
+    Assert.Equal(gems - cost, player.gems);
+    Assert.Equal(player.max_mana, player.mana);
+    Assert.Equal(6u, player.army.GetCount(ArmyType.ARMY_HOME));
+  }
+
   [Fact]
   public void V3_TheAttackedDialogLeadsToTheReplayScoreboardWhoseReplayButtonPlaysTheRecording()
   {
@@ -146,10 +198,11 @@ public class ScoreboardTests : System.IDisposable
 
     Host.Execute("tap UI Root/ReplayDialogWindow/Window/ReplaysView/MiddleButtonPosition/ReplaysButton");
     Assert.Null(GameObject.Find("UI Root/ReplayDialogWindow/Window"));
-    Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayWindow/Scoreboard/PlayerName"));
-    Assert.NotNull(GameObject.Find("UI Root/ReplayWindow/Scoreboard/RevengeButton"));
+    Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/PlayerName"));   // the newest first
+    Assert.Equal("Bogmire", Scene.Label("UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard1/PlayerName"));
+    Assert.NotNull(GameObject.Find("UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/RevengeButton"));
 
-    Host.Execute("tap UI Root/ReplayWindow/Scoreboard/ReplayButton");
+    Host.Execute("tap UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/ReplayButton");
     Engine.Run(0.5f);
     Assert.IsType<PvpReplayState>(GameStateMachine.GameState);
     Assert.Equal("replay_murkdeep_1", GameManager.ReplaySummary.replay_name);
@@ -163,7 +216,7 @@ public class ScoreboardTests : System.IDisposable
   {
     Scene.Start();
     MenuUIController.ShowReplayWindow();
-    Host.Execute("tap UI Root/ReplayWindow/Scoreboard/ReplayButton");
+    Host.Execute("tap UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/ReplayButton");
     Host.Execute("wait 0.6");
     Assert.IsType<PvpReplayState>(GameStateMachine.GameState);
     Assert.False(TurnController.Instance.Paused);
@@ -190,7 +243,7 @@ public class ScoreboardTests : System.IDisposable
   {
     Scene.Start();
     MenuUIController.ShowReplayWindow();
-    Host.Execute("tap UI Root/ReplayWindow/Scoreboard/RevengeButton");
+    Host.Execute("tap UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/RevengeButton");
     Engine.Run(0.5f);
     Assert.IsType<PvpRaidState>(GameStateMachine.GameState);
     Assert.Equal(200001ul, GameManager.PvpPlayer.id);

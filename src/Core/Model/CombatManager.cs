@@ -12,10 +12,13 @@ public class CombatManager
     public event Action OnCombatStart;
     public event Action OnCombatEnd;
     public event Action OnCombatResults;
+    // A building gave up more of a resource: the building, the resource and the amount more.
+    public event Action<Building, DungeonCubeResourceType, int> ResourcesCollected;
 
     private readonly Dictionary<string, uint> m_spellsUsed = new Dictionary<string, uint>();
     private readonly Dictionary<string, uint> m_creaturesDeployed = new Dictionary<string, uint>();
     private readonly Dictionary<DungeonCubeResourceType, int> m_collected = new Dictionary<DungeonCubeResourceType, int>();
+    private readonly Dictionary<KeyValuePair<Building, DungeonCubeResourceType>, long> m_collectedFrom = new Dictionary<KeyValuePair<Building, DungeonCubeResourceType>, long>();
     private bool m_ended;
     private bool m_sentEnd;
     private CombatSummary m_summary;
@@ -169,7 +172,16 @@ public class CombatManager
                 : (long)defender.stone * GameManager.CoreData.percent_stone_in_warehouses / 100;
             long taken = 0;
             foreach (Building b in entry.Value)
-                taken += pool / entry.Value.Count * (b.MaxHitPoints - b.HitPoints) / b.MaxHitPoints;
+            {
+                long share = pool / entry.Value.Count * (b.MaxHitPoints - b.HitPoints) / b.MaxHitPoints;
+                taken += share;
+                KeyValuePair<Building, DungeonCubeResourceType> key = new KeyValuePair<Building, DungeonCubeResourceType>(b, entry.Key);
+                long before;
+                m_collectedFrom.TryGetValue(key, out before);
+                m_collectedFrom[key] = share;
+                if (share > before && ResourcesCollected != null)
+                    ResourcesCollected(b, entry.Key, (int)(share - before));
+            }
             m_collected[entry.Key] = (int)taken;
         }
     }
@@ -283,7 +295,23 @@ public class CombatManager
         summary.destroyed_heart = DestroyedHeart();
         summary.gold = GetCollectedResource(DungeonCubeResourceType.DCRT_GOLD);
         summary.stone = GetCollectedResource(DungeonCubeResourceType.DCRT_STONE);
+        // a defense's loot is the reward of each wave it held off
+        PVEDefenseRaidData defense = GameManager.DefenseRaid;
+        if (defense != null)
+        {
+            for (int i = 0; i < defense.NumWavesCompleted && i < defense.waves.Count; i++)
+            {
+                PVEDefenseRaidData.Reward reward = defense.waves[i].reward;
+                if (reward == null)
+                    continue;
+                summary.gold += (int)reward.gold;
+                summary.stone += (int)reward.stone;
+            }
+        }
         summary.battle_points_delta = GetCollectedCombatPoints();
+        // the trophies a PvP raid wins or loses, as the raid's trophy meters show them
+        if (GameManager.CombatType == CombatType.CT_PVP)
+            summary.elo_delta = summary.victory ? (int)GameManager.PvpTrophyGain : -(int)GameManager.PvpTrophyLoss;
         summary.creatures = new Dictionary<string, uint>(m_creaturesDeployed);
         summary.spells = new Dictionary<string, uint>(m_spellsUsed);
         summary.attack_time = SyncClock.Current;

@@ -102,6 +102,7 @@ public class Spell : IInputListener, ITurnObject
         Tile = tile;
         m_cast = true;
         GameManager.Spellbook.ConsumeManaForActiveSpell();
+        EffectController.FlashScreen(Type);
         SpellData data = GameManager.CoreData.GetSpellData(Type, (int)Tier);
         if (data == null || data.damage == 0 || GameManager.Layout == null)
             return;
