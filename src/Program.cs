@@ -101,7 +101,14 @@ public static partial class Program
       ui.WithdrawTroopsWindow = Hidden(uiRoot, "WithdrawTroopsWindow");
       ui.BolsterWindow = Hidden(uiRoot, "BolsterWindow");
       ui.UpgradeBuildingWindow = Hidden(uiRoot, "UpgradeBuildingWindow");
+      // the dungeon's pop-ups: blank and hidden until build mode builds the dungeon with its own (DungeonScene)
+      ui.UnitInfo = Hidden(uiRoot, "UnitInfo").AddComponent<UnitInfo>();
+      ui.UnitInfoWindow = Hidden(uiRoot, "UnitInfoWindow").AddComponent<UnitInfoWindow>();
+      ui.DigInfo = Hidden(uiRoot, "DigInfo").AddComponent<DigInfo>();
       ui.AchievementUnlockedWindow = Hidden(uiRoot, "AchievementUnlockedWindow").AddComponent<AchievementUnlockedWindow>();
+      // the HUD's windows whose code names no close of its own close through BuildUIController, as the back key does
+      foreach (GameObject window in new[] { ui.ShopWindow.gameObject, ui.SummonWindow, ui.QuestWindow, ui.UpgradesWindow, ui.NotificationsWindow })
+        Message(window, "CloseButton", ui.gameObject, "CloseOpenWindow");
 
       // each area's windows and controllers, in src/Scene/Program.<Area>.cs
       BuildShopScene(uiRoot, ui, prefabs);

@@ -34,9 +34,11 @@ public static class ClientNet
     public static ulong PlayerAccountId { get; private set; }
     public static ulong MatchedPlayerId { get; private set; }
 
+    // A login opens a new connection: replies still waiting from an older one are dropped.
     public static void Login(string deviceId)
     {
         s_connected = true;
+        s_incoming.Clear();
         Send("Login", new Dictionary<string, object> { { "device_id", deviceId }, { "version", c_VERSION } });
     }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using dkprotocol;
 
 // The game's hub: the current player, the server data and the controllers of the running mode, reached statically.
-// The component itself pumps the network each frame.
+// The component itself pumps the network each frame and passes the device's back key to the back-key stack.
 public class GameManager : MonoBehaviour
 {
     private const float c_ELO_K = 32f;
@@ -81,5 +81,6 @@ public class GameManager : MonoBehaviour
     private void Update()
     {
         ClientNet.Pump();
+        if (Input.GetKeyDown(KeyCode.Escape)) BackKeyController.GoBack();
     }
 }

@@ -397,11 +397,13 @@ namespace UnityEngine
       for (int i = 0; i < frames; i++) Step(1f / framesPerSecond);
     }
 
-    /// The player is closing: as on a phone, the app is paused first; then every behaviour gets OnApplicationQuit.
+    /// The player is closing: as on a phone, the app is paused first; then every behaviour gets OnApplicationQuit,
+    /// and the scene's objects are destroyed (OnDisable, OnDestroy).
     public static void Quit()
     {
       foreach (Component c in s_components.ToList()) if (!c.m_destroyed) Call(c, "OnApplicationPause", true);
       foreach (Component c in s_components.ToList()) if (!c.m_destroyed) Call(c, "OnApplicationQuit");
+      foreach (GameObject g in s_roots.ToList()) DestroyNow(g);
     }
 
     /// Forgets every object, as a fresh start of the player (tests use it between scenes).

@@ -7,15 +7,21 @@ using System.Text;
 
 namespace UnityEngine
 {
-  /// The device's pointer on the dungeon: the host presses, moves and releases it; the game polls it.
+  /// The device's keys the game reads: the Android back key arrives as Escape.
+  public enum KeyCode { Escape = 27 }
+
+  /// The device's pointer on the dungeon and its keys: the host presses, moves and releases them; the game polls them.
   public static class Input
   {
-    static int s_downFrame = -1, s_upFrame = -1;
+    static int s_downFrame = -1, s_upFrame = -1, s_keyFrame = -1;
+    static KeyCode s_key;
     static bool s_held;
     public static Vector3 mousePosition { get; private set; }
     public static bool GetMouseButtonDown(int button) { return button == 0 && s_downFrame == Time.frameCount; }
     public static bool GetMouseButton(int button) { return button == 0 && s_held; }
     public static bool GetMouseButtonUp(int button) { return button == 0 && s_upFrame == Time.frameCount; }
+    public static bool GetKeyDown(KeyCode key) { return key == s_key && s_keyFrame == Time.frameCount; }
+    internal static void PressKey(KeyCode key) { s_key = key; s_keyFrame = Time.frameCount + 1; }
     internal static void Press(Vector3 pos) { mousePosition = pos; s_held = true; s_downFrame = Time.frameCount + 1; }
     internal static void Move(Vector3 pos) { mousePosition = pos; }
     internal static void Release(Vector3 pos) { mousePosition = pos; s_held = false; s_upFrame = Time.frameCount + 1; }
@@ -77,26 +83,53 @@ namespace UnityEngine
             field.text = rest.Substring(i + 1);
             return "";
           }
+          case "back":
+            // the Android back key: the game reads it in the next frame
+            Input.PressKey(KeyCode.Escape);
+            Engine.Step(1f / FramesPerSecond);
+            return "";
+          case "drag" when !IsDungeonDrag(rest):
+          {
+            // a drag on the UI object at path by dx, dy: press, drag, release (no click after a drag)
+            string[] w = rest.Split(' ');
+            string path = string.Join(" ", w.Take(w.Length - 2));
+            Vector2 delta = new Vector2(Seconds(w[w.Length - 2]), Seconds(w[w.Length - 1]));
+            GameObject go = Engine.FindByPath(path);
+            if (go == null) return "no active object at " + path + "\n";
+            UICamera.Press(go, true);
+            UICamera.Drag(go, delta);
+            UICamera.Press(go, false);
+            return "";
+          }
           case "touch":
           case "drag":
           {
             float[] n = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Seconds).ToArray();
             Vector3 from = new Vector3(n[0], n[1], 0f), to = cmd == "drag" ? new Vector3(n[2], n[3], 0f) : from;
             float hold = cmd == "touch" ? (n.Length > 2 ? n[2] : 0.1f) : 0.5f;
+            // the press lands on its first tile in a frame of its own before the pointer moves on
             Input.Press(from);
+            Engine.Step(1f / FramesPerSecond);
             int frames = Math.Max(2, (int)(hold * FramesPerSecond));
             for (int i = 1; i <= frames; i++) { Input.Move(from + (to - from) * ((float)i / frames)); Engine.Step(1f / FramesPerSecond); }
             Input.Release(to);
             Engine.Step(1f / FramesPerSecond);
             return "";
           }
-          default: return "unknown command: " + cmd + " (look, tap, hold, type, touch, drag, wait, quit)\n";
+          default: return "unknown command: " + cmd + " (look, tap, hold, type, touch, drag, back, wait, quit)\n";
         }
       }
       catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
       {
         return "bad arguments for " + cmd + "\n";
       }
+    }
+
+    // drag x1 z1 x2 z2 (four numbers) is a drag on the dungeon; drag path dx dy one on the UI
+    static bool IsDungeonDrag(string args)
+    {
+      string[] w = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+      return w.Length == 4 && w.All(x => float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out _));
     }
 
     /// The screen: the active objects under path (default all), indented, with their widgets' state.
@@ -129,6 +162,10 @@ namespace UnityEngine
       }
       int turned = Mathf.RoundToInt(t.localEulerAngles.y) % 360;
       if (turned != 0) sb.Append(" [turned ").Append(turned).Append(']');
+      // a widget of the UI (under the UI camera) placed or moved off its parent's centre shows where it is
+      Vector3 at = t.localPosition;
+      if ((Mathf.RoundToInt(at.x) != 0 || Mathf.RoundToInt(at.y) != 0) && t.GetComponentInParent<UICamera>() != null)
+        sb.Append(" [at ").Append(Mathf.RoundToInt(at.x)).Append(' ').Append(Mathf.RoundToInt(at.y)).Append(']');
       sb.Append('\n');
       foreach (Transform c in t.m_children.ToList()) Print(c, depth + 1, sb);
     }

@@ -23,7 +23,7 @@ public class TrainTimer : SecondaryTimer {
         if (GameManager.CurrentPlayer == null) {
             return;
         }
-        if (m_timer != null && m_timer.IsActive) {
+        if (m_timer.IsActive) {
             GameManager.CurrentPlayer.UpdateTrainingCreature();
         }
     }
