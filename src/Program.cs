@@ -52,9 +52,6 @@ public static partial class Program
       Button<ShopButton>(hud, "ShopButton");
       GameObject raidButton = Button<RaidButton>(hud, "RaidButton").gameObject;
       hud.AddComponent<RaidButtonVisibility>().RaidButton = raidButton;
-      GameObject trophies = Child(hud, "TrophyMeters");
-      TrophyMeter(trophies, "WinTrophyMeter", RaidTrophyMeter.TrophyMeterType.Win);
-      TrophyMeter(trophies, "LoseTrophyMeter", RaidTrophyMeter.TrophyMeterType.Lose);
       Button<QuestButton>(hud, "QuestButton");
       Button<SummonButton>(hud, "SummonButton");
       Button<UpgradesButton>(hud, "UpgradesButton");
@@ -231,7 +228,8 @@ public static partial class Program
     return tween;
   }
 
-  static void TrophyMeter(GameObject parent, string name, RaidTrophyMeter.TrophyMeterType type)
+  /// A meter of the raid HUD's possible trophies: the trophies a PvP raid wins or loses (it hides its group elsewhere).
+  internal static void TrophyMeter(GameObject parent, string name, RaidTrophyMeter.TrophyMeterType type)
   {
     RaidTrophyMeter meter = Child(parent, name).AddComponent<RaidTrophyMeter>();
     meter.TrophyType = type;

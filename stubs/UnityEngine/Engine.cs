@@ -412,6 +412,7 @@ namespace UnityEngine
       foreach (GameObject g in s_roots.ToList()) DestroyNow(g);
       s_objects.Clear(); s_roots.Clear(); s_components.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_timers.Clear(); s_destroyQueue.Clear();
       Time.Reset();
+      Input.Reset();
     }
   }
 }

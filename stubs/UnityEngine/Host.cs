@@ -22,6 +22,8 @@ namespace UnityEngine
     public static bool GetMouseButtonUp(int button) { return button == 0 && s_upFrame == Time.frameCount; }
     public static bool GetKeyDown(KeyCode key) { return key == s_key && s_keyFrame == Time.frameCount; }
     internal static void PressKey(KeyCode key) { s_key = key; s_keyFrame = Time.frameCount + 1; }
+    // a fresh start of the player: frame counts begin again, so nothing pressed before is seen again
+    internal static void Reset() { s_downFrame = s_upFrame = s_keyFrame = -1; s_held = false; }
     internal static void Press(Vector3 pos) { mousePosition = pos; s_held = true; s_downFrame = Time.frameCount + 1; }
     internal static void Move(Vector3 pos) { mousePosition = pos; }
     internal static void Release(Vector3 pos) { mousePosition = pos; s_held = false; s_upFrame = Time.frameCount + 1; }
@@ -162,9 +164,9 @@ namespace UnityEngine
       }
       int turned = Mathf.RoundToInt(t.localEulerAngles.y) % 360;
       if (turned != 0) sb.Append(" [turned ").Append(turned).Append(']');
-      // a widget of the UI (under the UI camera) placed or moved off its parent's centre shows where it is
+      // a widget that moves (by its position tween) shows where it is when it is off its parent's centre
       Vector3 at = t.localPosition;
-      if ((Mathf.RoundToInt(at.x) != 0 || Mathf.RoundToInt(at.y) != 0) && t.GetComponentInParent<UICamera>() != null)
+      if ((Mathf.RoundToInt(at.x) != 0 || Mathf.RoundToInt(at.y) != 0) && t.GetComponent<TweenPosition>() != null)
         sb.Append(" [at ").Append(Mathf.RoundToInt(at.x)).Append(' ').Append(Mathf.RoundToInt(at.y)).Append(']');
       sb.Append('\n');
       foreach (Transform c in t.m_children.ToList()) Print(c, depth + 1, sb);

@@ -109,8 +109,8 @@ public class DungeonTests
   public void D1_DragTagsEachRockOnTheWay()
   {
     Scene.Start();
-    Host.Execute("drag 1 2 1 3");
-    Assert.True(Tagged(1, 2));
+    Host.Execute("drag 1 4 1 3");
+    Assert.True(Tagged(1, 4));
     Assert.True(Tagged(1, 3));
   }
 

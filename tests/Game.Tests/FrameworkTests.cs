@@ -200,7 +200,7 @@ public class FrameworkTests
     Assert.Null(GameObject.Find("UI Root/NotificationsWindow/Grid/old"));
   }
 
-  // F9: the start records when the tutorial was finished, and destroying the network cleanup object shuts the client down.
+  // F9: the start records when the tutorial was finished, and quitting destroys the network cleanup object, which shuts the client down.
   [Fact]
   public void StartUpHelpersRecordTutorialEndAndShutTheNetworkDown()
   {
@@ -209,11 +209,10 @@ public class FrameworkTests
     Assert.True(InstallationDialogsController.ShowInstallationDialogs);
     Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("finished_tutorial_at")) < TimeSpan.FromMinutes(1));
 
-    UnityEngine.Object.Destroy(GameObject.Find("Network Cleanup"));
-    Engine.Step(1f / 30f);
-    Assert.IsType<LoginState>(GameStateMachine.GameState);
-    Engine.Run(0.5f);
     Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Host.Run(new System.IO.StringReader("quit\n"), System.IO.TextWriter.Null);
+    Assert.Null(GameObject.Find("Network Cleanup"));
+    Assert.IsType<LoginState>(GameStateMachine.GameState); // the client was shut down: build mode lost its connection
     PlayerPrefs.DeleteKey("finished_tutorial_at");
   }
 

@@ -28,15 +28,25 @@ public class HomeHudTests
     Host.Execute("tap UI Root/HUD/NotificationsHudButton");
     Assert.True(Ui.NotificationsWindow.activeSelf);
     Assert.False(Ui.GuildWindow.activeSelf);
+
+    // a window closes by its close button or the back key
+    Host.Execute("tap UI Root/NotificationsWindow/CloseButton");
+    Assert.False(Ui.NotificationsWindow.activeSelf);
+    Assert.Equal(BuildUIController.State.Initial, BuildUIController.CurrentState);
+    Host.Execute("tap UI Root/HUD/QuestButton");
+    Assert.True(Ui.QuestWindow.activeSelf);
+    Host.Execute("back");
+    Assert.False(Ui.QuestWindow.activeSelf);
+    Assert.Equal(BuildUIController.State.Initial, BuildUIController.CurrentState);
   }
 
-  // H5: the raid button shows with enough gold, troops and a trap; the trophy meters only in a PvP raid.
+  // H5: the raid button shows with enough gold, troops and a trap; in a PvP raid the trophy meters show the trophies
+  // to win and lose against the match (Elo 410 against Murkdeep's 560).
   [Fact]
-  public void RaidButtonFollowsGoldAndTrophyMetersHideAtHome()
+  public void RaidButtonFollowsGoldAndTrophyMetersShowInThePvpRaid()
   {
     Scene.Start();
     Assert.NotNull(GameObject.Find("UI Root/HUD/RaidButton"));
-    Assert.Null(GameObject.Find("UI Root/HUD/TrophyMeters"));
 
     int tier = GameManager.DungeonData.GetDungeonHeart().tier;
     uint cost = GameManager.CoreData.matchmaking_gold_cost[tier];
@@ -44,6 +54,15 @@ public class HomeHudTests
     Assert.Null(GameObject.Find("UI Root/HUD/RaidButton"));
     GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gold, 1, "test");
     Assert.NotNull(GameObject.Find("UI Root/HUD/RaidButton"));
+
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Host.Execute("wait 0.5");
+    Host.Execute("tap UI Root/RaidWindow/SelectView/Grid/PvpRaidGridButton/PvpButton");
+    Host.Execute("wait 2");
+    const string trophies = "Dungeon/RaidUI/HUD/PossibleTrophies/";
+    Assert.Equal("+23", Scene.Label(trophies + "WinTrophyMeter/TrophyValue"));
+    Assert.Equal("9", Scene.Label(trophies + "LoseTrophyMeter/TrophyValue"));
+    Assert.Equal(StringTables.Ui["RAID_LABEL_TROPHY_LOSE"], Scene.Label(trophies + "LoseTrophyMeter/Label"));
   }
 
   // H2: a tap on the gold bar explains gold (the one gold mine's drip rate, the storage); a mana refill with too few gems asks for gems and charges nothing.
@@ -98,14 +117,10 @@ public class HomeHudTests
     Assert.True(bar.Find("CollapseButton/Icon").localScale.y > 0f);
 
     // a drag to the right on the bar opens it, to the left collapses it
-    UICamera.Press(bar.gameObject, true);
-    UICamera.Drag(bar.gameObject, new Vector2(40f, 0f));
-    UICamera.Press(bar.gameObject, false);
+    Host.Execute("drag UI Root/HUD/MenuBar 40 0");
     Engine.Run(1f);
     Assert.Equal(0f, bar.localPosition.x, 3);
-    UICamera.Press(bar.gameObject, true);
-    UICamera.Drag(bar.gameObject, new Vector2(-40f, 0f));
-    UICamera.Press(bar.gameObject, false);
+    Host.Execute("drag UI Root/HUD/MenuBar -40 0");
     Engine.Run(1f);
     Assert.Equal(collapsed, bar.localPosition.x, 3);
   }
