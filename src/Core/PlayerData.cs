@@ -126,6 +126,7 @@ public class PlayerData
     public List<CompletedPVERaidRecord> completed_pve_raids = new List<CompletedPVERaidRecord>();
     public List<CombatSummary> combat_summaries = new List<CombatSummary>();
     public List<CachedAchievement> cached_achievements = new List<CachedAchievement>();
+    public List<CachedAchievement> achievements = new List<CachedAchievement>();
     public List<string> completed_challenges = new List<string>();
     public List<NotificationData.Message> notifications = new List<NotificationData.Message>();
 
@@ -304,7 +305,17 @@ public class PlayerData
     // The server reports an achievement rank (1-based) the player reached.
     public void UnlockAchievement(string key, uint rank)
     {
+        CachedAchievement reached = achievements.Find(a => a.key == key);
+        if (reached == null) achievements.Add(new CachedAchievement { key = key, rank = rank });
+        else if (rank > reached.rank) reached.rank = rank;
         if (AchievementUnlocked != null) AchievementUnlocked(key, rank);
+    }
+
+    // The highest rank (1-based) of the achievement the player has reached; 0 for none.
+    public uint GetAchievementRank(string key)
+    {
+        CachedAchievement reached = achievements.Find(a => a.key == key);
+        return reached != null ? reached.rank : 0;
     }
 
     // The notifications whose time window holds the current server time.

@@ -15,6 +15,7 @@ public static partial class Program
     new GameObject("InstallationDialogsController").AddComponent<InstallationDialogsController>();
 
     GameSettings(uiRoot.transform.Find("GameSettingsMenu").gameObject);
+    Achievements(uiRoot.transform.Find("AchievementsWindow").gameObject, prefabs);
     GameObject email = EmailDialog(uiRoot);
     // the main menu's sign-up button opens the e-mail dialog (its requests name the source MAIN_MENU)
     GameObject settings = uiRoot.transform.Find("SettingsMenu").gameObject;
@@ -108,6 +109,18 @@ public static partial class Program
     settings.InstallRingtoneButton = button.GetComponent<UIButton>();
     settings.SoundSettingsAnchor = Child(window, "SoundSettingsAnchor");
     Activate(window, "CloseButton", window, false);
+  }
+
+  /// The menu's achievements window: title, ranks earned, a row per achievement, close.
+  static void Achievements(GameObject window, GameObject prefabs)
+  {
+    AchievementsWindow achievements = window.AddComponent<AchievementsWindow>();
+    Label(window, "TitleLabel").text = StringTables.Ui["ACHIEVEMENTS_TITLE"];
+    achievements.EarnedLabel = Label(window, "EarnedLabel");
+    achievements.Grid = Child(window, "Grid").AddComponent<UIGrid>();
+    achievements.Grid.arrangement = UIGrid.Arrangement.Vertical;
+    achievements.ItemPrefab = ListItem(prefabs, "AchievementListItem");
+    Message(window, "CloseButton", window, "OnCloseClicked");
   }
 
   static GameObject EmailDialog(GameObject uiRoot)

@@ -194,7 +194,8 @@ public class GuildTests
     Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_RESOURCES_TITLE"], Scene.Label(c_dialog + "/TitleLabel"));
   }
 
-  // G5: achievements unlocked come up one after another; a rank hidden from the window is skipped.
+  // G5: achievements unlocked come up one after another; a rank hidden from the window is skipped. The menu's
+  // achievements window lists those the window shows with the player's visible ranks, and goes on back.
   [Fact]
   public void G5_UnlockedAchievementsPopUpInTurn()
   {
@@ -206,6 +207,17 @@ public class GuildTests
     Assert.Equal(StringTables.Ui["ACHIEVEMENT_FIRST_BLOOD"], Scene.Label("UI Root/AchievementUnlockedWindow/Window/AchievementName"));
     Engine.Run(3f);
     Assert.Null(GameObject.Find("UI Root/AchievementUnlockedWindow/Window"));
+
+    Host.Execute("tap UI Root/HUD/MenuBar/CollapseButton");
+    Host.Execute("tap UI Root/HUD/MenuBar/Grid/AchievementsButton");
+    const string window = "UI Root/AchievementsWindow/";
+    Assert.Equal(StringTables.Ui["ACHIEVEMENT_DIG_MASTER"], Scene.Label(window + "Grid/AchievementListItem0/Title"));
+    Assert.Equal("1/2", Scene.Label(window + "Grid/AchievementListItem0/Value"));     // rank 2 reached, but hidden
+    Assert.Equal(StringTables.Ui["ACHIEVEMENT_FIRST_BLOOD"], Scene.Label(window + "Grid/AchievementListItem1/Title"));
+    Assert.Null(GameObject.Find(window + "Grid/AchievementListItem2"));                // the secret keeper is left out
+    Assert.Equal(StringTables.Ui["ACHIEVEMENTS_RANKS_EARNED", 2, 3], Scene.Label(window + "EarnedLabel"));
+    Host.Execute("back");
+    Assert.Null(GameObject.Find("UI Root/AchievementsWindow"));
   }
 
   // G6: the login's tournament news (here with a winner reward in the player's data): the qualified splash, then the
