@@ -38,6 +38,7 @@ public static class GameStateMachine
 }
 
 // Logs in: loads strings and audio, asks the server for the manifest, CoreData and the player, then enters build mode.
+// A device that has not seen the end-user licence agreement shows it first; the login goes on once it is accepted.
 public class LoginState : IGameState
 {
     private readonly bool m_relogin;
@@ -74,6 +75,21 @@ public class LoginState : IGameState
             LoginController.s_loadedAudioBanks = true;
         }
         ClientNet.OnPlayerReceived += OnPlayerReceived;
+        if (PlayerPrefs.HasKey("saw_eula")) ClientNet.Login(DeviceId);
+        else ShowEula();
+    }
+
+    // Closing it without accepting brings it back.
+    private void ShowEula()
+    {
+        DialogWindow.QueueModal(StringTables.Ui["EULA_TITLE"], StringTables.Ui["EULA_TEXT"],
+            new DialogWindow.DialogButtonParams(StringTables.Ui["EULA_ACCEPT"], AcceptEula), null, null, false, ShowEula);
+    }
+
+    private void AcceptEula()
+    {
+        PlayerPrefs.SetInt("saw_eula", 1);
+        PlayerPrefs.Save();
         ClientNet.Login(DeviceId);
     }
 

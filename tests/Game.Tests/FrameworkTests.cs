@@ -144,12 +144,13 @@ public class FrameworkTests
     Assert.Equal(gained, Scene.Label("UI Root/CenterScreenMessage/MessageLabel"));
   }
 
-  // F5: once home, what's new shows the new features, and when it is closed the rate-the-app window takes its turn.
+  // F5: a device new to the licence agreement shows it before the login; accepted, it is recorded, and once home
+  // what's new shows the new features; when it is closed the rate-the-app window takes its turn.
   [Fact]
-  public void WhatsNewThenRateAppShowAndRateOpensTheStore()
+  public void EulaThenWhatsNewThenRateAppShowAndRateOpensTheStore()
   {
     ActionQueue.Clear();
-    PlayerPrefs.SetInt("saw_eula", 1);
+    PlayerPrefs.DeleteKey("saw_eula");
     PlayerPrefs.DeleteKey("last_seen_whats_new");
     PlayerPrefs.DeleteKey("has_rated_app");
     PlayerPrefs.SetString("finished_tutorial_at", DateTime.Now.AddDays(-10).ToString());
@@ -157,7 +158,16 @@ public class FrameworkTests
     PlayerPrefs.SetInt("rate_app_suppress_counter", 0);
     try
     {
-      Scene.Start();
+      Scene.Boot();
+      Engine.Run(0.3f);
+      Assert.Equal(StringTables.Ui["EULA_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+      Assert.Null(GameObject.Find("UI Root/HUD"));                 // not logged in yet
+      Do("back");                                                   // closed without accepting: it comes back
+      Assert.Equal(StringTables.Ui["EULA_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+      Tap("UI Root/DialogWindow/Window/YesButton");
+      PlayerPrefs.Reload();                                         // saved on the device
+      Assert.True(PlayerPrefs.HasKey("saw_eula"));
+      Engine.Run(1f);
       Assert.Equal(StringTables.Ui[GameManager.CoreData.new_features[1].title], Scene.Label("WhatsNewWindow/WindowRoot/Grid/RightEntry1/TitleLabel"));
       Assert.Null(GameObject.Find("UI Root/RateMyAppWindow"));
 

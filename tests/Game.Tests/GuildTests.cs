@@ -240,6 +240,7 @@ public class GuildTests
     finally { GameServer.DataDirectory = data; }
     PlayerData player = GameManager.CurrentPlayer;
     uint gems = player.gems;
+    Host.Execute("tap WhatsNewWindow/WindowRoot/BackButton");            // a new device's what's new comes first
     Host.Execute("tap UI Root/ReplayDialogWindow/Window/CloseButton");   // the pop-up queued before the news
     Assert.Equal(StringTables.Tournament["GUILD_TOURNAMENT_QUALIFIED_MESSAGE_QUALIFIED_ELITE"], Scene.Label("UI Root/TournamentQualifiedSplash/Splash/Elite/Message"));
     Assert.Null(GameObject.Find("UI Root/TournamentWinnerPanel"));

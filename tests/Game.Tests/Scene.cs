@@ -5,7 +5,18 @@ using UnityEngine;
 // Starts the program's own scene for a test: a fresh player loop and pop-up queue, the scene of Program.BuildScene, the login.
 public static class Scene
 {
+  // As a user starts the program (the runs' game script): a device new to the licence agreement accepts it at 0.3 s.
   public static void Start()
+  {
+    Boot();
+    bool eula = !PlayerPrefs.HasKey("saw_eula");
+    Engine.Run(0.3f);
+    if (eula) Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Engine.Run(0.7f);
+  }
+
+  // The start up to its first frame: the scene is built and the login begins.
+  public static void Boot()
   {
     Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "dk-tests-" + Environment.ProcessId));
     GameStateMachine.GameState = null; // no mode left running: the old scene's network cleanup shuts down without a re-login
@@ -13,7 +24,6 @@ public static class Scene
     Engine.Reset();
     ActionQueue.Clear();
     Program.BuildScene();
-    Engine.Run(1f);
   }
 
   public static string Label(string path)

@@ -182,8 +182,9 @@ public class ShopTests
     try
     {
       Start();
-      // the offer waits for the login's tournament news to be seen
+      // the offer waits for the login's what's new and tournament news to be seen
       Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+      Host.Execute("tap WhatsNewWindow/WindowRoot/BackButton");
       Host.Execute("tap UI Root/TournamentQualifiedSplash/Splash/BackButton");
       Host.Execute("tap UI Root/TournamentWinnerPanel/TournamentWinnerSplash/ReturnToDungeonButton");
       Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
