@@ -139,11 +139,12 @@ public static partial class Program
     s_playerInfo.Refresh();
   }
 
-  /// A button the scene wires to a handler by name (NGUI's UIButtonMessage).
+  /// A button the scene wires to a handler by name (NGUI's UIButtonMessage); a tap on it clicks (UIButtonAudioEvent).
   internal static GameObject Message(GameObject parent, string name, GameObject target, string functionName)
   {
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
+    go.AddComponent<UIButtonAudioEvent>();
     UIButtonMessage message = go.AddComponent<UIButtonMessage>();
     message.target = target != null ? target : go;
     message.functionName = functionName;
@@ -259,11 +260,12 @@ public static partial class Program
     return go;
   }
 
-  /// A HUD button: NGUI's button with the game's OnClick handler on it.
+  /// A HUD button: NGUI's button with its click sound and the game's OnClick handler on it.
   static T Button<T>(GameObject parent, string name) where T : Component
   {
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
+    go.AddComponent<UIButtonAudioEvent>();
     return go.AddComponent<T>();
   }
 
@@ -298,14 +300,16 @@ public static partial class Program
     return meter;
   }
 
-  /// The scene holds the Wwise names (events, volumes, switches, cues); here each is named after its group and field.
+  /// The scene holds the Wwise names (events, volumes, switches, cues); here each is named after its group and field,
+  /// and the voice lines (Horny's, the groups named Voice) as Wwise names them: play_vo_horny_<field>.
   static void FillAudioEvents(object target)
   {
     foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
     {
       if (f.FieldType == typeof(string) && (f.IsDefined(typeof(AudioEventAttribute), false) || target.GetType().DeclaringType == typeof(AudioController)))
       {
-        if (string.IsNullOrEmpty((string)f.GetValue(target))) f.SetValue(target, target.GetType().Name + "." + f.Name);
+        string name = target.GetType().Name.Contains("Voice") ? "play_vo_horny_" + f.Name.ToLowerInvariant() : target.GetType().Name + "." + f.Name;
+        if (string.IsNullOrEmpty((string)f.GetValue(target))) f.SetValue(target, name);
       }
       else if (f.FieldType.DeclaringType == typeof(AudioController) && f.FieldType.IsClass && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
       {

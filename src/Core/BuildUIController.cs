@@ -175,9 +175,9 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         });
     }
 
+    // The rate-the-app window is going: its out-tween plays, and its end (RateAppWindow.OnHideFinished) switches it off.
     public static void CloseRateMyAppWindow()
     {
-        if (Instance.RateMyAppWindow != null) Instance.RateMyAppWindow.SetActive(false);
         if (CurrentState == State.RateMyApp) CurrentState = State.Initial;
     }
 

@@ -47,12 +47,13 @@ public static partial class Program
     if (GameManager.Layout != null) TelemetryManager.LogLoginComplete();
   }
 
-  // Each time the player arrives home, the pop-ups wait their turn in the action queue.
+  // Each time the player arrives home, the pop-ups wait their turn in the action queue: the rate-the-app prompt a won
+  // raid made due first, then what's new.
   static void OnPlayerHome()
   {
     if (GameManager.CurrentPlayer == null || !s_rateMyApp) return;
-    WhatsNewWindow.Instance.ShowWindowIfNeeded();
     if (RateAppWindow.CanShowRateMyApp()) ActionQueue.QueueAction(OpenRateMyApp);
+    WhatsNewWindow.Instance.ShowWindowIfNeeded();
   }
 
   static bool OpenRateMyApp()

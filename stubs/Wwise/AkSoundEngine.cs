@@ -32,7 +32,7 @@ public static class AkSoundEngine {
     private static readonly Dictionary<GameObject, Dictionary<string, string>> s_switches = new Dictionary<GameObject, Dictionary<string, string>>();
     private static readonly Dictionary<string, float> s_rtpcValues = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
     private static readonly Dictionary<GameObject, Vector3> s_positions = new Dictionary<GameObject, Vector3>();
-    private static readonly Dictionary<string, List<string>> s_markers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+    private static readonly Dictionary<string, List<string>> s_markers = LoadMarkers();
     private static readonly Dictionary<string, List<string>> s_userCues = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
     // What the engine was given, for tests and the host to read.
@@ -43,9 +43,21 @@ public static class AkSoundEngine {
     public static Dictionary<GameObject, Dictionary<string, string>> Switches { get { return s_switches; } }
     public static Dictionary<string, float> RTPCValues { get { return s_rtpcValues; } }
     public static int StopAllCount { get; private set; }
-    // The markers / music user cues the sounds of an event carry (data given by the start or a test; none by default).
+    // The markers the sounds of an event carry (the sound banks' voice-line markers, read from Wwise/data/markers.json)
+    // and the music user cues (none by default); a test may add its own.
     public static Dictionary<string, List<string>> EventMarkers { get { return s_markers; } }
     public static Dictionary<string, List<string>> EventUserCues { get { return s_userCues; } }
+
+    private static Dictionary<string, List<string>> LoadMarkers() {
+        var markers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+        string path = System.IO.Path.Combine(AppContext.BaseDirectory, "Wwise", "data", "markers.json");
+        if (System.IO.File.Exists(path)) {
+            foreach (var pair in Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, List<string>>>(System.IO.File.ReadAllText(path))) {
+                markers[pair.Key] = pair.Value;
+            }
+        }
+        return markers;
+    }
 
     // Wwise ids are the 32-bit FNV-1 hash of the lower-case name.
     public static uint GetIDFromString(string name) {

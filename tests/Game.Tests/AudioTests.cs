@@ -32,6 +32,38 @@ public class AudioTests
     Assert.Equal(2, Posted(minionNew));
   }
 
+  // The centre-screen message within a few seconds (messages queued before it go first).
+  static bool Shows(string message)
+  {
+    for (int i = 0; i < 40; ++i, Engine.Run(0.25f))
+      if (Scene.Label("UI Root/CenterScreenMessage/MessageLabel") == message) return true;
+    return false;
+  }
+
+  // With subtitles on (the saved setting) each marker of a voice line puts its subtitle on the centre-screen message;
+  // with them off none shows. A tap on a HUD button posts its click.
+  [Fact]
+  public void VoiceMarkersShowSubtitlesAndButtonsClick()
+  {
+    PlayerPrefs.SetInt("SUBTITLES_SETTING", 1);
+    try
+    {
+      Scene.Start();
+      AkSoundEngine.PostedEvents.Clear();
+      Host.Execute("tap UI Root/HUD/QuestButton");
+      Assert.Equal(1, Posted(AudioController.Ui.Clicked));
+
+      AudioController.PostEvent(AudioController.Voice.RateApp);
+      Assert.True(Shows(StringTables.Subtitle["SUB_RATE_APP_01"]));
+      Assert.True(Shows(StringTables.Subtitle["SUB_RATE_APP_02"]));
+
+      AudioController.Subtitles = false;
+      AudioController.PostEvent(AudioController.Voice.RateApp);
+      Assert.False(Shows(StringTables.Subtitle["SUB_RATE_APP_01"]));
+    }
+    finally { PlayerPrefs.DeleteKey("SUBTITLES_SETTING"); }
+  }
+
   [Fact]
   public void MuteAndZeroVolumeSilenceAndTheVolumeIsSaved()
   {

@@ -144,10 +144,10 @@ public class FrameworkTests
     Assert.Equal(gained, Scene.Label("UI Root/CenterScreenMessage/MessageLabel"));
   }
 
-  // F5: a device new to the licence agreement shows it before the login; accepted, it is recorded, and once home
-  // what's new shows the new features; when it is closed the rate-the-app window takes its turn.
+  // F5: a device new to the licence agreement shows it before the login; accepted, it is recorded. Home, the rate-the-app
+  // window a won raid made due comes first (Rate opens the store; F8: its out-tween plays before it closes), then what's new.
   [Fact]
-  public void EulaThenWhatsNewThenRateAppShowAndRateOpensTheStore()
+  public void EulaThenRateAppThenWhatsNew()
   {
     ActionQueue.Clear();
     PlayerPrefs.DeleteKey("saw_eula");
@@ -167,21 +167,26 @@ public class FrameworkTests
       Tap("UI Root/DialogWindow/Window/YesButton");
       PlayerPrefs.Reload();                                         // saved on the device
       Assert.True(PlayerPrefs.HasKey("saw_eula"));
-      Engine.Run(1f);
-      Assert.Equal(StringTables.Ui[GameManager.CoreData.new_features[1].title], Scene.Label("WhatsNewWindow/WindowRoot/Grid/RightEntry1/TitleLabel"));
-      Assert.Null(GameObject.Find("UI Root/RateMyAppWindow"));
-
-      Tap("WhatsNewWindow/WindowRoot/BackButton");
+      Engine.Run(0.5f);
+      Assert.NotNull(GameObject.Find("UI Root/HUD"));
       Assert.Null(GameObject.Find("WhatsNewWindow/WindowRoot"));
-      Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton"); // not yet revealed: ignored
+
+      Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton");     // not yet revealed: ignored
       Assert.Equal(0, PlayerPrefs.GetInt("has_rated_app", 0));
       Engine.Run(2f);
       Assert.Equal(Vector3.one, GameObject.Find("UI Root/RateMyAppWindow/RateAppWindow").transform.localScale);
       Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton");
       Assert.Equal(1, PlayerPrefs.GetInt("has_rated_app", 0));
       Assert.Equal("market://details?id=" + NimbleController.GetBundleId(), Application.OpenedUrls.Last());
+      Engine.Run(0.2f);
+      Assert.True(GameObject.Find("UI Root/RateMyAppWindow/RateAppWindow").transform.localScale.x < 1f);
+      Engine.Run(0.3f);
       Assert.Null(GameObject.Find("UI Root/RateMyAppWindow"));
       Assert.False(RateAppWindow.CanShowRateMyApp());
+
+      Assert.Equal(StringTables.Ui[GameManager.CoreData.new_features[1].title], Scene.Label("WhatsNewWindow/WindowRoot/Grid/RightEntry1/TitleLabel"));
+      Tap("WhatsNewWindow/WindowRoot/BackButton");
+      Assert.Null(GameObject.Find("WhatsNewWindow/WindowRoot"));
     }
     finally
     {
