@@ -52,9 +52,6 @@ public static partial class Program
       Button<ShopButton>(hud, "ShopButton");
       GameObject raidButton = Button<RaidButton>(hud, "RaidButton").gameObject;
       hud.AddComponent<RaidButtonVisibility>().RaidButton = raidButton;
-      GameObject trophies = Child(hud, "TrophyMeters");
-      TrophyMeter(trophies, "WinTrophyMeter", RaidTrophyMeter.TrophyMeterType.Win);
-      TrophyMeter(trophies, "LoseTrophyMeter", RaidTrophyMeter.TrophyMeterType.Lose);
       Button<QuestButton>(hud, "QuestButton");
       Button<SummonButton>(hud, "SummonButton");
       Button<UpgradesButton>(hud, "UpgradesButton");
@@ -101,7 +98,14 @@ public static partial class Program
       ui.WithdrawTroopsWindow = Hidden(uiRoot, "WithdrawTroopsWindow");
       ui.BolsterWindow = Hidden(uiRoot, "BolsterWindow");
       ui.UpgradeBuildingWindow = Hidden(uiRoot, "UpgradeBuildingWindow");
+      // the dungeon's pop-ups: blank and hidden until build mode builds the dungeon with its own (DungeonScene)
+      ui.UnitInfo = Hidden(uiRoot, "UnitInfo").AddComponent<UnitInfo>();
+      ui.UnitInfoWindow = Hidden(uiRoot, "UnitInfoWindow").AddComponent<UnitInfoWindow>();
+      ui.DigInfo = Hidden(uiRoot, "DigInfo").AddComponent<DigInfo>();
       ui.AchievementUnlockedWindow = Hidden(uiRoot, "AchievementUnlockedWindow").AddComponent<AchievementUnlockedWindow>();
+      // the HUD's windows whose code names no close of its own close through BuildUIController, as the back key does
+      foreach (GameObject window in new[] { ui.ShopWindow.gameObject, ui.SummonWindow, ui.QuestWindow, ui.UpgradesWindow, ui.NotificationsWindow })
+        Message(window, "CloseButton", ui.gameObject, "CloseOpenWindow");
 
       // each area's windows and controllers, in src/Scene/Program.<Area>.cs
       BuildShopScene(uiRoot, ui, prefabs);
@@ -135,11 +139,12 @@ public static partial class Program
     s_playerInfo.Refresh();
   }
 
-  /// A button the scene wires to a handler by name (NGUI's UIButtonMessage).
+  /// A button the scene wires to a handler by name (NGUI's UIButtonMessage); a tap on it clicks (UIButtonAudioEvent).
   internal static GameObject Message(GameObject parent, string name, GameObject target, string functionName)
   {
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
+    go.AddComponent<UIButtonAudioEvent>();
     UIButtonMessage message = go.AddComponent<UIButtonMessage>();
     message.target = target != null ? target : go;
     message.functionName = functionName;
@@ -224,7 +229,8 @@ public static partial class Program
     return tween;
   }
 
-  static void TrophyMeter(GameObject parent, string name, RaidTrophyMeter.TrophyMeterType type)
+  /// A meter of the raid HUD's possible trophies: the trophies a PvP raid wins or loses (it hides its group elsewhere).
+  internal static void TrophyMeter(GameObject parent, string name, RaidTrophyMeter.TrophyMeterType type)
   {
     RaidTrophyMeter meter = Child(parent, name).AddComponent<RaidTrophyMeter>();
     meter.TrophyType = type;
@@ -254,11 +260,12 @@ public static partial class Program
     return go;
   }
 
-  /// A HUD button: NGUI's button with the game's OnClick handler on it.
+  /// A HUD button: NGUI's button with its click sound and the game's OnClick handler on it.
   static T Button<T>(GameObject parent, string name) where T : Component
   {
     GameObject go = Child(parent, name);
     go.AddComponent<UIButton>();
+    go.AddComponent<UIButtonAudioEvent>();
     return go.AddComponent<T>();
   }
 
@@ -293,14 +300,16 @@ public static partial class Program
     return meter;
   }
 
-  /// The scene holds the Wwise names (events, volumes, switches, cues); here each is named after its group and field.
+  /// The scene holds the Wwise names (events, volumes, switches, cues); here each is named after its group and field,
+  /// and the voice lines (Horny's, the groups named Voice) as Wwise names them: play_vo_horny_<field>.
   static void FillAudioEvents(object target)
   {
     foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
     {
       if (f.FieldType == typeof(string) && (f.IsDefined(typeof(AudioEventAttribute), false) || target.GetType().DeclaringType == typeof(AudioController)))
       {
-        if (string.IsNullOrEmpty((string)f.GetValue(target))) f.SetValue(target, target.GetType().Name + "." + f.Name);
+        string name = target.GetType().Name.Contains("Voice") ? "play_vo_horny_" + f.Name.ToLowerInvariant() : target.GetType().Name + "." + f.Name;
+        if (string.IsNullOrEmpty((string)f.GetValue(target))) f.SetValue(target, name);
       }
       else if (f.FieldType.DeclaringType == typeof(AudioController) && f.FieldType.IsClass && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
       {

@@ -155,12 +155,13 @@ public class FrameworkTests
     Assert.Null(GameObject.Find("UI Root/EmailDialogWindow"));
   }
 
-  // F5: once home, what's new shows the new features, and when it is closed the rate-the-app window takes its turn.
+  // F5: a device new to the licence agreement shows it before the login; accepted, it is recorded. Home, the rate-the-app
+  // window a won raid made due comes first (Rate opens the store; F8: its out-tween plays before it closes), then what's new.
   [Fact]
-  public void WhatsNewThenRateAppShowAndRateOpensTheStore()
+  public void EulaThenRateAppThenWhatsNew()
   {
     ActionQueue.Clear();
-    PlayerPrefs.SetInt("saw_eula", 1);
+    PlayerPrefs.DeleteKey("saw_eula");
     PlayerPrefs.DeleteKey("last_seen_whats_new");
     PlayerPrefs.DeleteKey("has_rated_app");
     PlayerPrefs.SetString("finished_tutorial_at", DateTime.Now.AddDays(-10).ToString());
@@ -168,21 +169,35 @@ public class FrameworkTests
     PlayerPrefs.SetInt("rate_app_suppress_counter", 0);
     try
     {
-      Scene.Start();
-      Assert.Equal(StringTables.Ui[GameManager.CoreData.new_features[1].title], Scene.Label("WhatsNewWindow/WindowRoot/Grid/RightEntry1/TitleLabel"));
-      Assert.Null(GameObject.Find("UI Root/RateMyAppWindow"));
-
-      Tap("WhatsNewWindow/WindowRoot/BackButton");
+      Scene.Boot();
+      Engine.Run(0.3f);
+      Assert.Equal(StringTables.Ui["EULA_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+      Assert.Null(GameObject.Find("UI Root/HUD"));                 // not logged in yet
+      Do("back");                                                   // closed without accepting: it comes back
+      Assert.Equal(StringTables.Ui["EULA_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+      Tap("UI Root/DialogWindow/Window/YesButton");
+      PlayerPrefs.Reload();                                         // saved on the device
+      Assert.True(PlayerPrefs.HasKey("saw_eula"));
+      Engine.Run(0.5f);
+      Assert.NotNull(GameObject.Find("UI Root/HUD"));
       Assert.Null(GameObject.Find("WhatsNewWindow/WindowRoot"));
-      Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton"); // not yet revealed: ignored
+
+      Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton");     // not yet revealed: ignored
       Assert.Equal(0, PlayerPrefs.GetInt("has_rated_app", 0));
       Engine.Run(2f);
       Assert.Equal(Vector3.one, GameObject.Find("UI Root/RateMyAppWindow/RateAppWindow").transform.localScale);
       Tap("UI Root/RateMyAppWindow/RateAppWindow/RateButton");
       Assert.Equal(1, PlayerPrefs.GetInt("has_rated_app", 0));
       Assert.Equal("market://details?id=" + NimbleController.GetBundleId(), Application.OpenedUrls.Last());
+      Engine.Run(0.2f);
+      Assert.True(GameObject.Find("UI Root/RateMyAppWindow/RateAppWindow").transform.localScale.x < 1f);
+      Engine.Run(0.3f);
       Assert.Null(GameObject.Find("UI Root/RateMyAppWindow"));
       Assert.False(RateAppWindow.CanShowRateMyApp());
+
+      Assert.Equal(StringTables.Ui[GameManager.CoreData.new_features[1].title], Scene.Label("WhatsNewWindow/WindowRoot/Grid/RightEntry1/TitleLabel"));
+      Tap("WhatsNewWindow/WindowRoot/BackButton");
+      Assert.Null(GameObject.Find("WhatsNewWindow/WindowRoot"));
     }
     finally
     {
@@ -211,7 +226,7 @@ public class FrameworkTests
     Assert.Null(GameObject.Find("UI Root/NotificationsWindow/Grid/old"));
   }
 
-  // F9: the start records when the tutorial was finished, and destroying the network cleanup object shuts the client down.
+  // F9: the start records when the tutorial was finished, and quitting destroys the network cleanup object, which shuts the client down.
   [Fact]
   public void StartUpHelpersRecordTutorialEndAndShutTheNetworkDown()
   {
@@ -220,11 +235,10 @@ public class FrameworkTests
     Assert.True(InstallationDialogsController.ShowInstallationDialogs);
     Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("finished_tutorial_at")) < TimeSpan.FromMinutes(1));
 
-    UnityEngine.Object.Destroy(GameObject.Find("Network Cleanup"));
-    Engine.Step(1f / 30f);
-    Assert.IsType<LoginState>(GameStateMachine.GameState);
-    Engine.Run(0.5f);
     Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Host.Run(new System.IO.StringReader("quit\n"), System.IO.TextWriter.Null);
+    Assert.Null(GameObject.Find("Network Cleanup"));
+    Assert.IsType<LoginState>(GameStateMachine.GameState); // the client was shut down: build mode lost its connection
     PlayerPrefs.DeleteKey("finished_tutorial_at");
   }
 
