@@ -135,6 +135,7 @@ public class BuildUIController : MonoSingleton<BuildUIController>
     {
         Instance.m_selectedUnit = building;
         Instance.Open(State.UpgradeBuilding, Instance.UpgradeBuildingWindow);
+        Instance.UpgradeBuildingWindow.GetComponent<UpgradeBuildingWindow>().SetUnit(building);
     }
 
     // A shop item that is a building: the shop closes and the build cursor takes the building.
@@ -143,6 +144,12 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         Instance.CloseOpenWindow();
         CurrentState = State.BuildingPlacement;
         if (GameManager.BuildManager != null) GameManager.BuildManager.StartPlacement(buildingType);
+    }
+
+    // The build cursor is done (placed or called off): the home screen is idle again.
+    public static void EndBuildingPlacement()
+    {
+        if (CurrentState == State.BuildingPlacement) CurrentState = State.Initial;
     }
 
     public static void FindDefenseRaidClicked(string raidName)
@@ -219,6 +226,8 @@ public class BuildUIController : MonoSingleton<BuildUIController>
         ui.SpeedUpButton.building = building.BuildingController;
         ui.SpeedUpButton.SetCost((int)job.RushGems());
         ui.SpeedUpButton.ShowButton();
+        // a finished or cancelled build has nothing left to speed up
+        job.OnJobEndDelegate += () => { if (ui.m_selectedUnit == building) ui.SpeedUpButton.HideButton(); };
     }
 
     public static void HideUnitInfo()

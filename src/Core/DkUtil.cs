@@ -244,10 +244,11 @@ public static class DkUtil
         return StringTables.Challenges[challengeName.ToUpper()];
     }
 
+    // The bonus a boost gives, as shown beside the bonus's icon: "+50%" of combat points.
     public static string GetBoostDisplayValue(BoostBonusIcon icon, uint boostId)
     {
         Boost boost = GameManager.CoreData != null && GameManager.CoreData.Boosts != null ? GameManager.CoreData.GetBoost(boostId) : null;
-        return boost != null ? StringTables.Store[boost.name.ToUpper()] : string.Empty;
+        return boost != null && icon == BoostBonusIcon.CombatPoints ? FormatAmountPercentText((int)boost.combat_points_percent, true) : string.Empty;
     }
 
     public static void SetupGuildIcon(uint guildIcon, UISprite icon, UISprite banner)
@@ -421,6 +422,13 @@ public static class DkUtil
         DialogWindow.DialogResourceButtonParams buy = new DialogWindow.DialogResourceButtonParams(ResourceMeter.Resource.Gems, (int)gemCost, () =>
         {
             if (NotifyPurchaseMoreGems(gemCost)) return;
+            if (cost.currencyType == ResourceMeter.Resource.Gold || cost.currencyType == ResourceMeter.Resource.Stone)
+            {
+                PurchaseResources message = new PurchaseResources();
+                message.resource_type = cost.currencyType == ResourceMeter.Resource.Gold ? DungeonCubeResourceType.DCRT_GOLD : DungeonCubeResourceType.DCRT_STONE;
+                message.amount = missing;
+                ClientNet.SendMessageToUEP(MessageType.MsgType_PurchaseResources, message, ClientNet.Compression.None);
+            }
             GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gems, gemCost, "purchase_resources");
             GameManager.CurrentPlayer.AddResource(cost.currencyType, missing, "purchase_resources");
             if (onPurchased != null) onPurchased();

@@ -115,6 +115,7 @@ public class PlayerData
     public AdjustableTimer train_creature_timer = new AdjustableTimer();
     public AdjustableTimer guild_minion_withdrawl_cooldown_timer = new AdjustableTimer();
     public List<Portal> portals = new List<Portal>();
+    public List<string> summon_queue = new List<string>();
 
     public ArmyData army = new ArmyData();
     public DungeonData dungeon;

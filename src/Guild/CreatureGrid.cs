@@ -25,11 +25,12 @@ public class CreatureGrid : MonoBehaviour
         }
     }
 
-    // The player's creatures, one button each.
+    // The creatures summoned for their cost, one button each (immortals are not summoned: they are captured).
     protected virtual void InitializeButtons()
     {
         m_buttons.Clear();
-        DkUtil.PopulateGrid<string, CreatureGridButton>(MinionGrid.Grid.transform, ButtonPrefab, GameManager.CoreData.creatures,
+        List<string> creatures = GameManager.CoreData.creatures.FindAll(c => !GameManager.CoreData.GetTieredCreatureData(c).immortal);
+        DkUtil.PopulateGrid<string, CreatureGridButton>(MinionGrid.Grid.transform, ButtonPrefab, creatures,
             (button, value, valueIdx) => InitializeButton(button, value, valueIdx));
         MinionGrid.Grid.Reposition();
     }
@@ -60,6 +61,6 @@ public class CreatureGrid : MonoBehaviour
         {
             return string.Empty;
         }
-        return StringTables.Ui["CREATURE_REQUIRES_BUILDING", StringTables.Ui[data.home_building]];
+        return StringTables.Ui["CREATURE_REQUIRES_BUILDING", StringTables.Building[DkUtil.StripPrefabName(data.home_building).ToUpper()]];
     }
 }

@@ -12,12 +12,12 @@ public static class DungeonScene
         if (old != null) Object.Destroy(old);
         GameManager.JobManager = new JobManager();
         GameManager.CreatureManager = new CreatureManager();
-        GameObject buildings = null;
+        GameObject buildings = null, prefabs = null;
 
         Engine.LoadScene(() =>
         {
             GameObject dungeon = new GameObject("Dungeon");
-            GameObject prefabs = Program.Child(dungeon, "Prefabs");
+            prefabs = Program.Child(dungeon, "Prefabs");
             prefabs.SetActive(false);
 
             dungeon.AddComponent<DungeonLayoutController>();
@@ -60,19 +60,21 @@ public static class DungeonScene
         });
 
         // The layout made its buildings when it woke: each scene object takes its building, and a building
-        // still under construction gets its build job and timer.
+        // still under construction gets its build job. A building placed later gets its scene object then.
         foreach (Building building in GameManager.Layout.Buildings)
         {
-            Transform go = buildings.transform.Find(building.Type + " " + building.Tile.x + " " + building.Tile.y);
-            go.GetComponent<BuildingController>().SetBuilding(building);
-            building.BuildingMeshController = go.gameObject.AddComponent<BuildingMeshController>();
-            building.BuildingMeshController.Position = building.Tile;
+            SetUp(buildings.transform.Find(building.Type + " " + building.Tile.x + " " + building.Tile.y), building);
             if (building.BuildStartTime > 0)
-            {
-                JobTimer(go.gameObject);
                 GameManager.JobManager.AddBuildJob(building);
-            }
         }
+        GameManager.Layout.BuildingAdded += building => SetUp(BuildingObject(buildings, prefabs, building.BuildingData).transform, building);
+    }
+
+    static void SetUp(Transform go, Building building)
+    {
+        go.GetComponent<BuildingController>().SetBuilding(building);
+        building.BuildingMeshController = go.gameObject.AddComponent<BuildingMeshController>();
+        building.BuildingMeshController.Position = building.Tile;
     }
 
 
@@ -82,6 +84,8 @@ public static class DungeonScene
     static DigTag DigTagPrefab(GameObject prefabs)
     {
         DigTag tag = Program.Child(prefabs, "DigTag").AddComponent<DigTag>();
+        tag.SelectedIndicator = Program.Child(tag.gameObject, "SelectedIndicator");
+        tag.SelectedIndicator.SetActive(false);
         JobTimer(tag.gameObject);
         return tag;
     }
@@ -114,11 +118,12 @@ public static class DungeonScene
             mesh.TileTextureList.Add(new TileTexture { type = type, xCoord = (int)type % 8, yCoord = (int)type / 8 });
     }
 
-    // A building's scene object; the library, heart and training room carry their floating timer.
-    static void BuildingObject(GameObject parent, GameObject prefabs, DungeonData.Building record)
+    // A building's scene object with its job timer; the library, heart and training room carry their floating timer.
+    static GameObject BuildingObject(GameObject parent, GameObject prefabs, DungeonData.Building record)
     {
         GameObject go = Program.Child(parent, record.type + " " + record.x + " " + record.y);
         BuildingController controller = go.AddComponent<BuildingController>();
+        controller.JobTimer = JobTimer(go).gameObject;
         controller.LevelIndicator = Program.Child(go, "LevelIndicator");
         controller.LevelIndicator.SetActive(GameSettingsWindow.LevelBadges);
         controller.ResourceIcon = Program.Child(go, "ResourceIcon");
@@ -129,6 +134,7 @@ public static class DungeonScene
             case "dungeon_heart": go.AddComponent<SummonTimerController>().Prefab = TimerPrefab<SummonTimer>(prefabs, "SummonTimer"); break;
             case "training_room": go.AddComponent<TrainTimerController>().Prefab = TimerPrefab<TrainTimer>(prefabs, "TrainTimer"); break;
         }
+        return go;
     }
 
     static T TimerPrefab<T>(GameObject prefabs, string name) where T : SecondaryTimer

@@ -1,4 +1,5 @@
-// A boost the shop sells: a timed bonus bought for gems (CoreData.Boosts).
+// A boost the shop sells: a timed bonus bought for gems (CoreData.Boosts); the Dark Knight premium adds its percent to
+// the combat points of a raid.
 public class Boost
 {
   public uint id;
@@ -6,4 +7,5 @@ public class Boost
   public string icon;
   public uint gem_cost;
   public uint duration_s;
+  public uint combat_points_percent;
 }

@@ -23,6 +23,9 @@ public class ShopWindow : MonoBehaviour {
   public void Show(ShopData.Category category) {
     m_history.Clear();
     gameObject.SetActive(true);
+    // a fresh show starts without an item info left zoomed in from before
+    View.InstantResetFocusedButton();
+    View.RevealButtons();
     ShowCategory(category);
   }
 
@@ -124,6 +127,9 @@ public class ShopWindow : MonoBehaviour {
       InsufficientCombatPoints.CorrectUI();
       return;
     }
-    BuildUIController.StartBuildingPlacement(item.Name);
+    // too little gold, stone or dreadstone: the rest is offered for gems first
+    if (!DkUtil.NotifyPurchaseMoreResources(item.BuildingData.GetTier(0).GetCost(), () => BuildUIController.StartBuildingPlacement(item.Name))) {
+      BuildUIController.StartBuildingPlacement(item.Name);
+    }
   }
 }

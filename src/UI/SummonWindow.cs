@@ -1,8 +1,10 @@
+using dkprotocol;
 using UnityEngine;
 
 // The creature summon window: a grid of the player's creatures with their summon cost; each summon (a tap, or a
-// hold that repeats faster) buys one creature for the home army, and one that can't be afforded is refused with the
-// offer of the rest for gems. isBeingHeld is true while one of its creature buttons is held down to summon.
+// hold that repeats faster) is paid and sent to the server, and a portal of the heart summons the creature for the
+// home army; one whose requirement is not met, or that can't be afforded (the rest is offered for gems), is refused.
+// isBeingHeld is true while one of its creature buttons is held down to summon.
 public class SummonWindow : MonoBehaviour
 {
     public static bool isBeingHeld;
@@ -31,6 +33,12 @@ public class SummonWindow : MonoBehaviour
     private void OnCreatureClicked(CreatureGridButton button)
     {
         isBeingHeld = true;
+        if (button.CheckRequirements())
+        {
+            CenterScreenMessage.QueueCenterMessage(CreatureGrid.GetRequirementText(button.Creature, button.Tier));
+            button.ClearPendingTouch();
+            return;
+        }
         Currency cost = GetTierData(button).GetCost();
         if (DkUtil.NotifyPurchaseMoreResources(cost, null))
         {
@@ -38,7 +46,11 @@ public class SummonWindow : MonoBehaviour
             return;
         }
         GameManager.CurrentPlayer.DeductResource(cost.currencyType, cost.amount, "summon");
-        GameManager.CurrentPlayer.army.Add(button.Creature, ArmyType.ARMY_HOME);
+        SummonCreature message = new SummonCreature();
+        message.creature_type = button.Creature;
+        ClientNet.SendMessageToUEP(MessageType.MsgType_SummonCreature, message, ClientNet.Compression.None);
+        GameManager.CreatureManager.StartSummon(button.Creature);
+        TelemetryManager.LogSummonMinion(button.Creature, cost.amount, cost.currencyType.ToString());
         button.SetCost(GetTierData(button));
         button.SetCount(GameManager.CurrentPlayer.army.GetCount(button.Creature, ArmyType.ARMY_HOME));
         button.PulseButton();

@@ -30,4 +30,41 @@ namespace dkprotocol
     {
         public Coordinates cube_position;
     }
+
+    // A building bought in the shop, set down with its corner at position; it starts under construction.
+    public class PlaceBuilding
+    {
+        public string building_type;
+        public Coordinates position;
+    }
+
+    // The building at position starts its upgrade to the next tier.
+    public class UpgradeBuilding
+    {
+        public Coordinates position;
+    }
+
+    // The building or upgrade under way at position is called off.
+    public class CancelBuilding
+    {
+        public Coordinates position;
+    }
+
+    // The dig or build job at position is finished now for its rush gems.
+    public class AccelerateJob
+    {
+        public Coordinates position;
+    }
+
+    // The spent traps at these positions are armed again for their gold.
+    public class RearmTraps
+    {
+        public List<Coordinates> positions = new List<Coordinates>();
+    }
+
+    // One creature summoned for its cost through a portal of the dungeon heart.
+    public class SummonCreature
+    {
+        public string creature_type;
+    }
 }

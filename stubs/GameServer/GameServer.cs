@@ -46,12 +46,15 @@ public static class GameServer
         StartRunningJobs();
     }
 
-    // The player file's running research, training and portal summons give their times as ms from the session's start.
+    // The player file's running research, training, portal summons, buildings under construction and spender offer give
+    // their times as ms from the session's start.
     private static void StartRunningJobs()
     {
         if (!string.IsNullOrEmpty(s_player.Value<string>("research_spell"))) s_player["research_spell_start_time"] = NowMS() + Get("research_spell_start_time");
         if (!string.IsNullOrEmpty(s_player.Value<string>("train_creature"))) StartTimer(s_player["train_creature_timer"]);
         foreach (JToken portal in Array(s_player, "portals").Where(p => !string.IsNullOrEmpty(p.Value<string>("creature_type")))) StartTimer(portal["summon_timer"]);
+        foreach (JToken building in s_player["dungeon"]["buildings"].Where(b => b["build_start_time"] != null)) building["build_start_time"] = NowMS() + building.Value<long>("build_start_time");
+        if (s_player["spender_conversion_offer_start_time"] != null) s_player["spender_conversion_offer_start_time"] = NowMS() + Get("spender_conversion_offer_start_time");
     }
 
     private static void StartTimer(JToken timer)
@@ -203,6 +206,14 @@ public static class GameServer
             case "MsgType_CubeFilled":
                 Rocks()[msg["cube_position"].Value<int>("x")][msg["cube_position"].Value<int>("y")] = 1; // DTT_SOFT_ROCK
                 break;
+            case "MsgType_PlaceBuilding":
+            case "MsgType_UpgradeBuilding":
+            case "MsgType_CancelBuilding":
+            case "MsgType_AccelerateJob":
+            case "MsgType_RearmTraps":
+            case "MsgType_SummonCreature":
+                Build(messageType, msg);
+                break;
             case "MsgType_RequestPvpMatch":
             case "MsgType_RequestPveMatch":
             case "MsgType_ChallengePlayerDataRequest":
@@ -258,9 +269,11 @@ public static class GameServer
         return (JArray)owner[name];
     }
 
-    // The player as it stands now: dig jobs whose time is up have become floor, and what was buried there is the player's.
+    // The player as it stands now: dig jobs whose time is up have become floor, and what was buried there is the player's;
+    // buildings whose build time is up have their next tier; portals whose summon time is up have given their creature.
     private static JObject CurrentPlayer()
     {
+        FinishBuildsAndSummons();
         JArray tags = Array(s_player["dungeon"], "dig_tags");
         foreach (JToken tag in tags.ToList())
         {
@@ -397,6 +410,150 @@ public static class GameServer
         tags.Add(new JObject { { "position", new JObject { { "x", x }, { "y", y } } }, { "start_time", NowMS() },
             { "duration_ms", Const("mine_time_" + kinds[kind], 1) * 1000 } });
     }
+
+    #region building and summons
+
+    // A building's tier in CoreData (a tier below 0 is the first one), or null past the last.
+    private static JToken BuildingTier(string type, int tier)
+    {
+        JToken def = s_coreData["building_defs"].FirstOrDefault(d => d.Value<string>("building_name") == type);
+        return def != null ? def["tiers"].ElementAtOrDefault(Math.Max(0, tier)) : null;
+    }
+
+    // What a building or creature tier costs, picked as the client's GetCost picks it: the player field paid, the amount.
+    private static KeyValuePair<string, long> Cost(JToken tier)
+    {
+        foreach (string[] cost in new[] { new[] { "dreadstone_cost", "dreadstones" }, new[] { "combat_points_cost", "combat_points_deductable" }, new[] { "stone_cost", "stone" } })
+            if ((tier.Value<long?>(cost[0]) ?? 0) > 0) return new KeyValuePair<string, long>(cost[1], tier.Value<long>(cost[0]));
+        return new KeyValuePair<string, long>("gold", tier.Value<long?>("gold_cost") ?? 0);
+    }
+
+    // Changes the player by a percent of a cost: -100 pays it; a cancel's refund gives a share back.
+    private static void Pay(KeyValuePair<string, long> cost, long percent = -100)
+    {
+        Change(cost.Key, cost.Value * percent / 100, cost.Key == "gold" || cost.Key == "stone" ? "max_" + cost.Key : null);
+    }
+
+    // How long a building's next tier takes to build.
+    private static long BuildTimeMS(JToken building)
+    {
+        JToken next = BuildingTier(building.Value<string>("type"), building.Value<int>("tier") + 1);
+        return next != null ? next.Value<long>("build_time_s") * 1000 : 0;
+    }
+
+    // CoreData.GetRushGems: the gems that finish a job with this much time left.
+    private static long RushGems(long timeLeftMS)
+    {
+        long[] at = ConstArray("rush_gems_at_m"), multiply = ConstArray("rush_gems_h_multiply"), add = ConstArray("rush_gems_add");
+        timeLeftMS = Math.Max(0L, timeLeftMS - 1);
+        int i = 1;
+        while (i < at.Length && timeLeftMS >= at[i] * 60 * 1000) ++i;
+        --i;
+        return i < multiply.Length && i < add.Length ? Math.Max(1L, multiply[i] * timeLeftMS / (60 * 60 * 1000) + add[i]) : 0;
+    }
+
+    private static JObject SummonTimer(JToken creature, long start)
+    {
+        return new JObject { { "start_time_ms", start }, { "duration_ms", creature.Value<long>("summon_time_s") * 1000 }, { "speed_percent", 100 }, { "speed_change_time_ms", start } };
+    }
+
+    private static JToken CreatureDef(string type)
+    {
+        return s_coreData["creature_defs"].FirstOrDefault(d => d.Value<string>("unit_name") == type);
+    }
+
+    // The dungeon's messages: a building placed or upgraded (paid), a build called off (CoreData's share refunded), a dig
+    // or build rushed (CoreData's rush gems), spent traps rearmed, and a creature summoned through one of the heart's
+    // four portals (or queued until one is free).
+    private static void Build(string messageType, JObject msg)
+    {
+        JToken pos = msg["position"];
+        JToken building = pos == null ? null : s_player["dungeon"]["buildings"].FirstOrDefault(b => b.Value<int>("x") == pos.Value<int>("x") && b.Value<int>("y") == pos.Value<int>("y"));
+        bool underWay = building != null && building.Value<long>("build_start_time") > 0;
+        switch (messageType)
+        {
+            case "MsgType_PlaceBuilding":
+                JToken first = BuildingTier(msg.Value<string>("building_type"), 0);
+                if (first == null || building != null) return;
+                Pay(Cost(first));
+                Array(s_player["dungeon"], "buildings").Add(new JObject { { "type", msg["building_type"] }, { "tier", -1 }, { "x", pos["x"] }, { "y", pos["y"] }, { "build_start_time", NowMS() } });
+                break;
+            case "MsgType_UpgradeBuilding":
+                JToken next = building != null ? BuildingTier(building.Value<string>("type"), building.Value<int>("tier") + 1) : null;
+                if (next == null || underWay) return;
+                Pay(Cost(next));
+                building["build_start_time"] = NowMS();
+                break;
+            case "MsgType_CancelBuilding":
+                if (!underWay) return;
+                Pay(Cost(BuildingTier(building.Value<string>("type"), building.Value<int>("tier") + 1)), Const("cancel_building_refund_percent", 0));
+                if (building.Value<int>("tier") < 0) building.Remove();
+                else building["build_start_time"] = 0;
+                break;
+            case "MsgType_AccelerateJob":
+                JToken tag = Array(s_player["dungeon"], "dig_tags").FirstOrDefault(t => t["position"].Value<int>("x") == pos.Value<int>("x") && t["position"].Value<int>("y") == pos.Value<int>("y"));
+                if (tag != null)
+                {
+                    Change("gems", -RushGems(tag.Value<long>("start_time") + tag.Value<long>("duration_ms") - NowMS()));
+                    tag["duration_ms"] = Math.Max(0L, NowMS() - tag.Value<long>("start_time"));
+                }
+                else if (underWay)
+                {
+                    Change("gems", -RushGems(building.Value<long>("build_start_time") + BuildTimeMS(building) - NowMS()));
+                    building["build_start_time"] = NowMS() - BuildTimeMS(building);
+                }
+                break;
+            case "MsgType_RearmTraps":
+                foreach (JToken at in msg["positions"])
+                {
+                    JToken trap = s_player["dungeon"]["buildings"].FirstOrDefault(b => b.Value<int>("x") == at.Value<int>("x") && b.Value<int>("y") == at.Value<int>("y") && b.Value<bool>("consumed"));
+                    if (trap == null) continue;
+                    Change("gold", -(BuildingTier(trap.Value<string>("type"), trap.Value<int>("tier")).Value<long?>("gold_rearm_cost") ?? 0));
+                    trap["consumed"] = false;
+                }
+                break;
+            default: // MsgType_SummonCreature
+                JToken creature = CreatureDef(msg.Value<string>("creature_type"));
+                if (creature == null || creature.Value<bool>("immortal")) return;
+                JToken known = Array(s_player, "creature_tiers").FirstOrDefault(c => c.Value<string>("creature") == msg.Value<string>("creature_type"));
+                Pay(Cost(creature["tiers"].ElementAtOrDefault(known != null ? known.Value<int>("tier") : 0) ?? creature["tiers"].Last()));
+                JArray portals = Array(s_player, "portals");
+                if (portals.Count < 4) portals.Add(new JObject { { "creature_type", msg["creature_type"] }, { "summon_timer", SummonTimer(creature, NowMS()) } });
+                else Array(s_player, "summon_queue").Add(msg["creature_type"]);
+                break;
+        }
+    }
+
+    // Builds whose time is up reach their next tier; a portal whose summon is done gives the army its creature, and the
+    // next queued summon takes the portal from then on (earliest first, as the time passed).
+    private static void FinishBuildsAndSummons()
+    {
+        foreach (JToken building in s_player["dungeon"]["buildings"].Where(b => b.Value<long>("build_start_time") > 0 && b.Value<long>("build_start_time") + BuildTimeMS(b) <= NowMS()))
+        {
+            building["tier"] = building.Value<int>("tier") + 1;
+            building["build_start_time"] = 0;
+        }
+        JArray portals = Array(s_player, "portals"), queue = Array(s_player, "summon_queue");
+        Func<JToken, long> end = p => p["summon_timer"].Value<long>("start_time_ms") + p["summon_timer"].Value<long>("duration_ms");
+        JToken done;
+        while ((done = portals.Where(p => end(p) <= NowMS()).OrderBy(end).FirstOrDefault()) != null)
+        {
+            string type = done.Value<string>("creature_type");
+            JToken entry = Array(s_player["army"], "army_list").FirstOrDefault(c => c.Value<string>("creature") == type);
+            if (entry == null) Array(s_player["army"], "army_list").Add(entry = new JObject { { "creature", type }, { "count", 0 } });
+            entry["count"] = entry.Value<long>("count") + 1;
+            if (queue.Count == 0)
+            {
+                done.Remove();
+                continue;
+            }
+            done["creature_type"] = queue[0];
+            done["summon_timer"] = SummonTimer(CreatureDef(queue[0].Value<string>()), end(done));
+            queue.RemoveAt(0);
+        }
+    }
+
+    #endregion
 
     // The opponent of a match from raids.json: a PvP player, a campaign raid by name, or a challenge by name.
     private static JObject Match(string messageType, JObject msg)

@@ -7,7 +7,7 @@ using Xunit;
 // D1–D5: the dungeon of the home scene driven by the host's typed commands (`touch x z` is tile x, z), then the
 // rules they rest on. The stand-in's dungeon: floor x/z 2..5 ringed by soft rock (150 gold buried at 1,4; rock
 // at 6,3; hard rock at 6,4) inside bedrock; heart at 3,3 (2x2), gold mine 2,2, library 5,2, training room 2,5,
-// spike trap 5,5; two imps.
+// spike trap 5,5, a spent boulder trap 5,3 and one under construction at 5,4 (20 min left); three imps, one building it.
 public class DungeonTests
 {
   static DungeonCube Cube(int x, int z) { return GameManager.Layout[new IntVector2(x, z)]; }
@@ -15,14 +15,15 @@ public class DungeonTests
   static string Text(string path) { return Engine.FindByPath(path).GetComponent<UILabel>().text; }
   static bool Tagged(int x, int z) { return GameManager.DigController.IsCubeTagged(Cube(x, z)); }
 
-  // Starts the scene with the player the server sent changed first (times are on the server's clock).
-  static void StartWith(Action<PlayerData> change)
+  // The sync after a raid: the player as the server keeps it.
+  static PlayerData Resync()
   {
-    Action<PlayerData> hook = p => change(p);
-    ClientNet.OnPlayerReceived += hook;
-    try { Scene.Start(); }
-    finally { ClientNet.OnPlayerReceived -= hook; }
+    GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
+    Host.Execute("wait 0.2");
+    return GameManager.CurrentPlayer;
   }
+
+  static DungeonData.Building Kept(PlayerData player, int x, int z) { return player.Dungeon.buildings.Find(b => b.x == x && b.y == z); }
 
   [Fact]
   public void D1_TouchTagsRockImpsDigItOutAndTheBuriedGoldIsAdded()
@@ -71,12 +72,12 @@ public class DungeonTests
     Assert.Null(GameManager.JobManager.GetJobAt(new IntVector2(6, 4)));
   }
 
-  // A rush of at least rush_timer_min_gems waits rush_timer_s, when it can still be called off.
+  // A rush of at least rush_timer_min_gems (2: the hard rock's) waits rush_timer_s, when it can still be called off;
+  // the server charges the rush too.
   [Fact]
   public void D1_ACostlyRushCountsDownFirstAndCanBeCalledOff()
   {
     Scene.Start();
-    GameManager.CoreData.rush_timer_min_gems = 1;
     uint gems = GameManager.CurrentPlayer.gems;
     Host.Execute("touch 6 4");
     Host.Execute("wait 0.5");
@@ -93,7 +94,9 @@ public class DungeonTests
     Assert.False(Cube(6, 4).IsFlat);
     Host.Execute("wait 1.1");                    // rush_timer_s: 2 s
     Assert.True(Cube(6, 4).IsFlat);
-    Assert.True(GameManager.CurrentPlayer.gems < gems);
+    Assert.Equal(gems - 2, GameManager.CurrentPlayer.gems);
+    Assert.Equal(gems - 2, Resync().gems);
+    Assert.True(Cube(6, 4).IsFlat);
   }
 
   [Fact]
@@ -171,56 +174,109 @@ public class DungeonTests
     Assert.False(Active("UI Root/UnitInfoWindow"));
   }
 
+  // The stand-in's spent boulder trap: rearm pays its 100 gold, and the server keeps it armed.
   [Fact]
-  public void D3_ASpentTrapIsRearmedForGold()
+  public void D3_ASpentTrapIsRearmedForGoldAndTheServerKeepsIt()
   {
     Scene.Start();
-    GameManager.CoreData.GetTieredBuildingData("spike_trap").is_consumable = true;
-    GameManager.CoreData.GetBuildingData("spike_trap", 0).gold_rearm_cost = 50;
-    Building trap = GameManager.Layout.GetBuildingAt(new IntVector2(5, 5));
-    trap.Consumed = true;
+    Building trap = GameManager.Layout.GetBuildingAt(new IntVector2(5, 3));
+    Assert.True(trap.IsConsumedTrap);
     uint gold = GameManager.CurrentPlayer.gold;
-    Host.Execute("touch 5 5");
-    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Rearm"));
+    Host.Execute("touch 5 3");
+    Assert.Equal("100", Text("UI Root/UnitInfo/ButtonGrid/Rearm/RearmButton/Cost/Gold/Label"));
     Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Rearm/RearmButton");
     Assert.False(trap.Consumed);
-    Assert.Equal(gold - 50, GameManager.CurrentPlayer.gold);
+    Assert.Equal(gold - 100, GameManager.CurrentPlayer.gold);
     Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Rearm"));
+    PlayerData synced = Resync();
+    Assert.False(Kept(synced, 5, 3).consumed);
+    Assert.Equal(gold - 100, synced.gold);
   }
 
+  // Rearm all: the window shows what every spent trap takes, and rearm pays it and closes.
   [Fact]
-  public void D3_D4_ABuildingUnderConstructionShowsSpeedUpAndCancelAndItsTimerFinishes()
+  public void D3_RearmAllArmsEverySpentTrap()
   {
-    StartWith(p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; });
-    Host.Execute("touch 5 2");
+    Scene.Start();
+    uint gold = GameManager.CurrentPlayer.gold;
+    Host.Execute("touch 5 4");                     // a consumable trap offers rearm all while any trap is spent
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/RearmAll/RearmAllButton");
+    Assert.Equal("100", Text("UI Root/RearmAllWindow/Cost/Gold/Label"));
+    Host.Execute("tap UI Root/RearmAllWindow/RearmButton");
+    Assert.False(Active("UI Root/RearmAllWindow"));
+    Assert.Equal(0, GameManager.Layout.RearmAllTrapsCost());
+    Assert.Equal(gold - 100, GameManager.CurrentPlayer.gold);
+  }
+
+  // The stand-in's boulder trap under construction offers rush, cancel and the speed-up, and its job timer counts; a
+  // rush (2 gems or more: after the countdown) ends it for its gems, and the server keeps the rush.
+  [Fact]
+  public void D3_D4_ABuildingUnderConstructionIsRushedAndTheServerKeepsIt()
+  {
+    Scene.Start();
+    Host.Execute("touch 5 4");
     Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Rush"));
     Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Cancel"));
     Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Info"));
-    Assert.Equal("9m 59s", Text("Dungeon/Buildings/library 5 2/JobTimer/Label"));   // the start ran 1 s
+    Assert.True(Active("UI Root/SpeedUpButton"));
+    Assert.Equal("19m 59s", Text("Dungeon/Buildings/boulder_trap 5 4/JobTimer/Label"));   // the start ran 1 s
 
-    uint gems = GameManager.CurrentPlayer.gems;
-    uint cost = GameManager.JobManager.GetJobAt(new IntVector2(5, 2)).RushGems();
+    PlayerData player = GameManager.CurrentPlayer;
+    uint gems = player.gems;
+    uint cost = GameManager.JobManager.GetJobAt(new IntVector2(5, 4)).RushGems();
     Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Rush/RushButton");
-    Host.Execute("wait 0.2");
-    Assert.Equal(0, GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)).Tier);
-    Assert.Equal(gems - cost, GameManager.CurrentPlayer.gems);
-    Assert.False(Active("Dungeon/Buildings/library 5 2/JobTimer"));
+    Assert.True(Active("UI Root/UnitInfo/RushTimer"));
+    Host.Execute("wait 2.2");
+    Assert.Equal(0, GameManager.Layout.GetBuildingAt(new IntVector2(5, 4)).Tier);
+    Assert.Equal(gems - cost, player.gems);
+    Assert.False(Active("Dungeon/Buildings/boulder_trap 5 4/JobTimer"));
     Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Info"));
+    PlayerData synced = Resync();
+    Assert.Equal(gems - cost, synced.gems);
+    Assert.Equal(0, Kept(synced, 5, 4).tier);
   }
 
+  // Cancel gives back CoreData's 50 % of the 60 combat points and takes the unbuilt trap away, on the server too.
   [Fact]
   public void D3_CancellingABuildingUnderConstructionRefundsHalfItsCostAndTakesItAway()
   {
-    StartWith(p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; });
-    uint gold = GameManager.CurrentPlayer.gold;
-    Host.Execute("touch 5 2");
+    Scene.Start();
+    uint points = GameManager.CurrentPlayer.combat_points_deductable;
+    Host.Execute("touch 5 4");
     Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Cancel/CancelButton");
     Assert.True(DialogWindow.IsShowing());
-    Assert.NotNull(GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)));
+    Assert.NotNull(GameManager.Layout.GetBuildingAt(new IntVector2(5, 4)));
     UICamera.Click(DialogWindow.Instance.YesButton.gameObject);
-    Assert.Null(GameManager.Layout.GetBuildingAt(new IntVector2(5, 2)));
-    Assert.Equal(gold + 250, GameManager.CurrentPlayer.gold);    // 50 % of 500
+    Assert.Null(GameManager.Layout.GetBuildingAt(new IntVector2(5, 4)));
+    Assert.Equal(points + 30, GameManager.CurrentPlayer.combat_points_deductable);
     Assert.False(Active("UI Root/UnitInfo"));
+    PlayerData synced = Resync();
+    Assert.Null(Kept(synced, 5, 4));
+    Assert.Equal(points + 30, synced.combat_points_deductable);
+  }
+
+  // Upgrade: the window shows the gold mine's next tier and its 600 gold; confirm pays, the upgrade runs as a build job
+  // (Rush and Cancel instead of Upgrade), and the server keeps it.
+  [Fact]
+  public void D3_TheUpgradeWindowPaysAndStartsTheUpgrade()
+  {
+    Scene.Start();
+    uint gold = GameManager.CurrentPlayer.gold;
+    Host.Execute("touch 2 2");
+    Host.Execute("tap UI Root/UnitInfo/ButtonGrid/Upgrade/UpgradeButton");
+    Assert.Equal("Level 2", Text("UI Root/UpgradeBuildingWindow/NextTier/LevelLabel"));
+    Assert.Equal("600", Text("UI Root/UpgradeBuildingWindow/NextTier/HitPointsLabel"));
+    Assert.Equal("600", Text("UI Root/UpgradeBuildingWindow/Cost/Gold/Label"));
+    Host.Execute("tap UI Root/UpgradeBuildingWindow/ConfirmButton");
+    Assert.False(Active("UI Root/UpgradeBuildingWindow"));
+    Assert.Equal(gold - 600, GameManager.CurrentPlayer.gold);
+    Assert.True(Active("UI Root/UnitInfo/ButtonGrid/Rush"));
+    Assert.False(Active("UI Root/UnitInfo/ButtonGrid/Upgrade"));
+    Host.Execute("wait 0.1");
+    Assert.Equal("1h 0m", Text("Dungeon/Buildings/gold_mine 2 2/JobTimer/Label"));
+    PlayerData synced = Resync();
+    Assert.True(Kept(synced, 2, 2).build_start_time > 0);
+    Assert.Equal(gold - 600, synced.gold);
   }
 
   [Fact]
@@ -258,7 +314,7 @@ public class DungeonTests
     Host.Execute("touch 6 4");
     Host.Execute("wait 0.5");
     Host.Execute("tap UI Root/DigInfo/ButtonGrid/RushButton");
-    Host.Execute("wait 0.2");
+    Host.Execute("wait 2.2");                      // the rush countdown first
     Assert.True(Active("Dungeon/DigTags/DigTag(Clone)/JobTimer/AccelerateIcon"));
     Host.Execute("wait 41");
     Assert.True(Cube(6, 3).IsFlat);
@@ -313,11 +369,11 @@ public class DungeonTests
     Assert.False(Cube(0, 3).IsMutable);
     Host.Execute("touch 1 2");
     Host.Execute("touch 1 3");
-    Host.Execute("touch 1 5");                     // both imps are busy
+    Host.Execute("touch 1 5");                     // the two imps not building are busy
     Assert.True(Tagged(1, 2));
     Assert.True(Tagged(1, 3));
     Assert.False(Tagged(1, 5));
-    Assert.Equal(2, GameManager.JobManager.Count);
+    Assert.Equal(3, GameManager.JobManager.Count);
   }
 
   [Fact]

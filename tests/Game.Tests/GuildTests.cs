@@ -169,28 +169,56 @@ public class GuildTests
     Assert.Null(GameObject.Find(c_withdraw + "/CoolDownOverlay"));
   }
 
-  // G4: holding a creature button summons again and again, faster while held; one that can't be afforded is refused.
+  static PlayerData Resync()
+  {
+    GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, false);
+    Engine.Run(0.2f);
+    return GameManager.CurrentPlayer;
+  }
+
+  // G4: holding a creature button summons again and again, faster while held; each summon is paid and goes to the
+  // server, and the heart's four portals summon the creatures for the army (a fifth waits); the server keeps both.
+  // The immortal is not summoned for gold; one that can't be afforded, or whose home building is missing, is refused.
   [Fact]
   public void G4_HoldToSummonSpeedsUpAndRefusesWhatCantBeAfforded()
   {
     Scene.Start();
-    const string button = "UI Root/SummonWindow/CreatureGrid/MinionGrid/Grid/CreatureGridButton0";
+    const string grid = "UI Root/SummonWindow/CreatureGrid/MinionGrid/Grid/", button = grid + "CreatureGridButton0";
     PlayerData player = GameManager.CurrentPlayer;
     Host.Execute("tap UI Root/HUD/SummonButton");
+    Assert.Equal(new[] { "skeleton", "goblin" }, Ui.SummonWindow.GetComponent<SummonWindow>().CreatureGrid.Buttons.ConvertAll(b => b.Creature));
     Assert.Equal("100", Scene.Label(button + "/CostDisplay/Label"));
     uint count = player.army.GetCount("skeleton", ArmyType.ARMY_HOME), gold = player.gold;
 
-    // first summon after the 0.1 s press delay, then every 0.5 s shortened by 1.2 each time: 4 within 1.5 s, not 3
+    // first summon after the 0.1 s press delay, then every 0.5 s shortened by 1.2 each time: 4 within 1.5 s, not 3;
+    // the file's running summon holds a portal, so three more start and the fourth waits
     Host.Execute("hold " + button + "/Button 1.5");
-    Assert.Equal(count + 4, player.army.GetCount("skeleton", ArmyType.ARMY_HOME));
     Assert.Equal(gold - 400, player.gold);
-    Assert.Equal("x" + (count + 4), Scene.Label(button + "/Count/CountText"));
+    Assert.Equal(4, player.portals.FindAll(p => p.creature_type == "skeleton").Count);
+    Assert.Equal(new[] { "skeleton" }, player.summon_queue);
+    player = Resync();
+    Assert.Equal(gold - 400, player.gold);
+    Assert.Equal(4, player.portals.Count);
+    Assert.Single(player.summon_queue);
 
-    player.DeductResource(ResourceMeter.Resource.Gold, player.gold - 50, "test");
+    // the portals' 30 s run out: their creatures join the army, and the waiting one takes the first free portal
+    Host.Execute("wait 31");
+    Assert.Equal(count + 4, player.army.GetCount("skeleton", ArmyType.ARMY_HOME));
+    Assert.Empty(player.summon_queue);
+    Assert.Equal(count + 4, Resync().army.GetCount("skeleton", ArmyType.ARMY_HOME));
+
+    Host.Execute("tap UI Root/HUD/SummonButton");
+    Host.Execute("tap " + grid + "CreatureGridButton1/Button");      // the goblin's guard post is missing
+    Engine.Run(0.5f);
+    string requirement = StringTables.Ui["CREATURE_REQUIRES_BUILDING", "Guard Post"];
+    Assert.Equal(requirement, Scene.Label(grid + "CreatureGridButton1/RequirementText"));
+    Assert.Equal(requirement, Scene.Label("UI Root/CenterScreenMessage/MessageLabel"));
+    Assert.Equal(gold - 400, GameManager.CurrentPlayer.gold);
+
+    GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gold, GameManager.CurrentPlayer.gold - 50, "test");
     Host.Execute("tap " + button + "/Button");
     Engine.Run(0.5f);
-    Assert.Equal(count + 4, player.army.GetCount("skeleton", ArmyType.ARMY_HOME));
-    Assert.Equal(50u, player.gold);
+    Assert.Equal(50u, GameManager.CurrentPlayer.gold);
     Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_RESOURCES_TITLE"], Scene.Label(c_dialog + "/TitleLabel"));
   }
 

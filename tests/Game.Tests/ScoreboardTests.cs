@@ -144,7 +144,9 @@ public class ScoreboardTests : System.IDisposable
     Engine.Run(0.1f);
     Assert.Equal(new[] { "Bogmire", "Murkdeep" }, new[] { 0, 1 }.Select(i => Scene.Label("UI Root/ReplayDialogWindow/Window/ReplaysView/Grid/ReplayDialogWindowListItem" + i + "/NameLabel")));
 
-    Host.Execute("tap UI Root/ReplayDialogWindow/Window/ReplaysView/MiddleButtonPosition/ReplaysButton");
+    // the player's spent trap puts the rearm button beside the replays button
+    Assert.NotNull(GameObject.Find("UI Root/ReplayDialogWindow/Window/ReplaysView/RearmButton"));
+    Host.Execute("tap UI Root/ReplayDialogWindow/Window/ReplaysView/LeftButtonPosition/ReplaysButton");
     Assert.Null(GameObject.Find("UI Root/ReplayDialogWindow/Window"));
     Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayWindow/Scoreboard/PlayerName"));
     Assert.NotNull(GameObject.Find("UI Root/ReplayWindow/Scoreboard/RevengeButton"));

@@ -41,7 +41,8 @@ public class ShopTests
   }
 
   // S1/S2: the shop's categories open their items; a resource pack spends gems and fills storage; one the gems
-  // don't cover asks for gems and changes nothing; a room goes to the build cursor.
+  // don't cover asks for gems and changes nothing; a room goes to the build cursor, and a touch on free floor places
+  // it under construction for its gold (the server keeps both purchases).
   [Fact]
   public void CategoriesOpenAndResourcePacksAreBought()
   {
@@ -85,6 +86,19 @@ public class ShopTests
     Host.Execute("tap " + Path(Item("gold_mine")));
     Assert.Equal(BuildUIController.State.BuildingPlacement, BuildUIController.CurrentState);
     Assert.False(Ui.ShopWindow.gameObject.activeSelf);
+    Assert.NotNull(GameObject.Find("Dungeon/SelectionArrows"));   // the footprint while placing
+
+    gold = player.gold;
+    Host.Execute("touch 3 2");
+    Building mine = GameManager.Layout.GetBuildingAt(new IntVector2(3, 2));
+    Assert.Equal(-1, mine.Tier);
+    Assert.IsType<BuildJob>(GameManager.JobManager.GetJobAt(mine.Tile));
+    Assert.Equal(gold - 150, player.gold);
+    Assert.Equal(BuildUIController.State.Initial, BuildUIController.CurrentState);
+    PlayerData synced = Resync();
+    Assert.Equal(gold - 150, synced.gold);
+    Assert.Equal(gems - quarter.GemCost, synced.gems);
+    Assert.Equal(-1, synced.Dungeon.buildings.Find(b => b.x == 3 && b.y == 2).tier);
   }
 
   // S3: a gem pack goes to the billing stand-in, which answers unpaid: the error dialog shows, no gems are granted
@@ -165,79 +179,59 @@ public class ShopTests
     Assert.Equal(gems + (uint)held, Resync().gems);
   }
 
-  // S7: the player's data carries a spender offer: the window shows once the UI is idle, the HUD banner and timer
+  // S7: the player's data carries a spender offer running since the start: the window shows once the UI is idle, the HUD banner and timer
   // follow it; continue tells the server and opens the gem shop; a first purchase then wins the imp.
   [Fact]
   public void SpenderOfferShowsAndItsRewardGrantsAnImp()
   {
-    string data = GameServer.DataDirectory;
-    string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dk-shop-data-" + Environment.ProcessId);
-    Directory.CreateDirectory(copy);
-    foreach (string file in Directory.GetFiles(data)) File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
-    JObject stored = JObject.Parse(File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
-    stored["spender_conversion_offer_start_time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-    stored["spender_conversion_offer_duration_ms"] = 3600000;
-    File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), stored.ToString());
-    GameServer.DataDirectory = copy;
+    Start();
+    // the offer waits for the login's tournament news to be seen
+    Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+    Host.Execute("tap UI Root/TournamentQualifiedSplash/Splash/BackButton");
+    Host.Execute("tap UI Root/TournamentWinnerPanel/TournamentWinnerSplash/ReturnToDungeonButton");
+    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
+    Engine.Run(0.5f);
+    Assert.Equal(StringTables.Ui["NEW_USER_CONVERSION_BUNDLE_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
+    Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/OfferPose"));
+    Assert.Equal(StringTables.Store["STORE_IMP_BUNDLE_02"], Scene.Label("UI Root/HUD/SpenderOfferBanner/BannerLabel"));
+
+    Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+    Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+    Assert.Equal(ShopData.Category.Gems, Ui.ShopWindow.Category);
+    Assert.True(Ui.ShopWindow.gameObject.activeSelf);
+
+    uint imps = (uint)GameManager.CurrentPlayer.num_imps;
+    NimbleBridge_MTX.PayPurchases = true;
     try
     {
-      Start();
-      // the offer waits for the login's tournament news to be seen
-      Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
-      Host.Execute("tap UI Root/TournamentQualifiedSplash/Splash/BackButton");
-      Host.Execute("tap UI Root/TournamentWinnerPanel/TournamentWinnerSplash/ReturnToDungeonButton");
-      Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
-      Engine.Run(0.5f);
-      Assert.Equal(StringTables.Ui["NEW_USER_CONVERSION_BUNDLE_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
-      Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/OfferPose"));
-      Assert.Equal(StringTables.Store["STORE_IMP_BUNDLE_02"], Scene.Label("UI Root/HUD/SpenderOfferBanner/BannerLabel"));
-
-      Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
-      Assert.Null(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
-      Assert.Equal(ShopData.Category.Gems, Ui.ShopWindow.Category);
-      Assert.True(Ui.ShopWindow.gameObject.activeSelf);
-
-      uint imps = (uint)GameManager.CurrentPlayer.num_imps;
-      NimbleBridge_MTX.PayPurchases = true;
-      try
-      {
-        Host.Execute("tap " + Path(Item("Pile of gems")));
-        Engine.Run(1f);
-      }
-      finally
-      {
-        NimbleBridge_MTX.PayPurchases = false;
-      }
-      Assert.Equal(StringTables.Ui["NEW_USER_BUNDLE_AWARD_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
-      Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/CelebrationPose"));
-      Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
-      Assert.Equal(imps + 1, (uint)GameManager.CurrentPlayer.num_imps);
-      Assert.Equal(ShopData.Category.Imps, Ui.ShopWindow.Category);
-      Assert.Null(GameObject.Find("UI Root/HUD/SpenderOfferBanner"));
+      Host.Execute("tap " + Path(Item("Pile of gems")));
+      Engine.Run(1f);
     }
     finally
     {
-      GameServer.DataDirectory = data;
+      NimbleBridge_MTX.PayPurchases = false;
     }
+    Assert.Equal(StringTables.Ui["NEW_USER_BUNDLE_AWARD_TITLE"], Scene.Label("UI Root/SpenderConversionOfferWindow/Title"));
+    Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow/PromoImp/CelebrationPose"));
+    Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+    Assert.Equal(imps + 1, (uint)GameManager.CurrentPlayer.num_imps);
+    Assert.Equal(ShopData.Category.Imps, Ui.ShopWindow.Category);
+    Assert.Null(GameObject.Find("UI Root/HUD/SpenderOfferBanner"));
   }
 
-  // S4: a building under construction offers its speed-up: too few gems ask for gems; a first tap starts the
-  // countdown, a second calls it off, and when the countdown ends the build is finished for its gems.
+  // S4: the stand-in's boulder trap under construction offers its speed-up: too few gems ask for gems; a first tap
+  // starts the countdown, a second calls it off, and when the countdown ends the build is finished for its gems.
   [Fact]
   public void SpeedUpCountsDownCancelsAndRushesTheBuilding()
   {
-    Action<PlayerData> underConstruction = p => { DungeonData.Building lib = p.Dungeon.buildings.Find(b => b.type == "library"); lib.tier = -1; lib.build_start_time = SyncClock.Current; };
-    ClientNet.OnPlayerReceived += underConstruction;
-    try { Start(); }
-    finally { ClientNet.OnPlayerReceived -= underConstruction; }
-    PlayerData player = GameManager.CurrentPlayer;
-    IntVector2 tile = new IntVector2(5, 2);
+    Start();
+    PlayerData player = Resync();     // the login news paid in step on both sides
+    IntVector2 tile = new IntVector2(5, 4);
     uint cost = GameManager.JobManager.GetJobAt(tile).RushGems();
-    GameManager.CoreData.rush_timer_min_gems = cost;
 
     uint gems = player.gems;
     player.DeductResource(ResourceMeter.Resource.Gems, gems - (cost - 1), "test");
-    Host.Execute("touch 5 2");
+    Host.Execute("touch 5 4");
     Host.Execute("tap UI Root/SpeedUpButton");
     Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_GEMS_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
     Host.Execute("tap UI Root/DialogWindow/Window/NoButton");
@@ -256,6 +250,7 @@ public class ShopTests
     Assert.Equal(0, GameManager.Layout.GetBuildingAt(tile).Tier);
     Assert.Equal(gems - cost, player.gems);
     Assert.Null(GameObject.Find("UI Root/SpeedUpButton"));
+    Assert.Equal(gems - cost, Resync().gems);
   }
 
   // S6: a cost shows its resource's icon and amount (or "free"), coloured by the scheme for what the player can
@@ -301,6 +296,7 @@ public class ShopTests
     Assert.True(cost > player.combat_points_deductable);
     Host.Execute("tap " + Path(trap));
     Assert.Equal(DkUtil.FormatAmountText(cost - player.combat_points_deductable), Scene.Label("UI Root/ShopWindow/InsufficientCombatPoints/CombatPointsLabel"));
+    Assert.Equal(StringTables.Ui["DIALOG_INSUFFICIENT_COMBAT_POINTS_PREMIUM", "+50%"], Scene.Label("UI Root/ShopWindow/InsufficientCombatPoints/PremiumDescriptionLabel"));
     Assert.NotEqual(BuildUIController.State.BuildingPlacement, BuildUIController.CurrentState);
     Host.Execute("tap UI Root/ShopWindow/InsufficientCombatPoints/CloseButton");
     Assert.Null(GameObject.Find("UI Root/ShopWindow/InsufficientCombatPoints"));
@@ -342,6 +338,10 @@ public class ShopTests
     Assert.Equal("gold_mine", View.Buttons[0].ItemData.Name);
     Assert.False(Item("gold_mine").IsEnabled);
     Assert.True(Item("training_room").IsMaxBuilt);
+    Host.Execute("tap " + Path(Item("gold_mine")));                // no gold: the rest is offered for gems first
+    Assert.Equal(StringTables.Ui["DIALOG_NOT_ENOUGH_RESOURCES_TITLE"], Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Assert.Equal(BuildUIController.State.Shop, BuildUIController.CurrentState);
+    Host.Execute("tap UI Root/DialogWindow/Window/CloseButton");
 
     BuildUIController.OpenGemShopClicked();
     Assert.Equal(new[] { "Sack of gems", "Pile of gems" }, View.Buttons.Select(b => b.ItemData.DisplayName));

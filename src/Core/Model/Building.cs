@@ -60,16 +60,17 @@ public class Building : IDungeonObject, ITurnObject
     public bool IsTypeClaimable { get { return DkUtil.IsTypeClaimable(Type); } }
     public bool IsConsumable { get { return TieredData != null && TieredData.is_consumable; } }
     public bool IsConsumedTrap { get { return IsConsumable && IsTrapByName(Type) && Consumed; } }
-    public bool Consumed { get; set; }
+    public bool Consumed { get { return m_record.consumed; } set { m_record.consumed = value; } }
     public bool IsTrapOrDoor { get { return IsTrapOrDoorByName(Type); } }
     public int DefenderRetargetMaxDistance { get { return TieredData != null ? TieredData.defender_retarget_max_distance : 0; } }
 
     public int MaxHitPoints { get { BuildingData data = TierData; return data != null ? (int)data.hit_points : 0; } }
     public int HitPoints { get { return m_hitPoints; } }
 
+    // What the tier under construction cost (the first tier for a new building, the next for an upgrade).
     public Currency Cost
     {
-        get { BuildingData data = GameManager.CoreData.GetBuildingData(Type, Math.Max(0, Tier + (Tier < 0 ? 1 : 0))); return data != null ? data.GetCost() : new Currency(0, ResourceMeter.Resource.Gold); }
+        get { BuildingData data = GameManager.CoreData.GetBuildingData(Type, Tier + 1); return data != null ? data.GetCost() : new Currency(0, ResourceMeter.Resource.Gold); }
     }
 
     public IntVector3 Position

@@ -9,6 +9,9 @@ public class CreatureManager
     private readonly Dictionary<Creature, SpawnType> m_spawnTypes = new Dictionary<Creature, SpawnType>();
     private readonly HashSet<int> m_activePortals = new HashSet<int>();
 
+    // The dungeon heart's portals: as many creatures are summoned at once; more wait in the player's summon queue.
+    private const int c_PORTALS = 4;
+
     public event Action<Creature, SpawnType, bool, bool, Building> CreatureSpawned;
     public event Action<Creature> CreatureDied;
     public event Action<Creature, Creature> CreatureRevived;
@@ -154,10 +157,11 @@ public class CreatureManager
         }
     }
 
-    // Portals whose summon timer has run out hand over their creature at the heart.
+    // Portals whose summon timer has run out hand over their creature at the heart, for the home army (at home only: in a
+    // raid the dungeon and army are the raid's).
     public void UpdateSummonJobs()
     {
-        if (GameManager.CurrentPlayer == null || GameManager.CurrentPlayer.portals == null || GameManager.Layout == null)
+        if (GameManager.CurrentPlayer == null || GameManager.CurrentPlayer.portals == null || GameManager.Layout == null || !DkUtil.IsCurrentGameState<BuildModeState>())
             return;
         List<PlayerData.Portal> portals = GameManager.CurrentPlayer.portals;
         for (int i = 0; i < portals.Count; i++)
@@ -174,12 +178,46 @@ public class CreatureManager
             if (portal.summon_timer != null && portal.summon_timer.HasElapsed)
             {
                 Creature creature = SpawnCreature(portal.creature_type, SpawnType.ST_DUNGEON_SPAWN, Creature.TeamType.Defensive, -1, MinionType.MT_MINION);
+                GameManager.CurrentPlayer.army.Add(portal.creature_type, ArmyType.ARMY_HOME);
                 portal.creature_type = null;
                 m_activePortals.Remove(i);
                 if (PortalSpawned != null)
                     PortalSpawned(creature, (uint)i);
+                // the next summon waiting takes the portal from the moment it came free (its timer shows next turn)
+                List<string> queue = GameManager.CurrentPlayer.summon_queue;
+                if (queue.Count > 0)
+                {
+                    StartPortal(portal, queue[0], portal.summon_timer.start_time_ms + portal.summon_timer.DurationMS);
+                    queue.RemoveAt(0);
+                }
             }
         }
+    }
+
+    // A paid summon: a free one of the heart's portals starts summoning the creature now, or it waits for one.
+    public void StartSummon(string creature)
+    {
+        List<PlayerData.Portal> portals = GameManager.CurrentPlayer.portals;
+        int free = portals.FindIndex(p => p == null || string.IsNullOrEmpty(p.creature_type));
+        if (free < 0 && portals.Count >= c_PORTALS)
+        {
+            GameManager.CurrentPlayer.summon_queue.Add(creature);
+            return;
+        }
+        if (free < 0)
+        {
+            free = portals.Count;
+            portals.Add(null);
+        }
+        portals[free] = new PlayerData.Portal();
+        StartPortal(portals[free], creature, SyncClock.Current);
+    }
+
+    private static void StartPortal(PlayerData.Portal portal, string creature, long startTime)
+    {
+        portal.creature_type = creature;
+        portal.summon_timer.Start(GameManager.CoreData.GetTieredCreatureData(creature).SummonTimeMS, 100);
+        portal.summon_timer.start_time_ms = portal.summon_timer.speed_change_time_ms = startTime;
     }
 
     public void UpdateSpawnJobs()

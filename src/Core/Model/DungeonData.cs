@@ -11,6 +11,7 @@ public class DungeonData
         public int y;
         public long build_start_time;
         public long last_collect_time;
+        public bool consumed;
     }
 
     public class DigTag

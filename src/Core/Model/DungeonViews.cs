@@ -290,6 +290,7 @@ public class BuildingController : MonoBehaviour
     public BuildingAudioEvents Audio = new BuildingAudioEvents();
     public GameObject LevelIndicator;
     public GameObject ResourceIcon;
+    public GameObject JobTimer;
 
     public Building Building { get; private set; }
 
@@ -303,6 +304,17 @@ public class BuildingController : MonoBehaviour
         Building = building;
         building.BuildingController = this;
         transform.position = new Vector3(building.Tile.x, 0f, building.Tile.y);
+        // the job timer shows while the building is under construction
+        ShowJobTimer();
+        building.OnUpgrading += ShowJobTimer;
+        building.OnUpgraded += ShowJobTimer;
+        building.Canceled += (b, removed) => ShowJobTimer();
+    }
+
+    private void ShowJobTimer()
+    {
+        if (JobTimer != null)
+            JobTimer.SetActive(Building.BuildStartTime > 0);
     }
 
     public bool IsResourceIconShowing()

@@ -26,13 +26,14 @@ public abstract class Job
         return GameManager.CoreData.GetRushGems(TimeLeftMS);
     }
 
-    // Pays the rush gems and finishes the job now.
+    // Pays the rush gems and finishes the job now; the server charges the same and ends its job too.
     public void Accelerate()
     {
         uint gems = RushGems();
         if (GameManager.CurrentPlayer.gems < gems)
             return;
         GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gems, gems, "rush");
+        ClientNet.SendMessageToUEP(dkprotocol.MessageType.MsgType_AccelerateJob, new dkprotocol.AccelerateJob { position = BuildManager.ToCoordinates(Position) });
         JobManager.MarkAcceleration();
         JobLengthMS = Math.Max(0, SyncClock.Current - StartTime);
         Update(SyncClock.Current);
