@@ -296,9 +296,15 @@ public class ScoreboardTests : System.IDisposable
   [Fact]
   public void OnlyTheDefencesSinceTheLastLookAreShownAndALookMarksThemSeen()
   {
-    PlayerPrefs.SetString("last_seen_combat_summary_string", "1796200000000");   // between the two attacks
     Scene.Start();
     ActionQueue.Clear();
+    // the player's spender offer surfaces once the login's news are aside: seen off (and the gem shop it opens closed)
+    for (int i = 0; i < 20 && GameObject.Find("UI Root/SpenderConversionOfferWindow") == null; ++i) Engine.Run(0.25f);
+    Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+    Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+    BackKeyController.GoBack();
+    ActionQueue.Clear();                                // the login's other pop-ups aside too: back home, as after a raid
+    PlayerPrefs.SetString("last_seen_combat_summary_string", "1796200000000");   // between the two attacks
     GameStateMachine.GameState = new BuildModeState();
     Engine.Run(0.1f);
     Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayDialogWindow/Window/ReplaysView/Grid/ReplayDialogWindowListItem0/NameLabel"));

@@ -204,13 +204,12 @@ public class CreatureManager
             GameManager.CurrentPlayer.summon_queue.Add(creature);
             return;
         }
+        PlayerData.Portal portal = new PlayerData.Portal();
         if (free < 0)
-        {
-            free = portals.Count;
-            portals.Add(null);
-        }
-        portals[free] = new PlayerData.Portal();
-        StartPortal(portals[free], creature, SyncClock.Current);
+            portals.Add(portal);
+        else
+            portals[free] = portal;
+        StartPortal(portal, creature, SyncClock.Current);
     }
 
     private static void StartPortal(PlayerData.Portal portal, string creature, long startTime)
