@@ -196,7 +196,9 @@ public class ScoreboardTests : System.IDisposable
     Engine.Run(0.1f);
     Assert.Equal(new[] { "Bogmire", "Murkdeep" }, new[] { 0, 1 }.Select(i => Scene.Label("UI Root/ReplayDialogWindow/Window/ReplaysView/Grid/ReplayDialogWindowListItem" + i + "/NameLabel")));
 
-    Host.Execute("tap UI Root/ReplayDialogWindow/Window/ReplaysView/MiddleButtonPosition/ReplaysButton");
+    // the player's spent trap puts the rearm button beside the replays button
+    Assert.NotNull(GameObject.Find("UI Root/ReplayDialogWindow/Window/ReplaysView/RearmButton"));
+    Host.Execute("tap UI Root/ReplayDialogWindow/Window/ReplaysView/LeftButtonPosition/ReplaysButton");
     Assert.Null(GameObject.Find("UI Root/ReplayDialogWindow/Window"));
     Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard0/PlayerName"));   // the newest first
     Assert.Equal("Bogmire", Scene.Label("UI Root/ReplayWindow/ScrollPanel/Grid/Scoreboard1/PlayerName"));
@@ -347,9 +349,15 @@ public class ScoreboardTests : System.IDisposable
   [Fact]
   public void OnlyTheDefencesSinceTheLastLookAreShownAndALookMarksThemSeen()
   {
-    PlayerPrefs.SetString("last_seen_combat_summary_string", "1796200000000");   // between the two attacks
     Scene.Start();
     ActionQueue.Clear();
+    // the player's spender offer surfaces once the login's news are aside: seen off (and the gem shop it opens closed)
+    for (int i = 0; i < 20 && GameObject.Find("UI Root/SpenderConversionOfferWindow") == null; ++i) Engine.Run(0.25f);
+    Assert.NotNull(GameObject.Find("UI Root/SpenderConversionOfferWindow"));
+    Host.Execute("tap UI Root/SpenderConversionOfferWindow/ContinueButton");
+    BackKeyController.GoBack();
+    ActionQueue.Clear();                                // the login's other pop-ups aside too: back home, as after a raid
+    PlayerPrefs.SetString("last_seen_combat_summary_string", "1796200000000");   // between the two attacks
     GameStateMachine.GameState = new BuildModeState();
     Engine.Run(0.1f);
     Assert.Equal("Murkdeep", Scene.Label("UI Root/ReplayDialogWindow/Window/ReplaysView/Grid/ReplayDialogWindowListItem0/NameLabel"));
