@@ -148,6 +148,17 @@ public class CombatTests
     Assert.Equal("dark_knight", At(1, 4).Type);
     Assert.Equal(DeployButton.DeployButtonBehavior.Control, button.State);
 
+    EndRaidAndReturnHome();
+    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
+    Assert.Equal(gems - 30, GameManager.CurrentPlayer.gems);            // the server charged the revive with the result
+    Assert.False(GameManager.CurrentPlayer.army.GetActiveImmortal().IsDazed);   // revived: no recovery to wait out
+  }
+
+  static Building BuildingAt(int x, int z) { return GameManager.Layout.GetBuildingAt(new IntVector2(x, z)); }
+
+  // End + Yes, then the scoreboard's return skips the reveal and closes it: home after the sync.
+  static void EndRaidAndReturnHome()
+  {
     Host.Execute("tap " + c_ui + "TimerWindow/EndButton");
     Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
     Host.Execute("wait 1");
@@ -155,12 +166,7 @@ public class CombatTests
     Host.Execute("wait 1");
     Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
     Host.Execute("wait 0.5");
-    Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
-    Assert.Equal(gems - 30, GameManager.CurrentPlayer.gems);            // the server charged the revive with the result
-    Assert.False(GameManager.CurrentPlayer.army.GetActiveImmortal().IsDazed);   // revived: no recovery to wait out
   }
-
-  static Building BuildingAt(int x, int z) { return GameManager.Layout.GetBuildingAt(new IntVector2(x, z)); }
 
   // C4: the spellbook bar has the known fireball; cast on a tile it spends its mana, tells the server, flashes the
   // screen and burns the buildings there, whose loot floats up; with too little mana its button is off and a tap does nothing.
@@ -392,13 +398,7 @@ public class CombatTests
     Host.Execute("tap " + knight);
     Host.Execute("touch 1 3");
     At(1, 3).ReceiveDamage(10000, null, DamageType.DT_NORMAL, string.Empty);
-    Host.Execute("tap " + c_ui + "TimerWindow/EndButton");
-    Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
-    Host.Execute("wait 1");
-    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
-    Host.Execute("wait 1");
-    Host.Execute("tap " + c_ui + "VictoryDefeatWindow/ReturnButton");
-    Host.Execute("wait 0.5");
+    EndRaidAndReturnHome();
     ArmyData.OwnedImmortal owned = GameManager.CurrentPlayer.army.GetActiveImmortal();
     Assert.InRange(owned.CooldownTimeLeftMS, 59 * 60000, 60 * 60000);
     RaidSelectUtils.StartRaid(new SelectedRaid(string.Empty, null, SelectedRaid.RaidMode.PVP_RAID));
