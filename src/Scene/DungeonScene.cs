@@ -10,6 +10,8 @@ public static class DungeonScene
     {
         GameObject old = GameObject.Find("Dungeon");
         if (old != null) Object.Destroy(old);
+        // the floating timers over the old dungeon's buildings go with it
+        FloatingUIController.ClearAll();
         GameManager.JobManager = new JobManager();
         GameObject buildings = null, prefabs = null;
 

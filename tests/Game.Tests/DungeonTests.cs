@@ -370,7 +370,8 @@ public class DungeonTests
     Assert.Equal("5/20", Text("UI Root/RaidWindow/SelectView/Army/ArmyValues"));
   }
 
-  // The home's portal hands its summon over at home only: a raid running past the summon's time leaves it waiting.
+  // The home's portal hands its summon over at home only: a raid running past the summon's time leaves it waiting, and
+  // the home's floating timers are not over the raid.
   [Fact]
   public void TheHomesSummonWaitsForHome()
   {
@@ -382,6 +383,7 @@ public class DungeonTests
     Host.Execute("wait 31");
     Assert.True(DkUtil.IsCurrentGameState<PvpRaidState>());
     Assert.Equal("skeleton", GameManager.CurrentPlayer.portals[0].creature_type);
+    Assert.Equal(0, Engine.FindByPath("UI Root/TimerPanel").transform.childCount);   // nor does its timer show there
   }
 
   [Fact]
