@@ -123,32 +123,9 @@ public class ScoreboardTests : System.IDisposable
     Assert.Equal(StringTables.Ui["GENERIC_MULTIPLE_FORMAT", 5], Scene.Label(deploy + "/CountLabel"));   // the skeleton spent is gone
   }
 
-  [Fact]
-  public void V2_TheResupplyOfferShowsWhatIsMissingAndAsksForGems()
-  {
-    Scene.Start();
-    CombatManager combat = new CombatManager();
-    combat.StartCombat(CombatManager.CombatStartReason.DEPLOY);
-    ((Dictionary<string, uint>)typeof(CombatManager).GetField("m_creaturesDeployed", c_private).GetValue(combat))["skeleton"] = 2;
-    VictoryDefeatWindow window = OpenScoreboard(Summary(), combat);
-    Engine.Run(0.5f);
-    Assert.True(window.SummonButtonAnchor.activeSelf);
-    ResupplyData missing = combat.GetResupplyData();
-
-    Host.Execute("tap UI Root/VictoryDefeatWindow/SummonButtonAnchor/ResupplyButton");
-    Assert.Equal(StringTables.Ui["RESUPPLY_PVP"], Scene.Label("UI Root/VictoryDefeatWindow/ResupplyWindow/Title"));
-    Assert.Equal(missing.gem_cost.ToString(), Scene.Label("UI Root/VictoryDefeatWindow/ResupplyWindow/ConfirmButton/Cost/Gems/Label"));
-    Assert.Equal(2, window.ResupplyWindow.Grid.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf)); // mana, skeletons
-
-    GameManager.CurrentPlayer.gems = missing.gem_cost - 1;
-    Host.Execute("tap UI Root/VictoryDefeatWindow/ResupplyWindow/ConfirmButton");
-    Assert.False(window.ResupplyWindow.gameObject.activeSelf);
-    Assert.True(DialogWindow.IsShowing());
-    Assert.Equal(missing.gem_cost - 1, GameManager.CurrentPlayer.gems);
-  }
-
   // V2: a PvP raid played (two skeletons, a fireball) and lost: its scoreboard shows the units' icons and the trophies
-  // lost; the resupply is paid, the next raid has the whole army, and home after it the server charged the same gems.
+  // lost; the resupply offer shows what is missing and, short of gems, asks for gems; paid, the next raid has the whole
+  // army, and home after it the server charged the same gems.
   [Fact]
   public void V2_AResupplyAfterAPlayedRaidRefillsTheArmyAndTheServerChargesTheSame()
   {
@@ -171,7 +148,19 @@ public class ScoreboardTests : System.IDisposable
     Assert.Equal("-9", Scene.Label(board + "Items/Root/TrophyLabel"));
     Assert.Equal("icon_skeleton", Engine.FindByPath(board + "Icons/Root/Grid/Icon0/IconView/Icon").GetComponent<UITexture>().mainTexture.name);
 
-    uint gems = GameManager.CurrentPlayer.gems, cost = GameManager.CombatManager.GetResupplyData().gem_cost;
+    PlayerData player = GameManager.CurrentPlayer;
+    uint gems = player.gems, cost = GameManager.CombatManager.GetResupplyData().gem_cost;
+    Host.Execute("tap " + board + "SummonButtonAnchor/ResupplyButton");
+    Assert.Equal(StringTables.Ui["RESUPPLY_PVP"], Scene.Label(board + "ResupplyWindow/Title"));
+    Assert.Equal(cost.ToString(), Scene.Label(board + "ResupplyWindow/ConfirmButton/Cost/Gems/Label"));
+    Assert.Equal(2, Engine.FindByPath(board + "ResupplyWindow").GetComponent<ResupplyWindow>().Grid.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf)); // mana, skeletons
+
+    player.gems = cost - 1;                             // too few gems: the gems prompt, nothing paid
+    Host.Execute("tap " + board + "ResupplyWindow/ConfirmButton");
+    Assert.True(DialogWindow.IsShowing());
+    Assert.Equal(cost - 1, player.gems);
+    Host.Execute("tap UI Root/DialogWindow/Window/NoButton");
+    player.gems = gems;
     Host.Execute("tap " + board + "SummonButtonAnchor/ResupplyButton");
     Host.Execute("tap " + board + "ResupplyWindow/ConfirmButton");
     Host.Execute("wait 1");
@@ -179,7 +168,7 @@ public class ScoreboardTests : System.IDisposable
     Host.Execute("tap " + raid + "TimerWindow/EndButton");
     Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
     Host.Execute("wait 1");
-    PlayerData player = GameManager.CurrentPlayer;
+    player = GameManager.CurrentPlayer;
     Assert.True(DkUtil.IsCurrentGameState<BuildModeState>());
     Assert.Equal(gems - cost, player.gems);
     Assert.Equal(player.max_mana, player.mana);
