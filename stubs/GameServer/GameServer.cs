@@ -348,7 +348,7 @@ public static class GameServer
         List<JProperty> units = new List<JProperty>();
         foreach (JProperty unit in used.Properties())
         {
-            JToken def = s_coreData["creature_defs"].FirstOrDefault(d => d.Value<string>("unit_name") == unit.Name);
+            JToken def = CreatureDef(unit.Name);
             if (def == null || def.Value<bool>("immortal")) continue;
             JToken tier = Array(s_player, "creature_tiers").FirstOrDefault(t => t.Value<string>("creature") == unit.Name);
             JArray tiers = (JArray)def["tiers"];
