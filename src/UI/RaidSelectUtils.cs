@@ -96,7 +96,7 @@ public static class RaidSelectUtils
                     target_friend_id = friendId ?? string.Empty,
                     third_party = thirdParty
                 };
-                if (data.m_mode == SelectedRaid.RaidMode.PVP_RAID && targetPlayerId == 0 && GameManager.DungeonData != null)
+                if (data.m_mode == SelectedRaid.RaidMode.PVP_RAID && targetPlayerId == 0 && string.IsNullOrEmpty(friendId) && GameManager.DungeonData != null)
                 {
                     GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gold, GameManager.DungeonData.GetMatchmakingGoldCost(), "matchmaking_cost");
                 }

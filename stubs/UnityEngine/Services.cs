@@ -12,6 +12,8 @@ namespace UnityEngine
   {
     public static SystemLanguage systemLanguage = SystemLanguage.English;
     public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+    /// The stand-in is the player, never the editor: always playing.
+    public static bool isPlaying { get { return true; } }
     /// Folder for saved data: $UNITY_PERSISTENT_DATA_PATH, else "persistent" under the working directory.
     public static string persistentDataPath
     {

@@ -25,7 +25,9 @@ public class RaidSelectScale : MonoBehaviour {
 			else {
 				// We can destroy it as soon as it's good, because there's not much of a convenient 
 				// place to scale this to beyond it just being the image. Should help avoid the overhead. 
-				Destroy(this);
+				if (Application.isPlaying) {
+					Destroy(this);
+				}
 			}
 		}
 	}

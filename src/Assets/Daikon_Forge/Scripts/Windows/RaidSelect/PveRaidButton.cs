@@ -40,10 +40,10 @@ public class PveRaidButton : RaidSelectButton {
 
 		#region Public Methods
 		public void SetImmortal(string immortalName) {
-			if (immortalName != string.Empty) {
+			if (!string.IsNullOrEmpty(immortalName)) {
 				ImmortalIcon.ImageName = DkUtil.GetCreatureSpriteName(immortalName, false);
 			}
-			ImmortalIcon.gameObject.SetActive(immortalName != string.Empty);
+			ImmortalIcon.gameObject.SetActive(!string.IsNullOrEmpty(immortalName));
 		}
 
 		public void SetCompletion() {
@@ -246,7 +246,7 @@ public class PveRaidButton : RaidSelectButton {
         
         bool isLastRaid = GameManager.CoreData.pve_campaigns[0].IndexOf(raid) == GameManager.CoreData.pve_campaigns[0].Count - 1;
 
-        PlayerData.CompletedPVERaidRecord progressRecord = GameManager.CurrentPlayer.GetCompletedPveRecord(raid.type, raid.raid_name);
+        PlayerData.CompletedPVERaidRecord progressRecord = (GameManager.CurrentPlayer == null) ? null : GameManager.CurrentPlayer.GetCompletedPveRecord(raid.type, raid.raid_name);
         bool raidComplete = progressRecord != null && progressRecord.victory && isLastRaid;
         if (raid.type == RaidType.RAID_ATTACK) {
             PVEAttackRaidSummary summary = GameManager.CoreData.GetAttackRaidSummary(raid.raid_name);

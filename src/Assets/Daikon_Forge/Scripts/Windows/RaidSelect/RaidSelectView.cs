@@ -71,6 +71,8 @@ public class RaidSelectView : FullScreenUIWindow, IRaidSelectView {
 		}
 		else
 		{
+			PvpRaidGridButton.SetActive(true);
+			PveRaidGridButton.SetActive(true);
 			EventRaidTexture.mainTexture = NormalEventRaidTexture.mainTexture;
 			UpdateGrid(GridPositions.THIRDS);
 			TestYourDungeonButton.SetActive(true);
