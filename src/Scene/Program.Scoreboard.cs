@@ -42,7 +42,7 @@ public static partial class Program
       if (Resources.Load(name) == null) Resources.Add(name, new Texture2D(64, 64) { name = name });
   }
 
-  /// The reward chest: a 3D chest over the HUD, tapped open; the payout fades in before it is added.
+  /// The reward chest: a 3D chest over the HUD, tapped open; the payout is added as it opens, then fades in.
   static RewardWindow Reward(GameObject uiRoot, GameObject prefabs)
   {
     GameObject go = Hidden(uiRoot, "RewardWindow");

@@ -172,6 +172,48 @@ public class RaidSelectTests
     Assert.NotNull(Find("Dungeon/RaidUI/HUD/EnemyInfo/GuildIcon/EmptyGuildIcon"));       // a guildless dungeon
   }
 
+  // R3, V4: a player with no challenge completed wins Iron Gate (played): the chest, closed by the back key during its
+  // reveal, has added its gems and let the pop-up queue go on; the challenge window, first opened with its completed tab
+  // hidden, shows the tab when opened again.
+  [Fact]
+  public void AFirstClearPaysItsChestClosedEarlyAndShowsTheCompletedTab()
+  {
+    string data = GameServer.DataDirectory, copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dk-raid-data-" + Environment.ProcessId);
+    System.IO.Directory.CreateDirectory(copy);
+    foreach (string file in System.IO.Directory.GetFiles(data)) System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
+    Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
+    json["completed_challenges"] = new Newtonsoft.Json.Linq.JArray();
+    System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), json.ToString());
+    GameServer.DataDirectory = copy;
+    try { OpenRaidWindow("2026-12-10T12:00:00Z"); }
+    finally { GameServer.DataDirectory = data; }
+    ActionQueue.Clear();                                // the login's pop-ups aside
+    const string w = "UI Root/ChallengeWindow/", r = "Dungeon/RaidUI/", d = r + "DeployWindow/Bar/Grid/DeployButton";
+    Host.Execute("tap " + c_select + "/ChallengeButton");
+    Engine.Run(0.1f);
+    Assert.Null(Find(w + "CompletedTab"));
+    Host.Execute("tap " + w + "ScrollPanel/Grid/ChallengeListItem1");   // Iron Gate, after First Blood
+    Host.Execute("tap " + w + "SelectButton");
+    string fireball = "tap " + r + "HUD/Spellbook/Grid/fireball\ntouch 1 1\nwait 1.5\n";
+    string play = "wait 2\ntap " + d + "0\ntouch 3 1\ntouch 1 3\ntouch 3 3\nwait 6\ntouch 3 1\ntouch 1 3\ntouch 3 3\nwait 6\n" + fireball + fireball
+      + fireball + fireball + "tap " + d + "1\ntouch 1 3\nwait 20\ntap UI Root/RewardWindow/ChestParent\nwait 0.3\ntap UI Root/RewardWindow/ChestParent\nwait 2";
+    foreach (string command in play.Split('\n')) Host.Execute(command);
+    PlayerData player = GameManager.CurrentPlayer;
+    uint gems = player.gems;
+    Host.Execute("tap UI Root/RewardWindow/ChestParent");
+    Host.Execute("wait 0.3");
+    Host.Execute("back");
+    Assert.Null(Find("UI Root/RewardWindow"));
+    Assert.Equal(gems + 25, player.gems);
+    Assert.False(ActionQueue.HasPendingAction);
+
+    Host.Execute("wait 3");
+    Assert.IsType<BuildModeState>(GameStateMachine.GameState);
+    Host.Execute("tap UI Root/HUD/RaidButton");
+    Host.Execute("tap " + c_select + "/ChallengeButton");
+    Assert.NotNull(Find(w + "CompletedTab"));
+  }
+
   // R4: the event that is on at the clock's time, the ambient colours from Resources, and the raid icon fitted to its slot.
   [Fact]
   public void ScheduleFollowsTheClockAndTheIconIsFitted()
@@ -211,6 +253,7 @@ public class RaidSelectTests
     string pve = c_select + "/Grid/PveRaidGridButton/CampaignButton/PrimaryView/";
     Assert.Equal("0", Scene.Label(pve + "Loot/GoldCount"));
     Assert.Equal("390", Scene.Label(pve + "Loot/StoneCount"));
+    Assert.Null(Find(pve + "ImmortalIcon"));                    // Goblin Camp has no immortal
 
     // a raid lost keeps the next one shut; a raid won opens the next one
     Host.Execute("tap " + c_select + "/Grid/PveRaidGridButton/CampaignButton");

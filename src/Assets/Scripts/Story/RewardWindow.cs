@@ -60,7 +60,7 @@ public class RewardWindow : MonoBehaviour
         StopAllCoroutines();
 
         Set3DCameraEnabled(false);
-        if (OnClaim != null && State == RewardWindowState.End)
+        if (OnClaim != null && State != RewardWindowState.Init)
         {
             OnClaim();
         }
@@ -183,14 +183,14 @@ public class RewardWindow : MonoBehaviour
 
     private IEnumerator RevealReward()
     {
+        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gems, m_reward.gems, m_reason);
+        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gold, m_reward.gold, m_reason);
+        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Stone, m_reward.stone, m_reason);
+
         yield return StartCoroutine(m_chestController.PlayOpen());
 
         RevealPayout.Play();
         yield return new WaitForSeconds(RevealPayout.Duration);
-
-        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gems, m_reward.gems, m_reason);
-        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Gold, m_reward.gold, m_reason);
-        GameManager.CurrentPlayer.AddResource(ResourceMeter.Resource.Stone, m_reward.stone, m_reason);
 
         yield return new WaitForSeconds(HoldTime);
         State = RewardWindowState.End;

@@ -100,6 +100,10 @@ public class ChallengeWindow : MonoBehaviour
         {
             CompletedTab.SetActive(false);
         }
+        else
+        {
+            CompletedTab.SetActive(true);
+        }
     }
 
     public void SetContent()
