@@ -130,7 +130,7 @@ public class DialogWindow : MonoSingleton<DialogWindow>
                 s_queue.Enqueue(request);
                 return;
             }
-            window.Dismiss(null);
+            window.Dismiss(null, false);
         }
         window.Display(request);
     }
@@ -173,8 +173,9 @@ public class DialogWindow : MonoSingleton<DialogWindow>
         if (background != null) background.color = param.ButtonColor;
     }
 
-    // Closes the dialog, runs the chosen button's callback (or, closed without a button, the on-closed one), then shows the next queued dialog.
-    private void Dismiss(DialogButtonParams chosen)
+    // Closes the dialog, runs the chosen button's callback (or, closed without a button, the on-closed one), then shows the next
+    // queued dialog, unless another dialog is about to take its place (showNext false): the queued ones then wait for that one.
+    private void Dismiss(DialogButtonParams chosen, bool showNext = true)
     {
         Request request = m_current;
         if (request == null) return;
@@ -184,7 +185,7 @@ public class DialogWindow : MonoSingleton<DialogWindow>
         AudioController.PostEvent(AudioController.Ui.PopupClose, 0f);
         if (chosen != null && chosen.Callback != null) chosen.Callback();
         else if (chosen == null && request.OnClosed != null) request.OnClosed();
-        if (m_current == null && s_queue.Count > 0) Display(s_queue.Dequeue());
+        if (showNext && m_current == null && s_queue.Count > 0) Display(s_queue.Dequeue());
     }
 
     private void OnYesClicked()

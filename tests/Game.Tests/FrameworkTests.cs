@@ -207,6 +207,25 @@ public class FrameworkTests
     }
   }
 
+  // The dialog window: a dialog asked for while one shows and another waits in the queue takes the shown one's place;
+  // the queued one waits for it, then shows, and its on-closed callback runs when it is closed.
+  [Fact]
+  public void AQueuedDialogWaitsForTheDialogShownOverTheCurrentOne()
+  {
+    Scene.Start();
+    ActionQueue.Clear();
+    bool closed = false;
+    DialogWindow.ShowModal("First", "1", new DialogWindow.DialogButtonParams("OK"));
+    DialogWindow.QueueModal("Queued", "2", new DialogWindow.DialogButtonParams("OK"), null, null, true, () => closed = true);
+    DialogWindow.ShowModal("Over", "3", new DialogWindow.DialogButtonParams("OK"));
+    Assert.Equal("Over", Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Tap("UI Root/DialogWindow/Window/YesButton");
+    Assert.Equal("Queued", Scene.Label("UI Root/DialogWindow/Window/TitleLabel"));
+    Do("back");
+    Assert.True(closed);
+    Assert.Null(GameObject.Find("UI Root/DialogWindow/Window"));
+  }
+
   // F7: the notifications window lists the player's current messages; an expired one is left out.
   [Fact]
   public void NotificationsWindowListsCurrentMessages()

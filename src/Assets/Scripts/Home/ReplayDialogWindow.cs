@@ -28,7 +28,7 @@ public class ReplayDialogWindow : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (Instance != null)
+        if (Instance == this)
         {
             Instance = null;
         }

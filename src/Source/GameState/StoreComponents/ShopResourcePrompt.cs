@@ -22,6 +22,7 @@ public class ShopResourcePrompt : MonoBehaviour
 
   private void OnButtonClick()
   {
+    BackKeyController.RemoveAllLastWithTarget(this);
     if (ButtonClicked != null)
       ButtonClicked();
 
@@ -30,7 +31,7 @@ public class ShopResourcePrompt : MonoBehaviour
 
   private void OnCloseClick()
   {
-    BackKeyController.RemoveLast();
+    BackKeyController.RemoveAllLastWithTarget(this);
     Close();
   }
 
