@@ -77,6 +77,7 @@ public abstract class GuildWindowManageTroopsDialog : MonoBehaviour
     private void Update()
     {
         float coolDown = GetCurrentCoolDown();
+        bool changed = (coolDown > 0f) != (m_countdown > 0f);
         if (coolDown > 0f)
         {
             CoolDownOverlay.SetActive(true);
@@ -88,7 +89,6 @@ public abstract class GuildWindowManageTroopsDialog : MonoBehaviour
             HideCoolDownOverlay();
         }
 
-        bool changed = (coolDown > 0f) != (m_countdown > 0f);
         m_countdown = coolDown;
         if (changed)
         {

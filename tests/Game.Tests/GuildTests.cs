@@ -394,6 +394,9 @@ public class GuildTests
     Engine.Run(0.1f);
     Assert.False(button.IsEnabled());
     Assert.NotNull(GameObject.Find(c_withdraw + "/CoolDownOverlay"));
+    Engine.Run(60.5f);                                              // the cooldown runs out with the dialog open
+    Assert.Null(GameObject.Find(c_withdraw + "/CoolDownOverlay"));
+    Assert.True(button.IsEnabled());
   }
 
   // Achievement data: lookups by key, by challenge and by rank; visible ranks leave out hidden ones.

@@ -274,7 +274,10 @@ public class GuildWindow : FullScreenUIWindow
 
     void GuildController_GuildPlayerQuitResponse(GuildPlayerQuitResponse.ResponseStatus msg)
     {
-        SwitchView(SelectorButtonType.SEARCH);
+        if (msg == GuildPlayerQuitResponse.ResponseStatus.OK)
+        {
+            SwitchView(SelectorButtonType.SEARCH);
+        }
     }
 
     void GuildController_GuildChatResponsetReceived(GuildChatResponse guildChatResponse)
