@@ -11,8 +11,9 @@ public class NotificationsWindow : MonoBehaviour
         if (GameManager.CurrentPlayer == null)
             return;
 
-        foreach (Transform child in Grid.transform)
+        for (int i = Grid.transform.childCount - 1; i >= 0; i--)
         {
+            Transform child = Grid.transform.GetChild(i);
             child.parent = null;
             Destroy(child.gameObject);
         }

@@ -55,6 +55,15 @@ public class ManaMeter : ResourceMeter
     }
 
     //-------------------------------------------------------------------------
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+
+        if (GameManager.CurrentPlayer != null)
+            GameManager.CurrentPlayer.MaxManaChanged -= OnLibraryBuilt;
+    }
+
+    //-------------------------------------------------------------------------
     void OnLibraryBuilt(uint maxMana)
     {
         if (maxMana > 0)

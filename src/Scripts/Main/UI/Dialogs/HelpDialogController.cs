@@ -183,6 +183,9 @@ public class HelpDialogController : MonoSingleton<HelpDialogController>, IInputL
             case ResourceMeter.Resource.Stone:
                 key = "HUD_HELP_DIALOG_STONE_PROD";
                 break;
+            case ResourceMeter.Resource.Mana:
+                key = "HUD_HELP_DIALOG_MANA_PROD";
+                break;
         }
 
         return key != null ? StringTables.Ui[key] : string.Empty;
@@ -199,6 +202,9 @@ public class HelpDialogController : MonoSingleton<HelpDialogController>, IInputL
             case ResourceMeter.Resource.Stone:
                 key = "HUD_HELP_DIALOG_STONE_STORAGE";
                 break;
+            case ResourceMeter.Resource.Mana:
+                key = "HUD_HELP_DIALOG_MANA_STORAGE";
+                break;
         }
 
         return key != null ? StringTables.Ui[key] : string.Empty;
@@ -214,6 +220,9 @@ public class HelpDialogController : MonoSingleton<HelpDialogController>, IInputL
                 break;
             case ResourceMeter.Resource.Stone:
                 key = "HUD_HELP_DIALOG_STONE_TITLE";
+                break;
+            case ResourceMeter.Resource.Mana:
+                key = "HUD_HELP_DIALOG_MANA_TITLE";
                 break;
             case ResourceMeter.Resource.Battle:
                 key = "HUD_HELP_DIALOG_CP_TITLE";
@@ -233,6 +242,9 @@ public class HelpDialogController : MonoSingleton<HelpDialogController>, IInputL
                 break;
             case ResourceMeter.Resource.Stone:
                 key = "HUD_HELP_DIALOG_STONE_DESCRIPTION";
+                break;
+            case ResourceMeter.Resource.Mana:
+                key = "HUD_HELP_DIALOG_MANA_DESCRIPTION";
                 break;
             case ResourceMeter.Resource.Battle:
                 key = "HUD_HELP_DIALOG_CP_DESCRIPTION";
