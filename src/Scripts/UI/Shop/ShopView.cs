@@ -62,7 +62,6 @@ public class ShopView : MonoBehaviour {
     // This needs to happen before Cols and Rows are set, etc.
     SetRows();
     m_data = data;
-    Cols = Mathf.CeilToInt(m_data.Count / (float)m_rows);
     m_buttons.Clear();
     m_itemType = ItemType.UNKNOWN;
 
@@ -87,6 +86,7 @@ public class ShopView : MonoBehaviour {
         m_itemType = ItemType.GEMS;
       }
     }
+    Cols = Mathf.CeilToInt(m_data.Count / (float)m_rows);
 
     DkUtil.PopulateGrid(ButtonGrid.transform, ButtonPrefab, m_data, InitializeButton);
     SortButtons();
@@ -221,7 +221,7 @@ public class ShopView : MonoBehaviour {
       Vector2 index = new Vector2(col, row);
 
       Vector3 position = button.transform.localPosition;
-      position.x = (index.x + 0.5f) * button.Size.x + Mathf.Max(index.x - 1, 0) * ButtonSpacing.x;
+      position.x = (index.x + 0.5f) * button.Size.x + index.x * ButtonSpacing.x;
       position.y = -((index.y + 0.5f) * button.Size.y + index.y * ButtonSpacing.y);
       button.transform.localPosition = position;
 

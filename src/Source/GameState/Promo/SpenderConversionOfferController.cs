@@ -57,9 +57,9 @@ public class SpenderConversionOfferController : MonoBehaviour
     if (m_instance == this)
     {
       OfferWindow.OnImpClaimed -= GrantMagicImp;
-    }
 
-    m_instance = null;
+      m_instance = null;
+    }
   }
 
   private void Update()
@@ -90,7 +90,7 @@ public class SpenderConversionOfferController : MonoBehaviour
 
   public static void GrantReward()
   {
-    if (DkUtil.IsCurrentGameState<SyncState>())
+    if (DkUtil.IsCurrentGameState<SyncState>() || m_instance == null)
     {
       m_celebrationPending = true;
     }

@@ -69,7 +69,7 @@ public class ConvertDreadstoneWindow : MonoBehaviour
         {
             multiplier = 3.0f;
         }
-        else if (timer < 9f)
+        else
         {
             multiplier = 6.0f;
         }
