@@ -526,9 +526,9 @@ public class CoreData
         uint gems = 0;
         foreach (DailyLoginReward reward in daily_login_rewards)
         {
-            if (numFriends <= reward.min_friends)
+            if (numFriends < reward.min_friends)
             {
-                return reward.gems;
+                return gems;
             }
             gems = reward.gems;
         }
@@ -540,9 +540,9 @@ public class CoreData
         uint stones = 0;
         foreach (DailyLoginReward reward in daily_login_rewards)
         {
-            if (numFriends <= reward.min_friends)
+            if (numFriends < reward.min_friends)
             {
-                return reward.dreadstone;
+                return stones;
             }
             stones = reward.dreadstone;
         }

@@ -310,7 +310,7 @@ public class GuildController : MonoBehaviour
         {
             GameManager.CurrentPlayer.DeductResource(ResourceMeter.Resource.Gold, paid, "guild_donation");
         }
-        s_pendingGoldDonation = 0;
+        s_pendingGoldDonation -= paid;
         data.goldDonated = msg.total_gold_donated;
 
         if (GuildDonateGoldResponseReceived != null)

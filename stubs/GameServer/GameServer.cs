@@ -385,8 +385,8 @@ public static class GameServer
         JToken reward = null;
         foreach (JToken entry in s_coreData["core_data"]["daily_login_rewards"] ?? new JArray())
         {
+            if (friends < entry.Value<int>("min_friends")) break;
             reward = entry;
-            if (friends <= entry.Value<int>("min_friends")) break;
         }
         if (reward != null)
         {

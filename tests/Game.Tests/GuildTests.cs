@@ -83,6 +83,22 @@ public class GuildTests
     Assert.NotNull(GameObject.Find(c_window + "/SearchView"));
   }
 
+  // G1: two gold donations sent before the first reply: the player pays all the gold the guild received.
+  [Fact]
+  public void G1_TwoDonationsBeforeTheFirstReplyAreBothPaid()
+  {
+    Scene.Start();
+    JoinNightLegion();
+    Host.Execute("tap " + c_window + "/SelectorButtons/ROSTERSelector");
+    Host.Execute("tap " + c_window + "/RosterView/PerksButton");
+    uint gold = GameManager.CurrentPlayer.gold, donated = GameManager.GuildData.goldDonated;
+    Host.Execute("tap " + c_window + "/PerksView/DonateButton");
+    Host.Execute("tap " + c_window + "/PerksView/DonateButton");
+    Engine.Run(0.5f);
+    Assert.Equal(gold, GameManager.GuildData.goldDonated - donated);   // 1000, then the 200 left
+    Assert.Equal(0u, GameManager.CurrentPlayer.gold);
+  }
+
   // G1: a guild is created only with a name of allowed length; its leader gets the settings view.
   [Fact]
   public void G1_CreateChecksTheNameAndTheLeaderSeesSettings()
@@ -115,6 +131,7 @@ public class GuildTests
   }
 
   // G2: after signing in to the platform its friends are listed; a leader invites one; the tribute is claimed once, then counts down.
+  // One friend who plays earns the tier from 0 friends (2 gems), not the next one (5 friends).
   [Fact]
   public void G2_FriendsInviteAndTheDailyTribute()
   {
@@ -132,7 +149,7 @@ public class GuildTests
 
     PlayerData player = GameManager.CurrentPlayer;
     uint gems = player.gems;
-    uint tribute = GameManager.CoreData.GetTributeGems(1) + GameManager.CoreData.more_friends_reward.gems;
+    uint tribute = 2 + GameManager.CoreData.more_friends_reward.gems;
     Host.Execute("tap " + c_friends + "/TributePanel/TributeClaimButton");
     Assert.Equal(gems + tribute, player.gems);
     Host.Execute("tap " + c_friends + "/TributePanel/TributeClaimButton");   // disabled now: nothing more
