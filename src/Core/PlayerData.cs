@@ -291,10 +291,11 @@ public class PlayerData
         return false;
     }
 
-    // A boost the server granted: active until endTime (ms); the raid's boost bar slides out.
+    // A boost the server granted, of its CoreData type: active until endTime (ms); the raid's boost bar slides out.
     public void GrantBoost(uint boostId, ulong endTime, long cooldown)
     {
-        active_boosts.Add(new ActiveBoost { boost_id = boostId, end_time_ms = (long)endTime });
+        Boost granted = GameManager.CoreData != null && GameManager.CoreData.Boosts != null ? GameManager.CoreData.GetBoost(boostId) : null;
+        active_boosts.Add(new ActiveBoost { boost_id = boostId, type = granted != null ? granted.type : default(BoostType), end_time_ms = (long)endTime });
         if (BoostGranted != null) BoostGranted(boostId, endTime, cooldown);
     }
 

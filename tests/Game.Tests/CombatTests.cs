@@ -240,7 +240,8 @@ public class CombatTests
     Assert.True(Active(c_ui + "VictoryDefeatWindow"));
   }
 
-  // C6: a boost the server grants during the raid slides the collapsed boost bar out; it collapses by itself.
+  // C6: a boost the server grants during the raid slides the collapsed boost bar out; it collapses by itself. The
+  // granted boost runs as its CoreData type (first strike).
   [Fact]
   public void C6_AGrantedBoostSlidesTheBoostBarOut()
   {
@@ -250,6 +251,7 @@ public class CombatTests
     Host.Execute("wait 0.5");
     Assert.True(Active(c_ui + "HUD/BoostBar/Grid"));
     Assert.Contains(GameManager.CurrentPlayer.active_boosts, b => b.boost_id == 1 && b.end_time_ms > SyncClock.Current);
+    Assert.True(GameManager.CurrentPlayer.IsBoostActive(dkprotocol.BoostType.BT_FIRST_STRIKE));
     Host.Execute("wait 10.5");
     Assert.False(Active(c_ui + "HUD/BoostBar/Grid"));
   }

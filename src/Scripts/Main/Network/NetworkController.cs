@@ -14,7 +14,7 @@ public class NetworkController : MonoSingleton<NetworkController> {
     if( paused ) {
       m_pausedAt = DateTime.Now;
     } else {
-      IsIdleDisconnect = (DateTime.Now - m_pausedAt).TotalSeconds > c_IDLE_DISCONNECT_SECONDS;
+      IsIdleDisconnect = m_pausedAt != default(DateTime) && (DateTime.Now - m_pausedAt).TotalSeconds > c_IDLE_DISCONNECT_SECONDS;
     }
   }
 }

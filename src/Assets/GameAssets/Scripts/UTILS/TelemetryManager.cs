@@ -162,6 +162,7 @@ public class TelemetryManager : MonoBehaviour
 		else
 		{
 			LogSinglePlayerStartGame();
+			m_gameSessionStartTime = SyncClock.Current;
 			// Log coming back from a URL Launch
 			{
 				string prefAppReferal = PlayerPrefs.GetString("appEnterForegroundFromURL", string.Empty);
@@ -468,7 +469,7 @@ public class TelemetryManager : MonoBehaviour
 		}
 		if ( rawSource.StartsWith( "SCOREBOARD_RESOURCE_BONUS_DK_PREMIUM", StringComparison.InvariantCultureIgnoreCase ) )
 		{
-			return "dig";
+			return "premium";
 		}
 		if ( rawSource.StartsWith( "purchase", StringComparison.InvariantCultureIgnoreCase ) )
 		{
@@ -1135,7 +1136,6 @@ public class TelemetryManager : MonoBehaviour
 		string revengeAndCapture = GameManager.CurrentPlayer.m_playerIsSeekingRevenge ? "1" : "0";	// first character is whether target was revenge
 		revengeAndCapture += "/";
 		revengeAndCapture += (m_revengeCapturedImmortalPlayerId == ClientNet.MatchedPlayerId) ? "1" : "0";
-		SetRevengeCapturedImmortalPlayerId( 0 );
 		
 		LogDKEvent(DKTrackingEvent.EVT_RAID_DUNGEON, percentDone, spellsUsed, revengeAndCapture + "/" + GetEvilGainLoss());
 
@@ -1152,6 +1152,7 @@ public class TelemetryManager : MonoBehaviour
 			{ "fortified", GameManager.PvpPlayer != null ? GameManager.PvpPlayer.IsBoostActive(BoostType.BT_FORTIFICATION).ToString() : "false" },
 			{ "first_strike", GameManager.CurrentPlayer.IsBoostActive(BoostType.BT_FIRST_STRIKE).ToString() }
 		};
+		SetRevengeCapturedImmortalPlayerId( 0 );
 		Flurry.Instance.LogEvent( "combat.pvp.result", dict );
 	}
 	

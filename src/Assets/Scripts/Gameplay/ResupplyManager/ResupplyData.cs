@@ -56,7 +56,7 @@ public class ResupplyData
 			}
 			else if ( data.Key.Equals( "active_immortal", StringComparison.OrdinalIgnoreCase ) )
 			{
-				resupplyData.active_immortal = data.Value.ToString();
+				resupplyData.active_immortal = data.Value != null ? data.Value.ToString() : null;
 			}
 			else if ( data.Key.Equals( "captured_immortal", StringComparison.OrdinalIgnoreCase ) )
 			{
