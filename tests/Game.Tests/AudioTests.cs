@@ -85,4 +85,18 @@ public class AudioTests
     Assert.Equal(1, Posted(AudioController.Options.SfxUnpause));
     Assert.Equal(0.6f, AudioController.GetVolume(AudioController.SoundType.SFX));
   }
+
+  // A start after another (the scene built anew, as each start builds it) sets the new audio controller up again
+  // without an exception.
+  [Fact]
+  public void AStartAfterAnotherSetsTheAudioUpAgain()
+  {
+    Scene.Start();
+    System.IO.TextWriter err = System.Console.Error;
+    System.IO.StringWriter log = new System.IO.StringWriter();
+    System.Console.SetError(log);
+    try { Scene.Start(); }
+    finally { System.Console.SetError(err); }
+    Assert.DoesNotContain("Exception:", log.ToString());
+  }
 }

@@ -335,6 +335,29 @@ public class CombatTests
     Assert.False(Active("Dungeon/Effects/skeleton_death"));               // played out
   }
 
+  // C3: the raid's ambient light fades from the first colour of its set ("pvp_attack_raid") towards the next, and
+  // starts so again in the next raid, wherever the last one's fade stood.
+  [Fact]
+  public void C3_TheAmbientLightFadesThroughTheRaidsColours()
+  {
+    Color[] colors = PVEAmbientColorManager.GetDungeonColorSet("pvp_attack_raid", 0);
+    EnterPvpRaid();
+    AssertFading(colors[0], colors[1]);
+    Host.Execute("wait 2.5");                                        // past the second colour, back towards the first
+    Host.Execute("tap " + c_ui + "TimerWindow/NextButton");
+    Host.Execute("wait 1");
+    AssertFading(colors[0], colors[1]);
+  }
+
+  static void AssertFading(Color from, Color to)
+  {
+    Color now = RenderSettings.ambientLight;
+    float s = (now.g - from.g) / (to.g - from.g);
+    Assert.InRange(s, 0.01f, 0.99f);
+    Color expected = Color.Lerp(from, to, s);
+    Assert.True(Mathf.Abs(now.r - expected.r) < 0.01f && Mathf.Abs(now.b - expected.b) < 0.01f, now.r + " " + now.g + " " + now.b);
+  }
+
   // Rules: turns tick every 250 ms once the combat started; paused, neither the turns nor the raid clock run.
   [Fact]
   public void TurnsTickEvery250msAndCatchUpAfterAPause()

@@ -255,7 +255,7 @@ public class ShopTests
   }
 
   // S6: a cost shows its resource's icon and amount (or "free"), coloured by the scheme for what the player can
-  // afford, and follows the player's resource as it changes.
+  // afford (whatever colour the scheme gives it), and follows the player's resource as it changes.
   [Fact]
   public void CostDisplayColoursWhatThePlayerCanAfford()
   {
@@ -275,6 +275,11 @@ public class ShopTests
     Assert.False(display.CanAfford);
     player.AddResource(ResourceMeter.Resource.Gold, 1, "test");
     Assert.Equal(ImmortalWindowColorScheme.GetColor(ImmortalWindowColorScheme.PurchaseCost.Options.Affordable), display.Label.color);
+    Assert.True(display.CanAfford);
+    Color green = new Color(0.4f, 1f, 0.4f, 1f);
+    ImmortalWindowColorScheme.Instance.Cost.Affordable = green;   // a scheme whose affordable colour is not white
+    display.SetCost(new Currency(player.gold, ResourceMeter.Resource.Gold));
+    Assert.Equal(green, display.Label.color);
     Assert.True(display.CanAfford);
 
     typeof(CostDisplay).GetField("m_displayZeroCostAsFree", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(display, true);

@@ -60,6 +60,8 @@ public class DungeonMeshController : MonoBehaviour
         Teardown();
         Initialize();
 
+        GameManager.Layout.BuildingAdded -= BuildingAdded;
+        GameManager.Layout.BuildingMoved -= BuildingMoved;
         GameManager.Layout.BuildingAdded += BuildingAdded;
         GameManager.Layout.BuildingMoved += BuildingMoved;
     }
@@ -70,6 +72,7 @@ public class DungeonMeshController : MonoBehaviour
 
         InitializeAtlas();
 
+        m_layoutController.Layout.CubeStateChanged -= m_layout_CubeStateChanged;
         m_layoutController.Layout.CubeStateChanged += m_layout_CubeStateChanged;
 
         // initialize patches

@@ -71,11 +71,23 @@ public class CameraController : MonoSingleton<CameraController>
             done();
     }
 
+    // The shake's offset this frame (once its delay is over): its magnitudes swinging at its frequency, fading out
+    // over its duration.
+    private Vector3 ShakeOffset()
+    {
+        float elapsed = m_shake.duration - m_shakeRemaining;
+        float swing = Mathf.Sin(elapsed * m_shake.frequency * 2f * Mathf.PI) * m_shakeRemaining / m_shake.duration;
+        Vector3 direction = m_shake.random_direction ? new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) : Vector3.one;
+        return Vector3.Scale(new Vector3(m_shake.x_magnitude, m_shake.y_magnitude, m_shake.z_magnitude), direction) * swing;
+    }
+
     private void Update()
     {
         transform.position = m_lookAt + new Vector3(0f, m_height, 0f);
         if (m_shakeRemaining > 0f && (m_shakeRemaining -= Time.deltaTime) <= 0f)
             m_shake = null;
+        if (m_shake != null && m_shakeRemaining < m_shake.duration)
+            transform.position += ShakeOffset();
         if (m_onMoveDone != null && (m_moveRemaining -= Time.deltaTime) <= 0f)
             FinishMove();
     }

@@ -97,6 +97,26 @@ public class DungeonPatchController : MonoBehaviour
             }
             cube.VertexRebuildNeeded = false;
         }
+        // the traps shown statically are drawn with the terrain: their meshes baked into the patch
+        foreach (BuildingMeshController trap in m_traps)
+        {
+            if (trap == null || trap.Mode != BuildingMeshController.DisplayMode.STATIC)
+                continue;
+            foreach (MeshFilter filter in trap.GetComponentsInChildren<MeshFilter>())
+            {
+                Mesh mesh = filter.sharedMesh;
+                if (mesh == null)
+                    continue;
+                foreach (int index in mesh.triangles)
+                    triangles.Add(vertices.Count + index);
+                for (int i = 0; i < mesh.vertices.Length; i++)
+                {
+                    vertices.Add(transform.InverseTransformPoint(filter.transform.TransformPoint(mesh.vertices[i])));
+                    uvs.Add(i < mesh.uv.Length ? mesh.uv[i] : Vector2.zero);
+                    colors.Add(i < mesh.colors.Length ? mesh.colors[i] : Color.white);
+                }
+            }
+        }
         m_mesh.Clear();
         m_mesh.vertices = vertices.ToArray();
         m_mesh.uv = uvs.ToArray();

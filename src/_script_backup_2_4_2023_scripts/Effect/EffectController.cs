@@ -332,6 +332,8 @@ public class EffectController : MonoBehaviour {
   public static void ResetAmbientLight() {
     RenderSettings.ambientLight = s_defaultAmbientLights[0];
     s_currentAmbientLight = RenderSettings.ambientLight;
+    s_targetAmbientLight = s_defaultAmbientLights[s_defaultAmbientLights.Count > 1 ? 1 : 0];
+    s_ambientLightTransitionDuration = s_defaultAmbientLightTransitionDuration;
     s_ambientTransitionType = AmbientLightTransitionType.DEFAULT;
     s_ambientLightTransitionStartTime = s_defaultAmbientLights.Count > 1 ? Time.time : 0f;
   }
@@ -376,8 +378,13 @@ public class EffectController : MonoBehaviour {
     SkinnedAnimation skinnedAnim = target.GetComponentInChildren<SkinnedAnimation>();
     if (skinnedAnim != null) {
       for (int i = 0; i < skinnedAnim.Renderers.Length; i++) {
-        skinnedAnim.Renderers[i].material.SetColor("_TintOverride",
-          skinnedAnim.SharedMaterial.GetColor("_TintOverride"));
+        Material targetMaterial = skinnedAnim.Renderers[i].material;
+        if (targetMaterial.HasProperty("_TintOverride")) {
+          targetMaterial.SetColor("_TintOverride", skinnedAnim.SharedMaterial.GetColor("_TintOverride"));
+        }
+        else {
+          targetMaterial.color = skinnedAnim.SharedMaterial.color;
+        }
       }
     }
   }
@@ -416,7 +423,7 @@ public class EffectController : MonoBehaviour {
 
   void FlashGradient(string spellName) {
     // We throw out all incoming flashes if we are in the middle of animating one.        
-    if (s_endFlashTime == 0 && s_gradientRenderer != null && s_originalGradientMaterial != null) {
+    if (s_endFlashTime == 0 && s_gradientRenderer != null && s_originalGradientMaterial != null && s_flashGradientMaterial != null) {
       FlashData flash = Array.Find(SpellFlashes, f => f.Name == spellName);
       if (flash != null) {
         s_endFlashTime = Time.time + flash.Duration;

@@ -53,8 +53,8 @@ public class PVEAmbientColorManager {
 				if(reader.TokenType == JsonToken.PropertyName) {
 					if(reader.Value.ToString() == "duration_s") {
 						reader.Read();
-						if(reader.TokenType == JsonToken.Float) {
-							float d = (float)(double) reader.Value;
+						if(reader.TokenType == JsonToken.Float || reader.TokenType == JsonToken.Integer) {
+							float d = Convert.ToSingle(reader.Value);
 							if(d < 0.0f) { continue; }
 							if(float.IsInfinity(d)) { continue; }
 							data.m_colorDurationS = d;
@@ -66,6 +66,7 @@ public class PVEAmbientColorManager {
 								string pveKey = reader.Value.ToString();
 								data.m_pveDungeonColorSets[pveKey] = new List<PVEDungeonAmbientColorSet>();
 								int i = 0;
+								reader.Read(); // the list's own StartArray: the loop below reads its dungeon sets
 								
 								while (reader.Read() && reader.TokenType != JsonToken.EndArray) {
 									data.m_pveDungeonColorSets[pveKey].Add(new PVEDungeonAmbientColorSet());

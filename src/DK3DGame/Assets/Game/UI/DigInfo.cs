@@ -60,7 +60,10 @@ public class DigInfo : MonoBehaviour
 
         m_job = job;
 
-        RegisterForJobEvents(true);
+        if (isActiveAndEnabled)
+        {
+            RegisterForJobEvents(true);
+        }
 
         m_rushTimer = 0;
         Refresh();

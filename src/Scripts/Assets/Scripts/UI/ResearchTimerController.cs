@@ -14,7 +14,7 @@ public class ResearchTimerController : SecondaryTimerController {
     }
 
     private void Update() {
-        if (m_building != null && (m_building.IsMoving || m_building.BuildingController.IsResourceIconShowing())) {
+        if (m_timer != null && m_building != null && (m_building.IsMoving || m_building.BuildingController.IsResourceIconShowing())) {
             m_timer.gameObject.GetComponent<UIPanel>().enabled = false;
         } else if (m_timer != null && m_timer.gameObject.GetComponent<UIPanel>().enabled == false && GameManager.CurrentPlayer != null) {
             SetData(GameManager.CurrentPlayer.research_spell, GameManager.CurrentPlayer.research_spell_start_time);

@@ -69,12 +69,14 @@ public class SummonTimerController : SecondaryTimerController {
                 GameManager.CreatureManager.PortalSpawned += CreatureManager_PortalSpawned;
                 GameManager.CreatureManager.PortalCanceled += CreatureManager_PortalCanceled;
             }
+            ClientNet.OnPlayerReceived += ClientNet_OnPlayerReceived;
         } else {
             if (GameManager.CreatureManager != null) {
                 GameManager.CreatureManager.PortalStartedSpawning -= CreatureManager_PortalStartedSpawning;
                 GameManager.CreatureManager.PortalSpawned -= CreatureManager_PortalSpawned;
                 GameManager.CreatureManager.PortalCanceled -= CreatureManager_PortalCanceled;
             }
+            ClientNet.OnPlayerReceived -= ClientNet_OnPlayerReceived;
         }
     }
 

@@ -14,7 +14,7 @@ public class TrainTimerController : SecondaryTimerController {
     }
 
     private void Update() {
-        if (m_building != null && m_building.IsMoving) {
+        if (m_timer != null && m_building != null && m_building.IsMoving) {
             m_timer.gameObject.GetComponent<UIPanel>().enabled = false;
         } else if (m_timer != null && m_timer.gameObject.GetComponent<UIPanel>().enabled == false && GameManager.CurrentPlayer != null) {
             SetData(GameManager.CurrentPlayer.train_creature, GameManager.CurrentPlayer.train_creature_timer);

@@ -984,7 +984,7 @@ public class AudioController : MonoBehaviour {
 
             gameObject = s_gameObject;
         } else {
-            if (s_instance.EnableLogging && !s_instance.LogFootsteps && !audioEvent.EndsWith("_step", StringComparison.CurrentCultureIgnoreCase)) {
+            if (s_instance.EnableLogging && (s_instance.LogFootsteps || !audioEvent.EndsWith("_step", StringComparison.CurrentCultureIgnoreCase))) {
                 Logger.Log("================POST EVENT {0} on {1}================", audioEvent, gameObject.transform.parent);
             }
         }
@@ -1156,7 +1156,7 @@ public class AudioController : MonoBehaviour {
 
     private void CustomThrottleEvent(string audioEvent, float customThrottleS) {
         ThrottleEvents(new[] { audioEvent });
-        s_customThrottleEventWaitS.Add(audioEvent, customThrottleS);
+        s_customThrottleEventWaitS[audioEvent] = customThrottleS;
     }
 
     private static void InitializeAudioSettings() {

@@ -18,7 +18,8 @@ public class CostDisplay : MonoBehaviour
     {
         get
         {
-            return Label != null && Label.color == AffordableItemCost;
+            Color affordable = ImmortalWindowColorScheme.Instance != null ? ImmortalWindowColorScheme.GetColor(ImmortalWindowColorScheme.PurchaseCost.Options.Affordable) : AffordableItemCost;
+            return Label != null && Label.color == affordable;
         }
     }
 
