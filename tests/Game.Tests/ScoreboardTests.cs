@@ -92,6 +92,25 @@ public class ScoreboardTests : System.IDisposable
     Assert.Equal("330", Text(window, "Resources/TotalResources/GoldCell/GoldMeter/Value"));
   }
 
+  // V1: a defense raid lost (its heart falls) and its scoreboard skipped: no stars, as its reveal gives them (all
+  // three when the waves are beaten, none when lost), not the stars of the damage and heart of an attack.
+  [Fact]
+  public void V1_ASkippedDefenseRaidScoreboardShowsTheStarsOfItsReveal()
+  {
+    Scene.Start();
+    BuildUIController.FindDefenseRaidClicked("raid_first_defense");
+    Host.Execute("wait 0.5");
+    GameManager.Layout.GetDungeonHeart().ReceiveDamage(100000, null, DamageType.DT_SPELL, string.Empty);
+    Host.Execute("wait 1");
+    string board = "Dungeon/RaidUI/VictoryDefeatWindow/";
+    Assert.False(GameManager.CombatManager.GetCombatSummary().victory);
+    Host.Execute("tap " + board + "Background/SkipScreen");
+    Host.Execute("wait 2");
+    VictoryDefeatWindow window = Engine.FindByPath(board).GetComponent<VictoryDefeatWindow>();
+    Assert.Equal("Static", State(window));
+    Assert.Equal(new[] { 0f, 0f, 0f }, window.HeaderWidget.StarReveals.Select(s => s.transform.localScale.x));
+  }
+
   // V1: the Iron Gate challenge played and lost (one skeleton, then End): Retry starts it again with the army that is left.
   [Fact]
   public void V1_RetryAfterALostChallengeRequestsTheChallengeAgain()

@@ -45,7 +45,7 @@ public class ResourceCollectionText : MonoBehaviour {
 		m_movementOffset += m_movementDirection * Time.deltaTime * moveSpeed;
 
 		Vector3 labelLocalPosition = label.transform.localPosition;
-		labelLocalPosition += (Vector3)m_movementOffset;
+		labelLocalPosition = new Vector3(m_movementOffset.x, m_movementOffset.y, labelLocalPosition.z);
 		label.transform.localPosition = labelLocalPosition;
 	}
 }

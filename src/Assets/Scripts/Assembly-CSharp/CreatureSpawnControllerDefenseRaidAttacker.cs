@@ -113,15 +113,15 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
             {
                 PVEDefenseRaidData.Wave.SubWave.PVERaiderInfo pVERaiderInfo = null;
                 pVERaiderInfo = subwafe.raiders[i];
+                if (pVERaiderInfo == null)
+                {
+                    continue;
+                }
+
                 TieredCreatureData tieredCreatureData = GameManager.CoreData.GetTieredCreatureData(pVERaiderInfo.creature_type);
                 if (tieredCreatureData != null && (pVERaiderInfo.tier < 0 || pVERaiderInfo.tier >= tieredCreatureData.tiers.Count))
                 {
                     pVERaiderInfo.tier = Mathf.Clamp(pVERaiderInfo.tier, 0, Mathf.Max(tieredCreatureData.tiers.Count - 1, 0));
-                }
-
-                if (pVERaiderInfo == null)
-                {
-                    continue;
                 }
 
                 for (int j = 0; j < pVERaiderInfo.number_to_spawn; j++)
@@ -160,6 +160,8 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
             GameManager.CombatManager.OnCombatStart -= OnCombatStart;
             GameManager.CombatManager.OnCombatEnd -= OnCombatEnd;
             GameManager.TurnManager.OnTurnTicked -= HandleTurnTick;
+            GameManager.CreatureManager.CreatureDied -= OnCreatureDied;
+            Building.SomeBuildingDestroyedDetailed -= OnBuildingDestroyed;
         }
     }
 
@@ -265,10 +267,7 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
         Creature creature = sender as Creature;
         if (building != null && building.IsClaimable && creature != null && creature.RaidEntrance >= 0)
         {
-            for (int i = 0; i < m_raidEntrances.Count; i++)
-            {
-                m_raidEntrances[i] = building;
-            }
+            m_raidEntrances[creature.RaidEntrance] = building;
         }
     }
 

@@ -20,6 +20,7 @@ public class TurnManager
     public void ClearAll()
     {
         m_turnObjects.Clear();
+        m_turnObjectsPendingAdd.Clear();
         m_turnObjectsPendingRemoval.Clear();
         m_turnNum = 0u;
     }

@@ -777,7 +777,7 @@ public class ResourceMeter : MonoBehaviour
                 }
                 case Resource.Gold:
                 {
-                     uint goldRemaining = System.Math.Max(0u, (uint)(
+                     uint goldRemaining = (uint)System.Math.Max(0L, (
                                                  (long)GameManager.PvpPlayer.MaxGold - 
                                                  GameManager.CombatManager.GetCollectedResource(DungeonCubeResourceType.DCRT_GOLD)));
 
@@ -787,7 +787,7 @@ public class ResourceMeter : MonoBehaviour
                 }
                 case Resource.Stone:
                 {
-                    uint stoneRemaining = System.Math.Max(0u, (uint)(
+                    uint stoneRemaining = (uint)System.Math.Max(0L, (
                                                  (long)GameManager.PvpPlayer.MaxStone -
                                                  GameManager.CombatManager.GetCollectedResource(DungeonCubeResourceType.DCRT_STONE)));
 
@@ -797,7 +797,7 @@ public class ResourceMeter : MonoBehaviour
                 }
                 case Resource.Battle:
                 {
-                    Resources = System.Math.Max(0, GameManager.PvpPlayer.combat_points_deductable - GameManager.CombatManager.GetCollectedCombatPoints());
+                    Resources = (uint)System.Math.Max(0L, (long)GameManager.PvpPlayer.combat_points_deductable - GameManager.CombatManager.GetCollectedCombatPoints());
                     MaxResources = 0;
                     break;
                 }

@@ -123,6 +123,7 @@ public class DeployButton : MonoBehaviour
 		get { return m_controlledCreature; }
 		set
 		{
+			RegisterForCreatureEvents(false);
 			m_controlledCreature = value;
 			if ( m_controlledCreature != null )
 			{
@@ -476,6 +477,7 @@ public class DeployButton : MonoBehaviour
 			if (GameManager.CurrentPlayer.gems < DkUtil.GetReviveImmortalGemCost())
 			{
 				DialogWindow.ShowGemsError();
+				return;
 			}
 			else
 			{

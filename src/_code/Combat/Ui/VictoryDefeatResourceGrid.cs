@@ -45,9 +45,9 @@ public class VictoryDefeatResourceGrid : UIGrid {
     public void OnEnable() {
         if (Divider != null) {
             Divider.SetActive(false);
-            if (GoldMeter != null) {
-                m_DefaultMeterFormat = GoldMeter.InterpolatingMeterFormatKey;
-            }
+        }
+        if (GoldMeter != null) {
+            m_DefaultMeterFormat = GoldMeter.InterpolatingMeterFormatKey;
         }
     }
 

@@ -20,8 +20,8 @@ public class ProjectileSpawnController : MonoBehaviour {
     //set the hit effect
     projectileController.HitEffect = projectileHitEffect;
 
-    projectileController.Projectile = projectile;
     projectileController.InitialYOffset = yOffset;
+    projectileController.Projectile = projectile;
 
 
     if (projectileObject.GetComponent<AkGameObjectTracker>() == null) {

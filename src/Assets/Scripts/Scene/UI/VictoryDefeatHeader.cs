@@ -83,6 +83,9 @@ public class VictoryDefeatHeader : VictoryDefeatWidget {
 
 			uint percent = DamagePercent;
 			int numStars = DkUtil.CalculateStars( percent, m_combatSummary.destroyed_heart );
+			if( GameManager.DefenseRaid != null ) {
+				numStars = (GameManager.CombatManager.AchievedVictory() ? 3 : 0);
+			}
 			if( DamageLabel.Label != null ) {
 				DamageLabel.SetLabel( percent );
 			}
