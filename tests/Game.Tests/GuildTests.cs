@@ -300,20 +300,12 @@ public class GuildTests
   [Fact]
   public void G6_SplashesInTurnAndTheRewardOnce()
   {
-    string data = GameServer.DataDirectory, copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dk-guild-data-" + System.Environment.ProcessId);
-    System.IO.Directory.CreateDirectory(copy);
-    foreach (string file in System.IO.Directory.GetFiles(data)) System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
-    Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
-    json["tournament"]["reward"] = new Newtonsoft.Json.Linq.JObject { { "gems", 100 }, { "dreadstones", 10 } };
-    json["guild_id"] = 1;
-    System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), json.ToString());
-    GameServer.DataDirectory = copy;
-    try
+    PlayerPrefs.DeleteAll();
+    Scene.StartWithPlayer(json =>
     {
-      PlayerPrefs.DeleteAll();
-      Scene.Start();
-    }
-    finally { GameServer.DataDirectory = data; }
+      json["tournament"]["reward"] = new Newtonsoft.Json.Linq.JObject { { "gems", 100 }, { "dreadstones", 10 } };
+      json["guild_id"] = 1;
+    });
     PlayerData player = GameManager.CurrentPlayer;
     uint gems = player.gems;
     Host.Execute("tap WhatsNewWindow/WindowRoot/BackButton");            // a new device's what's new comes first

@@ -17,9 +17,9 @@ public class RaidSelectTests
   static GameObject Find(string path) { return GameObject.Find(path); }
 
   // The scene at a given server time (the daily raid and the events follow the clock), with the raid window opened.
-  static void OpenRaidWindow(string utc)
+  static void OpenRaidWindow(string utc, Action<Newtonsoft.Json.Linq.JObject> player = null)
   {
-    Scene.Start();
+    if (player == null) Scene.Start(); else Scene.StartWithPlayer(player);
     SyncClock.SyncToRemote(Ms(utc));
     SyncClock.TickClock(0);
     Host.Execute("tap UI Root/HUD/RaidButton");
@@ -178,15 +178,7 @@ public class RaidSelectTests
   [Fact]
   public void AFirstClearPaysItsChestClosedEarlyAndShowsTheCompletedTab()
   {
-    string data = GameServer.DataDirectory, copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dk-raid-data-" + Environment.ProcessId);
-    System.IO.Directory.CreateDirectory(copy);
-    foreach (string file in System.IO.Directory.GetFiles(data)) System.IO.File.Copy(file, System.IO.Path.Combine(copy, System.IO.Path.GetFileName(file)), true);
-    Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(copy, "player.json")));
-    json["completed_challenges"] = new Newtonsoft.Json.Linq.JArray();
-    System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "player.json"), json.ToString());
-    GameServer.DataDirectory = copy;
-    try { OpenRaidWindow("2026-12-10T12:00:00Z"); }
-    finally { GameServer.DataDirectory = data; }
+    OpenRaidWindow("2026-12-10T12:00:00Z", json => json["completed_challenges"] = new Newtonsoft.Json.Linq.JArray());
     ActionQueue.Clear();                                // the login's pop-ups aside
     const string w = "UI Root/ChallengeWindow/", r = "Dungeon/RaidUI/", d = r + "DeployWindow/Bar/Grid/DeployButton";
     Host.Execute("tap " + c_select + "/ChallengeButton");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 // Starts the program's own scene for a test: a fresh player loop and pop-up queue, the scene of Program.BuildScene, the login.
@@ -13,6 +14,21 @@ public static class Scene
     Engine.Run(0.3f);
     if (eula) Host.Execute("tap UI Root/DialogWindow/Window/YesButton");
     Engine.Run(0.7f);
+  }
+
+  // As Start, with the server's player data edited first (in a copy of the server's data folder); returns that data.
+  public static JObject StartWithPlayer(Action<JObject> edit)
+  {
+    string data = GameServer.DataDirectory, copy = Path.Combine(Path.GetTempPath(), "dk-data-" + Environment.ProcessId);
+    Directory.CreateDirectory(copy);
+    foreach (string file in Directory.GetFiles(data)) File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
+    JObject player = JObject.Parse(File.ReadAllText(Path.Combine(copy, "player.json")));
+    edit(player);
+    File.WriteAllText(Path.Combine(copy, "player.json"), player.ToString());
+    GameServer.DataDirectory = copy;
+    try { Start(); }
+    finally { GameServer.DataDirectory = data; }
+    return player;
   }
 
   // The start up to its first frame: the scene is built and the login begins.

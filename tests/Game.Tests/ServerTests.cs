@@ -235,17 +235,9 @@ public class ServerTests : IDisposable
   [Fact]
   public void TournamentStatusAndRewardInThePlayersDataReachTheTournamentHandlersAtLogin()
   {
-    string data = GameServer.DataDirectory;
-    string copy = Path.Combine(Path.GetTempPath(), "dk-server-" + Environment.ProcessId);
-    Directory.CreateDirectory(copy);
-    foreach (string file in Directory.GetFiles(data)) File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
-    JObject player = JObject.Parse(File.ReadAllText(Path.Combine(copy, "player.json")));
-    player["tournament"] = JObject.Parse("{ status: { state: 4, tournament_id: 7, bracket_id: 1, end_time: 1 }, reward: { gems: 40, dreadstones: 2 } }");
-    File.WriteAllText(Path.Combine(copy, "player.json"), player.ToString());
-    GameServer.DataDirectory = copy;
     try
     {
-      Scene.Start();
+      JObject player = Scene.StartWithPlayer(json => json["tournament"] = JObject.Parse("{ status: { state: 4, tournament_id: 7, bracket_id: 1, end_time: 1 }, reward: { gems: 40, dreadstones: 2 } }"));
       Assert.Equal(7u, GameManager.GuildTournamentData.LastStatus.tournamentId);
       Assert.Equal(TournamentState.TOURNAMENT_STATE_RUNNING, GameManager.GuildTournamentData.LastStatus.state);
       Assert.Equal(40u, GameManager.GuildTournamentData.LastGemReward);
@@ -253,7 +245,6 @@ public class ServerTests : IDisposable
     }
     finally
     {
-      GameServer.DataDirectory = data;
       GameManager.GuildTournamentData.Reset();
     }
   }
