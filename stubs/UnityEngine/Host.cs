@@ -32,7 +32,7 @@ namespace UnityEngine
   public static class Host
   {
     public const int FramesPerSecond = 30;
-    static float Seconds(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
     /// Reads commands, one a line, until quit or the end of input; runs a frame after each.
     public static void Run(TextReader input, TextWriter output)
@@ -60,13 +60,13 @@ namespace UnityEngine
         switch (cmd)
         {
           case "look": return Look(rest);
-          case "wait": Engine.Run(Seconds(rest), FramesPerSecond); return "";
+          case "wait": Engine.Run(Number(rest), FramesPerSecond); return "";
           case "tap":
           case "hold":
           {
             float hold = 0f;
             string path = rest;
-            if (cmd == "hold") { int i = rest.LastIndexOf(' '); path = rest.Substring(0, i); hold = Seconds(rest.Substring(i + 1)); }
+            if (cmd == "hold") { int i = rest.LastIndexOf(' '); path = rest.Substring(0, i); hold = Number(rest.Substring(i + 1)); }
             GameObject go = Engine.FindByPath(path);
             if (go == null) return "no active object at " + path + "\n";
             UICamera.Press(go, true);
@@ -95,7 +95,7 @@ namespace UnityEngine
             // a drag on the UI object at path by dx, dy: press, drag, release (no click after a drag)
             string[] w = rest.Split(' ');
             string path = string.Join(" ", w.Take(w.Length - 2));
-            Vector2 delta = new Vector2(Seconds(w[w.Length - 2]), Seconds(w[w.Length - 1]));
+            Vector2 delta = new Vector2(Number(w[w.Length - 2]), Number(w[w.Length - 1]));
             GameObject go = Engine.FindByPath(path);
             if (go == null) return "no active object at " + path + "\n";
             UICamera.Press(go, true);
@@ -106,7 +106,7 @@ namespace UnityEngine
           case "touch":
           case "drag":
           {
-            float[] n = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Seconds).ToArray();
+            float[] n = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
             Vector3 from = new Vector3(n[0], n[1], 0f), to = cmd == "drag" ? new Vector3(n[2], n[3], 0f) : from;
             float hold = cmd == "touch" ? (n.Length > 2 ? n[2] : 0.1f) : 0.5f;
             // the press lands on its first tile in a frame of its own before the pointer moves on
