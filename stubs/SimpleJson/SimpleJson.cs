@@ -47,12 +47,12 @@ namespace SimpleJson
 			switch ( token.Type )
 			{
 			case JTokenType.Object:
-				var obj = new JsonObject();
+				var jsonObject = new JsonObject();
 				foreach ( JProperty property in ((JObject)token).Properties() )
 				{
-					obj[property.Name] = ToObject( property.Value );
+					jsonObject[property.Name] = ToObject( property.Value );
 				}
-				return obj;
+				return jsonObject;
 			case JTokenType.Array:
 				var array = new JsonArray();
 				foreach ( JToken item in (JArray)token )
