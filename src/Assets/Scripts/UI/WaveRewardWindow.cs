@@ -38,12 +38,12 @@ public class WaveRewardWindow : MonoBehaviour
 	{
 		if(reward != null)
 		{
-			int num = 0;
+			int shownCount = 0;
 			if(reward.gold != 0)
 			{
 				GoldResourceDisplay.SetResource(ResourceMeter.Resource.Gold, (int)reward.gold);
 				GoldResourceDisplay.transform.parent.gameObject.SetActive(true);
-				num++;
+				shownCount++;
 			}
 			else
 				GoldResourceDisplay.transform.parent.gameObject.SetActive(false);
@@ -55,7 +55,7 @@ public class WaveRewardWindow : MonoBehaviour
 			{
 				StoneResourceDisplay.SetResource(ResourceMeter.Resource.Stone, (int)reward.stone);
 				StoneResourceDisplay.transform.parent.gameObject.SetActive(true);
-				num++;
+				shownCount++;
 			}
 			else
 				StoneResourceDisplay.transform.parent.gameObject.SetActive(false);
@@ -65,7 +65,7 @@ public class WaveRewardWindow : MonoBehaviour
 			{
 				ManaResourceDisplay.SetResource(ResourceMeter.Resource.Mana, (int)reward.mana);
 				ManaResourceDisplay.transform.parent.gameObject.SetActive(true);
-				num++;
+				shownCount++;
 			}
 			else
 				ManaResourceDisplay.transform.parent.gameObject.SetActive(false);
@@ -75,12 +75,12 @@ public class WaveRewardWindow : MonoBehaviour
 			{
 				GemResourceDisplay.SetResource(ResourceMeter.Resource.Gems, (int)reward.gem);
 				GemResourceDisplay.transform.parent.gameObject.SetActive(true);
-				num++;
+				shownCount++;
 			}
 			else
 				GemResourceDisplay.transform.parent.gameObject.SetActive(false);
 
-			DkUtil.CenterGridHorizontally(ResourceDisplayGrid, num);
+			DkUtil.CenterGridHorizontally(ResourceDisplayGrid, shownCount);
 
 			Resources.SetActive(true);
 		}

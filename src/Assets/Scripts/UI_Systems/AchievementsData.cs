@@ -126,11 +126,11 @@ public class AchievementsData
 
     public int GetTotalNumVisibleAchievementRanks()
     {
-        int num = 0;
+        int total = 0;
         for (int i = 0; i < achievements.Count; i++)
         {
-            num += achievements[i].NumVisibleRanks;
+            total += achievements[i].NumVisibleRanks;
         }
-        return num;
+        return total;
     }
 }
