@@ -31,7 +31,7 @@ public class SpellbookController : MonoBehaviour
             return;
         }
 
-        GameManager.Spellbook.SpellFinished += m_spellFinished;
+        GameManager.Spellbook.SpellFinished += OnSpellFinished;
     }
 
     //-------------------------------------------------------------------------
@@ -43,23 +43,23 @@ public class SpellbookController : MonoBehaviour
 
         if (GameManager.CurrentPlayer != null)
         {
-            GameManager.CurrentPlayer.ManaChanged += m_playerManaChanged;
+            GameManager.CurrentPlayer.ManaChanged += OnPlayerManaChanged;
         }
     }
 
     //-------------------------------------------------------------------------
     void OnDestroy()
     {
-        GameManager.Spellbook.SpellFinished -= m_spellFinished;
+        GameManager.Spellbook.SpellFinished -= OnSpellFinished;
 
         if (GameManager.CurrentPlayer != null)
         {
-            GameManager.CurrentPlayer.ManaChanged -= m_playerManaChanged;
+            GameManager.CurrentPlayer.ManaChanged -= OnPlayerManaChanged;
         }
     }
 
     //-------------------------------------------------------------------------
-    private void m_spellFinished(Spell spell)
+    private void OnSpellFinished(Spell spell)
     {
         RefreshSpellbookButtons();
 
@@ -71,7 +71,7 @@ public class SpellbookController : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    private void m_playerManaChanged(uint mana)
+    private void OnPlayerManaChanged(uint mana)
     {
         RefreshSpellbookButtons();
     }
