@@ -40,7 +40,7 @@ public class RewardChestController : MonoBehaviour
     {
         for (float t = 0f; t < ShakeDuration; t += Time.deltaTime)
         {
-            float angle = ShakeAngle * Mathf.Sin(t / ShakeDuration * (float)System.Math.PI * 4f) * (1f - t / ShakeDuration);
+            float angle = ShakeAngle * Mathf.Sin(t / ShakeDuration * Mathf.PI * 4f) * (1f - t / ShakeDuration);
             transform.localRotation = Quaternion.Euler(0f, 0f, angle);
             yield return null;
         }
