@@ -30,7 +30,7 @@ public class AudioController : MonoBehaviour {
     private static AudioController s_instance;
     private static GameObject s_gameObject;
     private static bool s_mute = false;
-    private static bool[] s_audioMuted = new bool[5];
+    private static bool[] s_audioMuted = new bool[(int)SoundType.e_maxSoundType];
     private static readonly List<AkGameObjectTracker> s_trackerQueue = new List<AkGameObjectTracker>();
     private static readonly Dictionary<string, float> s_customThrottleEvents = new Dictionary<string, float>();
     private static readonly Dictionary<string, float> s_customThrottleEventWaitS = new Dictionary<string, float>();
@@ -137,7 +137,7 @@ public class AudioController : MonoBehaviour {
         }
 
         int count = 0;
-        for (int idx = 0; count < 5 && idx < s_trackerQueue.Count; idx++) {
+        for (int idx = 0; count < c_MAX_TRACKER_UPDATES && idx < s_trackerQueue.Count; idx++) {
             AkGameObjectTracker tracker = s_trackerQueue[0];
             s_trackerQueue.RemoveAt(0);
             s_trackerQueue.Add(tracker);
@@ -789,8 +789,8 @@ public class AudioController : MonoBehaviour {
     }
 
     public static bool Subtitles {
-        get { return PlayerPrefs.GetInt("SUBTITLES_SETTING", 0) == 1; }
-        set { PlayerPrefs.SetInt("SUBTITLES_SETTING", value ? 1 : 0); }
+        get { return PlayerPrefs.GetInt(c_SUBTITLES_SETTING, 0) == 1; }
+        set { PlayerPrefs.SetInt(c_SUBTITLES_SETTING, value ? 1 : 0); }
     }
 
     public static NotificationOption AudioNotifyOption {
@@ -903,7 +903,7 @@ public class AudioController : MonoBehaviour {
         var go = new GameObject(string.Format("Audio: {0} {1}", audioEvent, pos));
         go.transform.parent = s_gameObject.transform;
         go.transform.position = pos;
-        var akGO = go.AddComponent<AkGameObject>();
+        go.AddComponent<AkGameObject>();
 
         InternalPostEvent(audioEvent, go);
         UnityEngine.Object.Destroy(go);
