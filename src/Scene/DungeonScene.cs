@@ -82,9 +82,6 @@ public static class DungeonScene
         building.BuildingMeshController.Position = building.Tile;
     }
 
-
-
-
     // The flag on a tagged cube, with the dig timer floating over it (it finds the job at its tile).
     static DigTag DigTagPrefab(GameObject prefabs)
     {
