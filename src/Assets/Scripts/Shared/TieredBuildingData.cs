@@ -54,7 +54,7 @@ public class TieredBuildingData {
 
   public bool IsObstruction {
     get {
-      return is_attackable && floor_type == 1;
+      return is_attackable && floor_type == (int)BuildingFloorType.BFT_NOT_PASSABLE;
     }
   }
 
