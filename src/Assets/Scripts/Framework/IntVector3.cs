@@ -31,7 +31,7 @@ public struct IntVector3 {
   }
 
   public override bool Equals(object obj) {
-    return obj is IntVector3 ? ((IntVector3)this == (IntVector3)obj) : base.Equals(obj); 
+    return obj is IntVector3 ? (this == (IntVector3)obj) : base.Equals(obj); 
   }
 
   public override int GetHashCode() {
