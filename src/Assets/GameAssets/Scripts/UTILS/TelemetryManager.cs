@@ -1521,10 +1521,10 @@ public class TelemetryManager : MonoBehaviour
 	
 	public static void LogGuildLogin()
 	{
-		string goldLvl, guildPerkString, guildName;
+		string guildLvl, guildPerkString, guildName;
 		// Level //
 		uint guildLevel = GameManager.GuildData.GuildLevel;
-		goldLvl         = guildLevel.ToString();
+		guildLvl        = guildLevel.ToString();
 		// Perk //
 		guildPerkString = string.Empty;
 		foreach( PlayerData.ActivePerkData perk in GameManager.CurrentPlayer.active_perks )
@@ -1534,7 +1534,7 @@ public class TelemetryManager : MonoBehaviour
 		// Guild Name //
 		guildName = GameManager.GuildData.guildName;
 
-		LogDKEvent(DKTrackingEvent.EVT_GUILD_LOGIN, goldLvl, guildPerkString, guildName);
+		LogDKEvent(DKTrackingEvent.EVT_GUILD_LOGIN, guildLvl, guildPerkString, guildName);
 	}
 
 	public static void LogGuildCreatureDonations( List<GuildCreatureCount> creatures )
