@@ -214,10 +214,10 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 
 	private void HandleScoreboardDismissed()
 	{
-		VictoryDefeatWindow componentInChildren = VictoryDefeatWindow.GetComponentInChildren<VictoryDefeatWindow>();
-		if (componentInChildren != null)
+		VictoryDefeatWindow victoryDefeatWindow = VictoryDefeatWindow.GetComponentInChildren<VictoryDefeatWindow>();
+		if (victoryDefeatWindow != null)
 		{
-			componentInChildren.OnClose();
+			victoryDefeatWindow.OnClose();
 		}
 		GameStateMachine.GameState = new SyncState(SyncState.SyncType.Build_Mode, false, PurchaseDkPremium);
 	}
@@ -370,7 +370,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 		{
 		case State.Initial:
 			Activate(HUD, true, null);
-			Activate(((Component)DeployWindow).gameObject, true, null);
+			Activate(DeployWindow.gameObject, true, null);
 			Activate(TimerWindow, true, null);
 			Activate(ScreenGradient, true, null);
 			if (GameManager.DefenseRaid != null)
@@ -382,28 +382,28 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 			Activate(CombatPointsMeter.gameObject, GameManager.CombatType != CombatType.CT_TRIAL);
 			if (DKQuality.s_createWallLights)
 			{
-				Color[] array = new Color[0];
+				Color[] ambientColors = new Color[0];
 				if (GameManager.CombatType == CombatType.CT_PVE_ATTACK)
 				{
-					array = PVEAmbientColorManager.GetDungeonColorSet(GameManager.PvpPlayer.dungeon_name, 0);
-					if (array.Length == 0)
+					ambientColors = PVEAmbientColorManager.GetDungeonColorSet(GameManager.PvpPlayer.dungeon_name, 0);
+					if (ambientColors.Length == 0)
 					{
-						array = PVEAmbientColorManager.GetDungeonColorSet("pve_attack_raid_default", 0);
+						ambientColors = PVEAmbientColorManager.GetDungeonColorSet("pve_attack_raid_default", 0);
 					}
 				}
 				else if (GameManager.DefenseRaid != null)
 				{
-					array = PVEAmbientColorManager.GetDungeonColorSet(GameManager.DefenseRaid.raid_name, 0);
-					if (array.Length == 0)
+					ambientColors = PVEAmbientColorManager.GetDungeonColorSet(GameManager.DefenseRaid.raid_name, 0);
+					if (ambientColors.Length == 0)
 					{
-						array = PVEAmbientColorManager.GetDungeonColorSet("pve_defense_raid_default", 0);
+						ambientColors = PVEAmbientColorManager.GetDungeonColorSet("pve_defense_raid_default", 0);
 					}
 				}
 				else if (GameManager.CombatType == CombatType.CT_PVP)
 				{
-					array = PVEAmbientColorManager.GetDungeonColorSet("pvp_attack_raid", 0);
+					ambientColors = PVEAmbientColorManager.GetDungeonColorSet("pvp_attack_raid", 0);
 				}
-				EffectController.SetDefaultAmbientLights(array, PVEAmbientColorManager.GetDungeonColorDuration());
+				EffectController.SetDefaultAmbientLights(ambientColors, PVEAmbientColorManager.GetDungeonColorDuration());
 			}
 			if (!DkUtil.IsCurrentGameState<PvpReplayState>())
 			{
@@ -424,7 +424,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 		case State.CapturedImmortal:
 			ImmortalCapturedWindow.OnHideDelegate += HandleImmortalCapturedDismissed;
 			BackKeyController.PushNavigationCallback(HandleImmortalCapturedDismissed, BackKeyController.BackKeyCallbackKey.NONE);
-			Activate(((Component)ImmortalCapturedWindow.transform.parent).gameObject, true, null);
+			Activate(ImmortalCapturedWindow.transform.parent.gameObject, true, null);
 			break;
 		case State.Scoreboard:
 			Activate(VictoryDefeatWindow, true, null);
@@ -439,7 +439,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 		{
 		case State.Initial:
 			Activate(HUD, false, null);
-			Activate(((Component)DeployWindow).gameObject, false, null);
+			Activate(DeployWindow.gameObject, false, null);
 			Activate(TimerWindow, false, null);
 			Activate(ScreenGradient, false, null);
 			DialogWindow.Close();
@@ -448,7 +448,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 			break;
 		case State.CapturedImmortal:
 			ImmortalCapturedWindow.OnHideDelegate -= HandleImmortalCapturedDismissed;
-			Activate(((Component)ImmortalCapturedWindow.transform.parent).gameObject, false, null);
+			Activate(ImmortalCapturedWindow.transform.parent.gameObject, false, null);
 			break;
 		case State.Scoreboard:
 			Activate(VictoryDefeatWindow, false, null);
@@ -460,7 +460,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 	{
 		m_spellActive = true;
 		Activate(DamageMeter, false, null);
-		Activate(((Component)DeployWindow).gameObject, false, null);
+		Activate(DeployWindow.gameObject, false, null);
 		Activate(SpellButtons, false, null);
 		Activate(PossibleTrophies, false, null);
 		Activate(EnemyGoldMeter, false, null);
@@ -469,9 +469,9 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 		Activate(GoldMeter, false, null);
 		Activate(StoneMeter, false, null);
 		MoveManaMeter(TopManaOffset);
-		if (((Component)WaveReward).gameObject.activeSelf)
+		if (WaveReward.gameObject.activeSelf)
 		{
-			Activate(((Component)WaveReward).gameObject, false, null);
+			Activate(WaveReward.gameObject, false, null);
 		}
 		if (GameManager.DefenseRaid == null)
 		{
@@ -483,7 +483,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 	{
 		m_spellActive = false;
 		Activate(DamageMeter, true, null);
-		Activate(((Component)DeployWindow).gameObject, true, null);
+		Activate(DeployWindow.gameObject, true, null);
 		Activate(SpellButtons, true, null);
 		Activate(EnemyGoldMeter, true, null);
 		Activate(EnemyStoneMeter, true, null);
@@ -524,10 +524,10 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 	{
 		if (DeployWindow != null)
 		{
-			DeployWindow component = DeployWindow.GetComponent<DeployWindow>();
-			if (component != null)
+			DeployWindow deployWindow = DeployWindow.GetComponent<DeployWindow>();
+			if (deployWindow != null)
 			{
-				return component.Showing;
+				return deployWindow.Showing;
 			}
 		}
 		return false;
@@ -537,10 +537,10 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 	{
 		if (DeployWindow != null)
 		{
-			DeployWindow componentInChildren = DeployWindow.GetComponentInChildren<DeployWindow>();
-			if (componentInChildren != null)
+			DeployWindow deployWindow = DeployWindow.GetComponentInChildren<DeployWindow>();
+			if (deployWindow != null)
 			{
-				componentInChildren.SelectCreature(creature);
+				deployWindow.SelectCreature(creature);
 			}
 		}
 	}
@@ -601,7 +601,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 		else
 		{
 			TelemetryManager.LogRetreatWhenAttacking();
-			RequestPvpMatch message2 = new RequestPvpMatch
+			RequestPvpMatch pvpMessage = new RequestPvpMatch
 			{
 				platform = (uint)DKConsts.Platform,
 				evil_rating = GameManager.CurrentPlayer.elo_rating,
@@ -610,7 +610,7 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 				purchase_premium = purchasePremium,
 				first_raid = false
 			};
-			ClientNet.SendMessageToUEP(MessageType.MsgType_RequestPvpMatch, message2, ClientNet.Compression.None);
+			ClientNet.SendMessageToUEP(MessageType.MsgType_RequestPvpMatch, pvpMessage, ClientNet.Compression.None);
 		}
 		SetState(State.PendingMatch);
 	}
@@ -632,22 +632,22 @@ public class RaidUIController : MonoSingleton<RaidUIController>
 	{
 		EnemyInfo.transform.localScale = Vector3.one;
 		TimerWindow.transform.localScale = Vector3.one;
-		Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, EnemyInfo.transform);
-		Bounds bounds2 = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, DamageMeter.transform);
-		Bounds bounds3 = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, TimerWindow.transform);
-		if (bounds.max.x > bounds2.min.x)
+		Bounds enemyInfoBounds = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, EnemyInfo.transform);
+		Bounds damageMeterBounds = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, DamageMeter.transform);
+		Bounds timerBounds = NGUIMath.CalculateRelativeWidgetBounds(HUD.transform, TimerWindow.transform);
+		if (enemyInfoBounds.max.x > damageMeterBounds.min.x)
 		{
-			float num = bounds2.max.x - bounds.min.x;
-			float num2 = bounds.max.x - bounds2.min.x;
-			float num3 = (num - num2) / num;
-			EnemyInfo.transform.localScale = Vector3.one * num3;
+			float combinedWidth = damageMeterBounds.max.x - enemyInfoBounds.min.x;
+			float overlap = enemyInfoBounds.max.x - damageMeterBounds.min.x;
+			float scale = (combinedWidth - overlap) / combinedWidth;
+			EnemyInfo.transform.localScale = Vector3.one * scale;
 		}
-		if (bounds2.max.x > bounds3.min.x)
+		if (damageMeterBounds.max.x > timerBounds.min.x)
 		{
-			float num4 = bounds3.max.x - bounds2.min.x;
-			float num5 = bounds2.max.x - bounds3.min.x;
-			float num6 = (num4 - num5) / num4;
-			TimerWindow.transform.localScale = Vector3.one * num6;
+			float combinedWidth = timerBounds.max.x - damageMeterBounds.min.x;
+			float overlap = damageMeterBounds.max.x - timerBounds.min.x;
+			float scale = (combinedWidth - overlap) / combinedWidth;
+			TimerWindow.transform.localScale = Vector3.one * scale;
 		}
 	}
 
