@@ -42,13 +42,13 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
             return;
         }
 
-        int num = 0;
-        while (m_wavesToSpawn.Count > 0 && num < m_wavesToSpawn.Count && SpawnWave(m_wavesToSpawn[num]))
+        int spawnedCount = 0;
+        while (m_wavesToSpawn.Count > 0 && spawnedCount < m_wavesToSpawn.Count && SpawnWave(m_wavesToSpawn[spawnedCount]))
         {
-            num++;
+            spawnedCount++;
         }
 
-        m_wavesToSpawn.RemoveRange(0, num);
+        m_wavesToSpawn.RemoveRange(0, spawnedCount);
         if (m_canExpedite && m_wavesToSpawn.Count == 0)
         {
             m_canExpedite = false;
@@ -67,7 +67,7 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
             return true;
         }
 
-        uint num = 0u;
+        uint delayMs = 0u;
         PVEDefenseRaidData.Delay delay = wave.delay;
         if (delay != null)
         {
@@ -77,7 +77,7 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
                 return false;
             }
 
-            num = delay.time_ms;
+            delayMs = delay.time_ms;
         }
         else if (m_wavesSpawned != 0 && m_waiting == WaitingState.NONE)
         {
@@ -96,44 +96,43 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
         }
 
         m_wavesSpawned++;
-        foreach (PVEDefenseRaidData.Wave.SubWave subwafe in wave.subwaves)
+        foreach (PVEDefenseRaidData.Wave.SubWave subWave in wave.subwaves)
         {
-            delay = subwafe.delay;
+            delay = subWave.delay;
             if (delay != null)
             {
-                num = delay.time_ms;
+                delayMs = delay.time_ms;
             }
 
-            if (subwafe.raiders == null)
+            if (subWave.raiders == null)
             {
                 continue;
             }
 
-            for (int i = 0; i < subwafe.raiders.Length; i++)
+            for (int i = 0; i < subWave.raiders.Length; i++)
             {
-                PVEDefenseRaidData.Wave.SubWave.PVERaiderInfo pVERaiderInfo = null;
-                pVERaiderInfo = subwafe.raiders[i];
-                if (pVERaiderInfo == null)
+                PVEDefenseRaidData.Wave.SubWave.PVERaiderInfo raider = subWave.raiders[i];
+                if (raider == null)
                 {
                     continue;
                 }
 
-                TieredCreatureData tieredCreatureData = GameManager.CoreData.GetTieredCreatureData(pVERaiderInfo.creature_type);
-                if (tieredCreatureData != null && (pVERaiderInfo.tier < 0 || pVERaiderInfo.tier >= tieredCreatureData.tiers.Count))
+                TieredCreatureData tieredCreatureData = GameManager.CoreData.GetTieredCreatureData(raider.creature_type);
+                if (tieredCreatureData != null && (raider.tier < 0 || raider.tier >= tieredCreatureData.tiers.Count))
                 {
-                    pVERaiderInfo.tier = Mathf.Clamp(pVERaiderInfo.tier, 0, Mathf.Max(tieredCreatureData.tiers.Count - 1, 0));
+                    raider.tier = Mathf.Clamp(raider.tier, 0, Mathf.Max(tieredCreatureData.tiers.Count - 1, 0));
                 }
 
-                for (int j = 0; j < pVERaiderInfo.number_to_spawn; j++)
+                for (int j = 0; j < raider.number_to_spawn; j++)
                 {
-                    GameManager.JobManager.AddRaidSpawnJob(pVERaiderInfo.creature_type,
-                        pVERaiderInfo.tier, null,
+                    GameManager.JobManager.AddRaidSpawnJob(raider.creature_type,
+                        raider.tier, null,
                         SyncClock.Current,
-                        num,
+                        delayMs,
                         Creature.TeamType.Offensive,
                         OnSpawnJobFinished,
                         GetEntrance,
-                        pVERaiderInfo.entrance,
+                        raider.entrance,
                         m_wavesSpawned);
 
                     m_queuedForSpawn++;
@@ -182,9 +181,9 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
         Building.SomeBuildingDestroyedDetailed += OnBuildingDestroyed;
         m_raidEntrances = GameManager.Layout.GetValidEntrances("gold_mine");
         m_raidEntrances.AddRange(GameManager.Layout.GetValidEntrances("stone_quarry"));
-        foreach (PVEDefenseRaidData.Wave wafe in GameManager.DefenseRaid.waves)
+        foreach (PVEDefenseRaidData.Wave wave in GameManager.DefenseRaid.waves)
         {
-            m_wavesToSpawn.Add(wafe);
+            m_wavesToSpawn.Add(wave);
         }
     }
 
@@ -192,20 +191,19 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
     {
         if (creature != null)
         {
-            int num = m_raidEntrances.IndexOf(building);
-            creature.RaidEntrance = num;
-            List<Creature> value = null;
+            creature.RaidEntrance = m_raidEntrances.IndexOf(building);
+            List<Creature> waveCreatures = null;
             if (m_spawnedCreatures.ContainsKey(wave))
             {
-                value = m_spawnedCreatures[wave];
+                waveCreatures = m_spawnedCreatures[wave];
             }
             else
             {
-                value = new List<Creature>();
-                m_spawnedCreatures.Add(wave, value);
+                waveCreatures = new List<Creature>();
+                m_spawnedCreatures.Add(wave, waveCreatures);
             }
 
-            value.Add(creature);
+            waveCreatures.Add(creature);
             m_queuedForSpawn = Mathf.Max(0, m_queuedForSpawn - 1);
         }
     }
@@ -248,10 +246,10 @@ public class CreatureSpawnControllerDefenseRaidAttacker : MonoBehaviour
 
     private void OnCreatureDied(Creature creature)
     {
-        int num = RemoveKilledCreatureFromList(creature);
-        if (num != -1)
+        int wave = RemoveKilledCreatureFromList(creature);
+        if (wave != -1)
         {
-            m_spawnedCreatures.Remove(num);
+            m_spawnedCreatures.Remove(wave);
             m_canExpedite = true;
         }
     }
