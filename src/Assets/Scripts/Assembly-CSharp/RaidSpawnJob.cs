@@ -73,9 +73,9 @@ public class RaidSpawnJob : Job
             }
         }
 
-        if (building != null && this.OnRaidSpawnJobFinished != null)
+        if (building != null && OnRaidSpawnJobFinished != null)
         {
-            this.OnRaidSpawnJobFinished(creatureType, team, creature, building, wave);
+            OnRaidSpawnJobFinished(creatureType, team, creature, building, wave);
         }
     }
 }

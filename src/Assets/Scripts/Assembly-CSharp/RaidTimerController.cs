@@ -40,12 +40,12 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
             return;
         }
 
-        bool flag = DkUtil.IsCurrentGameState<PvpReplayState>();
+        bool isReplay = DkUtil.IsCurrentGameState<PvpReplayState>();
         TimerObject.SetActive(GameManager.DefenseRaid == null);
         WaveCount.gameObject.SetActive(GameManager.DefenseRaid != null);
         NextWaveButton.gameObject.SetActive(false);
         PauseButton.SetActive(false);
-        if (flag)
+        if (isReplay)
         {
             EndButtonLabel.text = StringTables.Ui["RAID_BUTTON_REPLAY"];
         }
@@ -56,7 +56,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
 
         if (RotateCameraButton != null)
         {
-            RotateCameraButton.SetActive(flag);
+            RotateCameraButton.SetActive(isReplay);
         }
 
         GameManager.CreatureManager.CreatureSpawned += CreatureManager_CreatureSpawned;
@@ -173,7 +173,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
 
     private static string FormatTimerText(long timeLeftMS)
     {
-        long num = timeLeftMS / 1000;
-        return $"{num / 60}:{num % 60:00}";
+        long totalSeconds = timeLeftMS / 1000;
+        return $"{totalSeconds / 60}:{totalSeconds % 60:00}";
     }
 }

@@ -19,9 +19,9 @@ public static class SyncClock
     {
         if (s_remoteTimeSet.HasValue)
         {
-            DateTime value = DateTime.Now;
-            long num = (long)((value - s_remoteTimeSet.Value).TotalMilliseconds);
-            m_remoteTime += num;
+            DateTime now = DateTime.Now;
+            long elapsedMs = (long)((now - s_remoteTimeSet.Value).TotalMilliseconds);
+            m_remoteTime += elapsedMs;
             s_remoteTimeSet = null;
         }
         else

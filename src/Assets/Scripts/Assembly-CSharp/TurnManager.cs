@@ -46,9 +46,9 @@ public class TurnManager
 
         if (DkUtil.IsCurrentGameState<PvpReplayState>())
         {
-            for (int j = 0; j < m_turnObjects.Count; j++)
+            for (int i = 0; i < m_turnObjects.Count; i++)
             {
-                m_turnObjects[j].ReplayUpdate(ms);
+                m_turnObjects[i].ReplayUpdate(ms);
             }
 
             if (GameManager.Replay != null)
@@ -61,23 +61,23 @@ public class TurnManager
         }
         else
         {
-            for (int k = 0; k < m_turnObjects.Count; k++)
+            for (int i = 0; i < m_turnObjects.Count; i++)
             {
-                m_turnObjects[k].UpkeepUpdate(ms);
+                m_turnObjects[i].UpkeepUpdate(ms);
             }
 
             if (GameManager.Layout != null)
             {
-                for (int l = 0; l < m_turnObjects.Count; l++)
+                for (int i = 0; i < m_turnObjects.Count; i++)
                 {
-                    m_turnObjects[l].MovementUpdate(ms);
+                    m_turnObjects[i].MovementUpdate(ms);
                 }
 
                 if (!DkUtil.IsCurrentGameState<BuildModeState>())
                 {
-                    for (int m = 0; m < m_turnObjects.Count; m++)
+                    for (int i = 0; i < m_turnObjects.Count; i++)
                     {
-                        m_turnObjects[m].CombatUpdate(ms);
+                        m_turnObjects[i].CombatUpdate(ms);
                     }
                 }
             }
@@ -107,17 +107,17 @@ public class TurnManager
         NotificationController.UpdateNotifications();
         if (m_turnObjectsPendingRemoval.Count > 0)
         {
-            for (int n = 0; n < m_turnObjectsPendingRemoval.Count; n++)
+            for (int i = 0; i < m_turnObjectsPendingRemoval.Count; i++)
             {
-                m_turnObjects.Remove(m_turnObjectsPendingRemoval[n]);
+                m_turnObjects.Remove(m_turnObjectsPendingRemoval[i]);
             }
 
             m_turnObjectsPendingRemoval.Clear();
         }
 
-        if (this.OnTurnTicked != null)
+        if (OnTurnTicked != null)
         {
-            this.OnTurnTicked(m_turnNum, ms);
+            OnTurnTicked(m_turnNum, ms);
         }
 
         if (!MonoSingleton<TutorialController>.Instance.ScoutingTutorialDungeon && GameManager.CombatManager != null && !DkUtil.IsCurrentGameState<PvpReplayState>())

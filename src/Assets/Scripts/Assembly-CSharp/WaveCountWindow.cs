@@ -14,7 +14,7 @@ public class WaveCountWindow : MonoBehaviour
         WaveCountLabel.text = StringTables.Ui.GetValue("WAVE_COUNT", currentWave, GameManager.DefenseRaid.waves.Count);
         if (GameManager.DefenseRaid.waves.Count > 2)
         {
-            AudioController.PostEvent($"{"PLAY_VO_HORNY_WAVE_"}{currentWave:00}");
+            AudioController.PostEvent($"PLAY_VO_HORNY_WAVE_{currentWave:00}");
         }
     }
 }
