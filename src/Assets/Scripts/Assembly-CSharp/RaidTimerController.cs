@@ -88,7 +88,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
                 warn30SecPlayed = true;
             }
             else if (remainingMS < AudioController.Gamestats.BrinkSecondsLeftTrigger * 1000 
-                && GameManager.CombatType == CombatType.CT_COMBAT 
+                && GameManager.CombatType == CombatType.CT_PVP 
                 && !GameManager.CombatManager.DestroyedHeart() 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) >= AudioController.Gamestats.BrinkWinLowValue 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) < AudioController.Gamestats.BrinkWinHighValue 
@@ -99,7 +99,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
                 warnBrinkPlayed = true;
             }
             else if (remainingMS < AudioController.Gamestats.BrinkSecondsLeftTrigger * 1000
-                && GameManager.CombatType == CombatType.CT_COMBAT
+                && GameManager.CombatType == CombatType.CT_PVP
                 && !GameManager.CombatManager.DestroyedHeart() 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) >= AudioController.Gamestats.BrinkDominateLowValue 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) < AudioController.Gamestats.BrinkDominateHighValue 

@@ -426,7 +426,7 @@ public class ResourceMeter : MonoBehaviour
             }
         }
 
-        if (GameManager.CombatType == CombatType.GUILD_RAID_DEFENSE)
+        if (GameManager.CombatType == CombatType.CT_PVE_DEFENSE)
         {
             return false;
         }
@@ -753,7 +753,7 @@ public class ResourceMeter : MonoBehaviour
             }
 
             // Hide this resource meter during online dungeon crawls
-            if (GameManager.CombatType == CombatType.ONLINE_DUNGEON_CRAWL)
+            if (GameManager.CombatType == CombatType.CT_TRIAL)
             {
                 gameObject.SetActive(false);
                 return;

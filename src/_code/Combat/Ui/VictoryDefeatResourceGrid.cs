@@ -160,7 +160,7 @@ public class VictoryDefeatResourceGrid : UIGrid {
         m_visibleResourceDisplays.Clear();
         m_visibleResourceDisplays.Add(GoldMeter);
         m_visibleResourceDisplays.Add(StoneMeter);
-        if (GameManager.CombatType == CombatType.CombatTypeAttackPlayer) {
+        if (GameManager.CombatType == CombatType.CT_PVP) {
             m_visibleResourceDisplays.Add(PointsMeter);
             m_visibleResourceDisplays.Add(GemsMeter);
         }

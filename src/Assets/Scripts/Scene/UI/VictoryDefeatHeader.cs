@@ -27,7 +27,7 @@ public class VictoryDefeatHeader : VictoryDefeatWidget {
 		get {
 			if (m_combatSummary != null && m_combatSummary.victory && 
 				GameManager.CurrentPlayer != null && 
-				GameManager.CombatType == CombatType.COMBAT_TYPE_PVP_HOME_BASE &&
+				GameManager.CombatType == CombatType.CT_PVP &&
 				!DkUtil.IsCurrentGameState<PvpReplayState>()) { // Don't want to show win streak when watching replays for spies
 				return GameManager.CurrentPlayer.win_streak + 1;
 			}
@@ -208,7 +208,7 @@ public class VictoryDefeatHeader : VictoryDefeatWidget {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_WIN_STREAK"];
 			} else if( GameManager.DefenseRaid != null && GameManager.DefenseRaid.IsScheduleRaid ) {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_SCHEDULED_RAID_WIN"];
-			} else if( GameManager.CombatType == CombatType.COMBAT_TYPE_TEST_DUNGEON ) {
+			} else if( GameManager.CombatType == CombatType.CT_TRIAL ) {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_TEST_DUNGEON_WIN"];
 			}
 			else {
@@ -226,7 +226,7 @@ public class VictoryDefeatHeader : VictoryDefeatWidget {
 				VictoryDefeatLabel.text = StringTables.Challenges["CHAL_END_SCREEN_FAILED_TITLE"];
 			} else if( GameManager.DefenseRaid != null && GameManager.DefenseRaid.IsScheduleRaid ) {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_SCHEDULED_RAID_LOSS"];
-			} else if( GameManager.CombatType == CombatType.COMBAT_TYPE_TEST_DUNGEON ) {
+			} else if( GameManager.CombatType == CombatType.CT_TRIAL ) {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_TEST_DUNGEON_LOSS"];
 			} else {
 				VictoryDefeatLabel.text = StringTables.Ui["SCOREBOARD_HEADING_LOSS"];
@@ -237,7 +237,7 @@ public class VictoryDefeatHeader : VictoryDefeatWidget {
 	}
 	
 	private bool IsRevenge() {
-		return GameManager.CombatType == CombatType.COMBAT_TYPE_PVP_HOME_BASE &&
+		return GameManager.CombatType == CombatType.CT_PVP &&
 			   !m_combatSummary.allow_revenge &&
 			   m_combatSummary.player_id != ClientNet.PlayerAccountId
 			;

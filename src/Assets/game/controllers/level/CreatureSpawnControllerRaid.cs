@@ -58,7 +58,7 @@ public class CreatureSpawnControllerRaid : CreatureSpawnController
         {
             if (GameManager.PvpPlayer.army.HasAvailableActiveImmortal())
             {
-                if (GameManager.CombatType != CombatType.PRACTICE || !GameManager.CompletedPveRecord.immortal_captured)
+                if (GameManager.CombatType != CombatType.CT_PVE_ATTACK || !GameManager.CompletedPveRecord.immortal_captured)
                 {
                     GameManager.CreatureManager.SpawnCreature(GameManager.PvpPlayer.army.active_immortal, SpawnType.ST_INIT, "guard_post", Creature.TeamType.Defensive, -1, MinionType.MT_ACTIVE_IMMORTAL);
                 }
@@ -87,7 +87,7 @@ public class CreatureSpawnControllerRaid : CreatureSpawnController
                         {
                             GameManager.JobManager.AddRaidSpawnJob(
                                 data.defender,
-                                GameManager.CombatType == CombatType.PRACTICE ? data.defender_level : (int)GameManager.PvpPlayer.GetCreatureTier(data.defender),
+                                GameManager.CombatType == CombatType.CT_PVE_ATTACK ? data.defender_level : (int)GameManager.PvpPlayer.GetCreatureTier(data.defender),
                                 defensiveBuilding,
                                 SyncClock.Current,
                                 0,

@@ -41,11 +41,11 @@ public class ResupplyWindow : MonoBehaviour {
 	public void SetResupplyData( CombatSummary combatSummary, ResupplyData resupplyData) {
 		m_resupplyData = resupplyData;
 		
-		if ( GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandRaid ) {
+		if ( GameManager.CombatType == dkprotocol.CombatType.CT_PVP ) {
 			Title.text = StringTables.Ui["RESUPPLY_PVP"];
 		} else if ( GameManager.DailyRaid != null ) {
 			Title.text = StringTables.Ui["RESUPPLY_EXCLUSIVE_WIN"];
-		} else if ( GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandPractice || GameManager.CombatType == dkprotocol.CombatType.CombatType_DefenseRaid ) {
+		} else if ( GameManager.CombatType == dkprotocol.CombatType.CT_PVE_ATTACK || GameManager.CombatType == dkprotocol.CombatType.CT_PVE_DEFENSE ) {
 			Title.text = StringTables.Ui["RESUPPLY_PVE"];
 		}
 		

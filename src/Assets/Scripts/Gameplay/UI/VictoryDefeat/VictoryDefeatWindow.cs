@@ -50,7 +50,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 
 	private uint WinStreak {
 		get {
-			if ( m_combatSummary.victory && GameManager.CurrentPlayer != null && GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandRaid && !DkUtil.IsCurrentGameState<PvpReplayState>() ) {
+			if ( m_combatSummary.victory && GameManager.CurrentPlayer != null && GameManager.CombatType == dkprotocol.CombatType.CT_PVP && !DkUtil.IsCurrentGameState<PvpReplayState>() ) {
 				return GameManager.CurrentPlayer.win_streak + 1;
 			} else { 
 				return 0;
@@ -99,7 +99,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 		m_combatSummary = summary;
 		m_resupplyData = resupplyData;
 
-		if ( GameManager.CombatType == dkprotocol.CombatType.CombatType_PveBattle && m_combatSummary.gold == 0 && m_combatSummary.stone == 0 ) {
+		if ( GameManager.CombatType == dkprotocol.CombatType.CT_PVE_ATTACK && m_combatSummary.gold == 0 && m_combatSummary.stone == 0 ) {
 			// only happens in guild pve
 			ResourceWidget.HideWidget();
 		} else {
@@ -107,7 +107,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 		}
 		HeaderWidget.SetContent( m_combatSummary );
 
-		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle ) {
+		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK ) {
 			ItemWidget.SetContent( m_combatSummary );
 		}
 
@@ -120,7 +120,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 
 		ShowWindow();
 		
-		if( GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandRaid && !DkUtil.IsCurrentGameState<PvpReplayState>() 
+		if( GameManager.CombatType == dkprotocol.CombatType.CT_PVP && !DkUtil.IsCurrentGameState<PvpReplayState>() 
 		    && summary.victory ) {
 			MonoSingleton<TutorialController>.Instance.StartWinStreakBonustHintSequence();
 		}
@@ -182,7 +182,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 					AudioController.PostEvent(AudioController.Voice.WinStreak, 0.75f);
 				}
 			} else if( GameManager.CombatManager.GetDamagePercent( CombatManager.CalculateDamagePercentMode.TOTAL ) >=  AudioController.Gamestats.BrinkDominateHighValue 
-			           && GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandRaid ) {
+			           && GameManager.CombatType == dkprotocol.CombatType.CT_PVP ) {
 				AudioController.PostEvent(AudioController.Voice.RaidDominate, 0.75f);
 			} else {
 				AudioController.PostEvent(AudioController.Voice.RaidWin, 0.75f);
@@ -190,13 +190,13 @@ public class VictoryDefeatWindow : MonoBehaviour {
 			
 			EffectController.Play(VictoryVFX, gameObject, EffectController.EffectPriority.DEFAULT);
 		} else {
-			if( MonoSingleton<RaidTimerController>.Instance.warnBrinkPlayed && GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle ) {
+			if( MonoSingleton<RaidTimerController>.Instance.warnBrinkPlayed && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK ) {
 				if( GameManager.CombatManager.GetDamagePercent( CombatManager.CalculateDamagePercentMode.TOTAL ) <  AudioController.Gamestats.BrinkWinHighValue ) {
 					AudioController.PostEvent(AudioController.Voice.Brink50Fail, 0.75f);
 				}
-			} else if ( m_combatSummary.damage_percent < 10 && GameManager.CombatType != dkprotocol.CombatType.CombatType_DefenseRaid ) {
+			} else if ( m_combatSummary.damage_percent < 10 && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_DEFENSE ) {
 				AudioController.PostEvent(AudioController.Voice.RaidSandbag, 0.75f);
-			} else if ( GameManager.CombatType == dkprotocol.CombatType.CombatType_DefenseRaid && GameManager.DefenseRaid.NumWavesCompleted < 1 && GameManager.DefenseRaid.waves.Count > 4 ) {
+			} else if ( GameManager.CombatType == dkprotocol.CombatType.CT_PVE_DEFENSE && GameManager.DefenseRaid.NumWavesCompleted < 1 && GameManager.DefenseRaid.waves.Count > 4 ) {
 				AudioController.PostEvent(AudioController.Voice.RaidSandbag, 0.75f);
 			} else {
 				AudioController.PostEvent(AudioController.Voice.RaidFail, 0.75f);
@@ -254,14 +254,14 @@ public class VictoryDefeatWindow : MonoBehaviour {
 		case ScoreboardStates.Reveal:
 			if(MonoSingleton<TutorialController>.Instance.ScoutingTutorialDungeon) {
 				SetState(ScoreboardStates.Static);
-			}else if (GameManager.CombatType == dkprotocol.CombatType.CombatType_CommandRaid || GameManager.CombatType == dkprotocol.CombatType.CombatType_PveBattle) {
+			}else if (GameManager.CombatType == dkprotocol.CombatType.CT_PVP || GameManager.CombatType == dkprotocol.CombatType.CT_PVE_ATTACK) {
 				SetState( ScoreboardStates.Icons );
 			} else {
 				SetState( ScoreboardStates.Resources );
 			}
 			break;
 		case ScoreboardStates.Icons:
-			if (GameManager.CombatType == dkprotocol.CombatType.CombatType_PveBattle) {
+			if (GameManager.CombatType == dkprotocol.CombatType.CT_PVE_ATTACK) {
 				SetState( ScoreboardStates.Effects );
 			} else {
 				SetState( ScoreboardStates.Resources );
@@ -303,7 +303,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 			SetState( ScoreboardStates.Items );
 			break;
 		case ScoreboardStates.Resources:
-			if ( GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle || m_combatSummary.gold != 0 || m_combatSummary.stone != 0 ) {
+			if ( GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK || m_combatSummary.gold != 0 || m_combatSummary.stone != 0 ) {
 				ResourceWidget.OnRevealFinished += OnWidgetFinished;
 				ResourceWidget.RevealWidget();
 			}
@@ -319,7 +319,7 @@ public class VictoryDefeatWindow : MonoBehaviour {
 				SetNextState();
 				break;
 			}
-			if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle ) {
+			if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK ) {
 				ItemWidget.SetContent( m_combatSummary );
 				ItemWidget.OnRevealFinished += OnWidgetFinished;
 				ItemWidget.RevealWidget();
@@ -406,16 +406,16 @@ public class VictoryDefeatWindow : MonoBehaviour {
 	private IEnumerator FinalizeSkipReveal() {
 		yield return new WaitForSeconds( 0.1f );
 		HeaderWidget.ShowFinalContent( m_combatSummary );
-		if ( GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle || m_combatSummary.gold != 0 || m_combatSummary.stone != 0 ) {
+		if ( GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK || m_combatSummary.gold != 0 || m_combatSummary.stone != 0 ) {
 			ResourceWidget.ShowFinalContent( m_combatSummary );
 		}
-		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle ) {
+		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK ) {
 			ItemWidget.ShowFinalContent( m_combatSummary );
 		}
 		if ( GameManager.DefenseRaid == null ) {
 			IconWidget.ShowFinalContent( m_combatSummary );
 		}
-		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CombatType_PveBattle ) {
+		if ( !IsInTutorialDefence() && GameManager.CombatType != dkprotocol.CombatType.CT_PVE_ATTACK ) {
 			RevealDKPremiumButton();
 		}
 		SetState( ScoreboardStates.Effects );
