@@ -77,7 +77,7 @@ public class ReplayDialogWindow : MonoBehaviour
         if (GameManager.CurrentPlayer != null
             && GameManager.CurrentPlayer.combat_summaries.Count > 0)
         {
-            long lastSeenHash = GetTimeStamp();
+            long currentTimeStamp = GetTimeStamp();
             string value = PlayerPrefs.GetString("last_seen_combat_summary_string");
             long lastSeen = 0;
             if (!string.IsNullOrEmpty(value))
@@ -85,7 +85,7 @@ public class ReplayDialogWindow : MonoBehaviour
                 long.TryParse(value, out lastSeen);
             }
 
-            if (!lastSeenHash.Equals(lastSeen))
+            if (!currentTimeStamp.Equals(lastSeen))
             {
                 m_summaries.Clear();
                 delta_elo = 0;

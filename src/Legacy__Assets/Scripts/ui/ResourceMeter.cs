@@ -803,8 +803,8 @@ public class ResourceMeter : MonoBehaviour
                 }
                 case Resource.TrophyGain:
                 {
-                    float m_currentStars =  DkUtil.CalculateStars((uint)GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL), GameManager.CombatManager.DestroyedHeart()) / 3.0f;
-                    Resources = System.Math.Max(0, (uint)((1.0f - m_currentStars) * GameManager.PvpTrophyGain));
+                    float currentStars =  DkUtil.CalculateStars((uint)GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL), GameManager.CombatManager.DestroyedHeart()) / 3.0f;
+                    Resources = System.Math.Max(0, (uint)((1.0f - currentStars) * GameManager.PvpTrophyGain));
                     MaxResources = GameManager.PvpTrophyGain;
                     
                     break;

@@ -246,9 +246,8 @@ public class Projectile : ITurnObject
     IntBounds projectileBounds = IntBounds.FromCenter(m_lastPosition.XZ(), Footprint);
     IntVector2 projectileDelta = m_position.XZ() - m_lastPosition.XZ();
 
-    bool tmp = DkUtil.SweptBoundsIntersection(targetBounds, targetDelta, projectileBounds, projectileDelta,
-                                              out collisionTime);
-    return tmp;
+    return DkUtil.SweptBoundsIntersection(targetBounds, targetDelta, projectileBounds, projectileDelta,
+                                          out collisionTime);
   }
 
 
