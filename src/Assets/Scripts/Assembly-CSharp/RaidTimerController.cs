@@ -36,7 +36,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
     {
         if (DkUtil.InMainTutorial)
         {
-            base.gameObject.SetActive(false);
+            gameObject.SetActive(false);
             return;
         }
 
@@ -61,7 +61,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
 
         GameManager.CreatureManager.CreatureSpawned += CreatureManager_CreatureSpawned;
         GameManager.CombatManager.OnCombatStart += CombatManager_OnCombatStart;
-        base.enabled = false;
+        enabled = false;
         int gold = (int)GameManager.DungeonData.GetMatchmakingGoldCost();
         NextButtonResourceDisplay.SetResource(ResourceMeter.Resource.Gold, gold);
         NextButtonResourceDisplay.SetResourceTextColor(ResourceMeter.Resource.Gold, ((gold > GameManager.CurrentPlayer.gold) ? UIResourceDisplay.UnaffordableColor : UIResourceDisplay.AffordableColor));
@@ -137,7 +137,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
     private void CombatManager_OnCombatStart()
     {
         SetEndingTimerLabel();
-        base.enabled = true;
+        enabled = true;
     }
 
     private void OnDestroy()
