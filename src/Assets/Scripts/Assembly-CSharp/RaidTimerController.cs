@@ -36,16 +36,16 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
     {
         if (DkUtil.InMainTutorial)
         {
-            base.gameObject.SetActive(false);
+            gameObject.SetActive(false);
             return;
         }
 
-        bool flag = DkUtil.IsCurrentGameState<PvpReplayState>();
+        bool isReplay = DkUtil.IsCurrentGameState<PvpReplayState>();
         TimerObject.SetActive(GameManager.DefenseRaid == null);
         WaveCount.gameObject.SetActive(GameManager.DefenseRaid != null);
         NextWaveButton.gameObject.SetActive(false);
         PauseButton.SetActive(false);
-        if (flag)
+        if (isReplay)
         {
             EndButtonLabel.text = StringTables.Ui["RAID_BUTTON_REPLAY"];
         }
@@ -56,12 +56,12 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
 
         if (RotateCameraButton != null)
         {
-            RotateCameraButton.SetActive(flag);
+            RotateCameraButton.SetActive(isReplay);
         }
 
         GameManager.CreatureManager.CreatureSpawned += CreatureManager_CreatureSpawned;
         GameManager.CombatManager.OnCombatStart += CombatManager_OnCombatStart;
-        base.enabled = false;
+        enabled = false;
         int gold = (int)GameManager.DungeonData.GetMatchmakingGoldCost();
         NextButtonResourceDisplay.SetResource(ResourceMeter.Resource.Gold, gold);
         NextButtonResourceDisplay.SetResourceTextColor(ResourceMeter.Resource.Gold, ((gold > GameManager.CurrentPlayer.gold) ? UIResourceDisplay.UnaffordableColor : UIResourceDisplay.AffordableColor));
@@ -88,7 +88,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
                 warn30SecPlayed = true;
             }
             else if (remainingMS < AudioController.Gamestats.BrinkSecondsLeftTrigger * 1000 
-                && GameManager.CombatType == CombatType.CT_COMBAT 
+                && GameManager.CombatType == CombatType.CT_PVP 
                 && !GameManager.CombatManager.DestroyedHeart() 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) >= AudioController.Gamestats.BrinkWinLowValue 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) < AudioController.Gamestats.BrinkWinHighValue 
@@ -99,7 +99,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
                 warnBrinkPlayed = true;
             }
             else if (remainingMS < AudioController.Gamestats.BrinkSecondsLeftTrigger * 1000
-                && GameManager.CombatType == CombatType.CT_COMBAT
+                && GameManager.CombatType == CombatType.CT_PVP
                 && !GameManager.CombatManager.DestroyedHeart() 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) >= AudioController.Gamestats.BrinkDominateLowValue 
                 && GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL) < AudioController.Gamestats.BrinkDominateHighValue 
@@ -137,7 +137,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
     private void CombatManager_OnCombatStart()
     {
         SetEndingTimerLabel();
-        base.enabled = true;
+        enabled = true;
     }
 
     private void OnDestroy()
@@ -173,7 +173,7 @@ public class RaidTimerController : MonoSingleton<RaidTimerController>
 
     private static string FormatTimerText(long timeLeftMS)
     {
-        long num = timeLeftMS / 1000;
-        return $"{num / 60}:{num % 60:00}";
+        long totalSeconds = timeLeftMS / 1000;
+        return $"{totalSeconds / 60}:{totalSeconds % 60:00}";
     }
 }

@@ -426,7 +426,7 @@ public class ResourceMeter : MonoBehaviour
             }
         }
 
-        if (GameManager.CombatType == CombatType.GUILD_RAID_DEFENSE)
+        if (GameManager.CombatType == CombatType.CT_PVE_DEFENSE)
         {
             return false;
         }
@@ -753,7 +753,7 @@ public class ResourceMeter : MonoBehaviour
             }
 
             // Hide this resource meter during online dungeon crawls
-            if (GameManager.CombatType == CombatType.ONLINE_DUNGEON_CRAWL)
+            if (GameManager.CombatType == CombatType.CT_TRIAL)
             {
                 gameObject.SetActive(false);
                 return;
@@ -803,8 +803,8 @@ public class ResourceMeter : MonoBehaviour
                 }
                 case Resource.TrophyGain:
                 {
-                    float m_currentStars =  DkUtil.CalculateStars((uint)GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL), GameManager.CombatManager.DestroyedHeart()) / 3.0f;
-                    Resources = System.Math.Max(0, (uint)((1.0f - m_currentStars) * GameManager.PvpTrophyGain));
+                    float currentStars =  DkUtil.CalculateStars((uint)GameManager.CombatManager.GetDamagePercent(CombatManager.CalculateDamagePercentMode.TOTAL), GameManager.CombatManager.DestroyedHeart()) / 3.0f;
+                    Resources = System.Math.Max(0, (uint)((1.0f - currentStars) * GameManager.PvpTrophyGain));
                     MaxResources = GameManager.PvpTrophyGain;
                     
                     break;
