@@ -9,7 +9,7 @@ public class LeagueOfEvilIcon : MonoBehaviour
     public void PopulateWithCombatSummary(CombatSummary summary, RaidType type)
     {
         LeagueData leagues = GameManager.CoreData.League;
-        LeagueData.League league = leagues != null ? leagues.GetLeague((uint)summary.player_elo) : null;
+        LeagueData.League league = leagues != null ? leagues.GetLeague(summary.player_elo) : null;
 
         gameObject.SetActive(league != null);
         if (league != null)
