@@ -75,7 +75,7 @@ public class GameManager : MonoBehaviour
 
     public static bool IsCombatTypeTest()
     {
-        return CombatType == CombatType.COMBAT_TYPE_TEST_DUNGEON;
+        return CombatType == CombatType.CT_TRIAL;
     }
 
     private void Update()

@@ -6,7 +6,6 @@ public enum RaidType
 {
     RAID_ATTACK,
     RAID_DEFEND,
-    RAID_DEFENSE = RAID_DEFEND,
 }
 
 // Which army a creature count refers to: the home army, the guild (banner) army or both.

@@ -10,7 +10,6 @@ namespace dkprotocol
         public enum GuildPlayerRank
         {
             RANK_LEADER = 1,
-            GUILD_PLAYER_RANK_LEADER = RANK_LEADER,
             RANK_HERMANO_MAYOR = 2,     // the leader's second: may invite too
         }
 
@@ -73,11 +72,8 @@ namespace dkprotocol
         public enum ThirdParty
         {
             NONE = 0,
-            MYTH_DESIGNATION = NONE,
             FACEBOOK = 1,
-            Facebook = FACEBOOK,
             PLAY = 2,
-            Google = PLAY,
         }
 
         public string invitee_id = string.Empty;

@@ -181,7 +181,7 @@ public class GuildTests
     Assert.NotNull(GameObject.Find("Dungeon/Buildings/guild_lair 4 5"));
     Assert.NotNull(GameObject.Find("UI Root/HUD"));
 
-    RaidSelectUtils.StartRaid(new SelectedRaid(null, null, SelectedRaid.RaidMode.TEST_FRIEND), false, 0, "100007385", GuildInviteRequest.ThirdParty.Facebook);
+    RaidSelectUtils.StartRaid(new SelectedRaid(null, null, SelectedRaid.RaidMode.TEST_FRIEND), false, 0, "100007385", GuildInviteRequest.ThirdParty.FACEBOOK);
     Engine.Run(0.5f);
     Assert.Equal(StringTables.Guild["DIALOG_USER_NOT_LINKED"], Scene.Label(c_dialog + "/TextLabel"));
     Assert.IsType<BuildModeState>(GameStateMachine.GameState);

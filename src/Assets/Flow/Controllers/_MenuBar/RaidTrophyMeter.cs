@@ -17,7 +17,7 @@ public class RaidTrophyMeter : MonoBehaviour
     //-------------------------------------------------------------------------
     void Start()
     {
-        if (!DkUtil.IsCurrentGameState<PvpRaidState>() || GameManager.CombatType != CombatType.CombatType_Pvp)
+        if (!DkUtil.IsCurrentGameState<PvpRaidState>() || GameManager.CombatType != CombatType.CT_PVP)
         {
             transform.parent.gameObject.SetActive(false);
             return;

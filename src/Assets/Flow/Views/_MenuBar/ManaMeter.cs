@@ -108,7 +108,7 @@ public class ManaMeter : ResourceMeter
 
         // use this as opportunity to sync ResourceMeter state with AddResourceButton state
         AddResourceButton.gameObject.SetActive((Resources < MaxResources) &&
-            ((GameManager.CombatType != CombatType.CombatType_Pvp) || !m_previouslyPurchased) &&
+            ((GameManager.CombatType != CombatType.CT_PVP) || !m_previouslyPurchased) &&
             (GameManager.CombatType != CombatType.CombatType_PvpRaid));
     }
 

@@ -260,11 +260,11 @@ public class TelemetryManager : MonoBehaviour
 					LogPlayedDailyRaid((uint)GameManager.DefenseRaid.NumWavesCompleted);
 					LogPvEBattle();
 				}
-				else if ( GameManager.CombatType == CombatType.CT_RAID || GameManager.CombatType == CombatType.CT_CAMPAIGN_RAID )
+				else if ( GameManager.CombatType == CombatType.CT_PVE_DEFENSE || GameManager.CombatType == CombatType.CT_PVE_ATTACK )
 				{
 					LogPvEBattle();
 				}
-				else if ( GameManager.CombatType == CombatType.CT_ATTACK )
+				else if ( GameManager.CombatType == CombatType.CT_PVP )
 				{
 					LogDefendDungeonStrength();
 					LogStealResources();

@@ -20,7 +20,7 @@ public class RaidDamageMeter : MonoBehaviour {
 			StarsParent.SetActive( false );
 		}
 		else {
-			if( GameManager.CombatType == CombatType.COMBAT_TYPE_ARENA ) {
+			if( GameManager.CombatType == CombatType.CombatType_PvpRaid ) {
 				gameObject.SetActive( false );
 				return;
 			}

@@ -220,7 +220,7 @@ public class PveRaidButton : RaidSelectButton {
             if (raid.type == RaidType.RAID_ATTACK) {
                 return GameManager.CurrentPlayer.completed_tutorial_attack_raid;
             }
-            else if (raid.type == RaidType.RAID_DEFENSE) {
+            else if (raid.type == RaidType.RAID_DEFEND) {
                 return GameManager.CurrentPlayer.completed_tutorial_defense_raid;
             }
             return false;

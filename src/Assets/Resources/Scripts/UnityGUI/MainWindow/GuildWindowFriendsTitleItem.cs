@@ -36,7 +36,7 @@ public class GuildWindowFriendsTitleItem : MonoBehaviour
                 }
                 break;
 
-            case GuildInviteRequest.ThirdParty.MYTH_DESIGNATION:
+            case GuildInviteRequest.ThirdParty.NONE:
                 {
                     Icon.spriteName = string.Empty;
                     Icon.gameObject.SetActive(false);

@@ -483,7 +483,7 @@ public class GuildWindow : FullScreenUIWindow
         {
             if (selector.ButtonType == SelectorButtonType.SETTINGS)
             {
-                selector.gameObject.SetActive(data.thisPlayer.rank == GuildPlayerRecord.GuildPlayerRank.GUILD_PLAYER_RANK_LEADER);
+                selector.gameObject.SetActive(data.thisPlayer.rank == GuildPlayerRecord.GuildPlayerRank.RANK_LEADER);
                 selector.BorderColor = SelectorInactiveColor;
                 selector.disabled = false;
             }

@@ -275,7 +275,7 @@ public class GuildWindowFriendsView : MonoBehaviour
                     m_qualifiedFriends++;
                 }
 
-                friend.socialPlatfrom = SocialController.isDeviceAmazon() ? GuildInviteRequest.ThirdParty.Google : GuildInviteRequest.ThirdParty.Google;
+                friend.socialPlatfrom = SocialController.isDeviceAmazon() ? GuildInviteRequest.ThirdParty.PLAY : GuildInviteRequest.ThirdParty.PLAY;
 
                 m_friends.Add(friend);
             }
@@ -288,7 +288,7 @@ public class GuildWindowFriendsView : MonoBehaviour
                 Friend friend = new Friend();
                 friend.displayName = player.name;
                 friend.userId = player.id;
-                friend.socialPlatfrom = GuildInviteRequest.ThirdParty.Facebook;
+                friend.socialPlatfrom = GuildInviteRequest.ThirdParty.FACEBOOK;
                 friend.plays = true;
 
                 m_qualifiedFriends++;
@@ -303,7 +303,7 @@ public class GuildWindowFriendsView : MonoBehaviour
             item.OnInviteButtonClick = OnTitleInviteButtonClick;
             item.DragPanelContents.draggablePanel = FriendsDragPanel;
 
-            if (service == GuildInviteRequest.ThirdParty.Facebook)
+            if (service == GuildInviteRequest.ThirdParty.FACEBOOK)
             {
                 item.DisplayName.text = StringTables.Guild["FRIENDS_BUTTON_FACEBOOK"];
                 item.gameObject.SetActive(MonoSingleton<SocialController>.Instance.FacebookAuthenticated);
@@ -324,8 +324,8 @@ public class GuildWindowFriendsView : MonoBehaviour
         });
 
         GuildInviteRequest.ThirdParty[] titleservices = {
-            GuildInviteRequest.ThirdParty.Facebook,
-            GuildInviteRequest.ThirdParty.Google };
+            GuildInviteRequest.ThirdParty.FACEBOOK,
+            GuildInviteRequest.ThirdParty.PLAY };
 
         DkUtil.PopulateMixedGrid<GuildInviteRequest.ThirdParty,GuildWindowFriendsTitleItem>( 
             FriendsGrid.transform, FriendsTitlePrefab, titleservices, titlePopulate);
@@ -409,7 +409,7 @@ public class GuildWindowFriendsView : MonoBehaviour
 
     public void OnTitleInviteButtonClick(GuildWindowFriendsTitleItem item, GuildInviteRequest.ThirdParty service)
     {
-        if (service == GuildInviteRequest.ThirdParty.Facebook)
+        if (service == GuildInviteRequest.ThirdParty.FACEBOOK)
         {
             MonoSingleton<SocialController>.Instance.InviteFacebookFriends(StringTables.Guild["FACEBOOK_GAME_INVITE"]);
         }
