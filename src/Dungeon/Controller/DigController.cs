@@ -79,11 +79,11 @@ public class DigController : InputListener
 
     private void Init()
     {
-        DungeonLayoutController digController = GetComponent<DungeonLayoutController>();
-        m_dungeonLayout = digController.Layout;
+        DungeonLayoutController layoutController = GetComponent<DungeonLayoutController>();
+        m_dungeonLayout = layoutController.Layout;
         m_jobManager = GameManager.JobManager;
         digTagParent = new GameObject("DigTags").transform;
-        digTagParent.parent = digController.transform;
+        digTagParent.parent = layoutController.transform;
 
         m_dungeonLayout.CubeStateChanged += CubeStateChanged;
 
@@ -219,7 +219,7 @@ public class DigController : InputListener
 			m_tagObjects.Remove(position);
 
 			// remove dig tag from player data as well
-		    var digTagToRemove = GameManager.CurrentPlayer.Dungeon.dig_tags.Find(digTag1 => digTag1.position == position);
+		    var digTagToRemove = GameManager.CurrentPlayer.Dungeon.dig_tags.Find(savedTag => savedTag.position == position);
 		    if (digTagToRemove != null)
 		    {
 		        GameManager.CurrentPlayer.Dungeon.dig_tags.Remove(digTagToRemove);
@@ -791,9 +791,9 @@ public class DigController : InputListener
 
     public void RemoveAllTutorialTags()
     {
-        foreach (var obj in m_tutorialTagObjects.Values)
+        foreach (var tutorialTag in m_tutorialTagObjects.Values)
         {
-            Destroy(obj.gameObject);
+            Destroy(tutorialTag.gameObject);
         }
         m_tutorialTagObjects.Clear();
     }
