@@ -190,9 +190,9 @@ public class FloatingUIController : MonoBehaviour
 	
 	public static void ClearAll()
 	{
-		foreach(Transform children in PanelManager.GetPanel(PanelManager.Panel.Timer).transform)
+		foreach(Transform child in PanelManager.GetPanel(PanelManager.Panel.Timer).transform)
 		{
-			Destroy(children.gameObject);
+			Destroy(child.gameObject);
 		}
 	}
 

@@ -64,22 +64,22 @@ public class DungeonPathGrid
                 if (cameFrom.ContainsKey(next) || m_layout[next] == null)
                     continue;
                 bool isEnd = next == end;
-                bool open_ = IsOpen(next, ignoreBuildings, canBurrow, passable, blocked);
-                if (!open_ && !(isEnd && allowBlockedEnd))
+                bool isOpen = IsOpen(next, ignoreBuildings, canBurrow, passable, blocked);
+                if (!isOpen && !(isEnd && allowBlockedEnd))
                     continue;
                 cameFrom[next] = current;
-                bool reached = isEnd || (range > 0 && open_ && Distance(next, end) <= range);
+                bool reached = isEnd || (range > 0 && isOpen && Distance(next, end) <= range);
                 if (reached)
                 {
                     List<IntVector2> path = new List<IntVector2>();
                     for (IntVector2 step = next; step != start; step = cameFrom[step])
                         path.Add(step);
                     path.Reverse();
-                    if (isEnd && !open_ && path.Count > 0)
+                    if (isEnd && !isOpen && path.Count > 0)
                         path.RemoveAt(path.Count - 1);
                     return path;
                 }
-                if (open_)
+                if (isOpen)
                     open.Enqueue(next);
             }
         }

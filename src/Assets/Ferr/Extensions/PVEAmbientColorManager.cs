@@ -36,8 +36,8 @@ public class PVEAmbientColorManager {
 	}
 
 	static void LoadColorData() {
-		TextAsset severityJSON = BundleManager.LoadPVEData("ambient_colors");
-		colorData = JsonConvert.DeserializeObject<PVEPlayerAmbientColorData>(severityJSON.text);
+		TextAsset colorJSON = BundleManager.LoadPVEData("ambient_colors");
+		colorData = JsonConvert.DeserializeObject<PVEPlayerAmbientColorData>(colorJSON.text);
 	}
 
 	class PVEPlayerAmbientColorDataConverter : JsonConverter {

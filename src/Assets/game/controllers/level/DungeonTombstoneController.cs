@@ -34,12 +34,12 @@ public class DungeonTombstoneController : MonoBehaviour
 				BundleManager.ReplaceTexturesInPrefab(go);
 			}
 
-			TombstoneController buildingController = go.GetComponent<TombstoneController>();
-			if (buildingController == null)
+			TombstoneController tombstoneController = go.GetComponent<TombstoneController>();
+			if (tombstoneController == null)
 			{
-				buildingController = go.AddComponent<TombstoneController>();
+				tombstoneController = go.AddComponent<TombstoneController>();
 			}
-			buildingController.Tombstone = tombstone;
+			tombstoneController.Tombstone = tombstone;
 		}
 	}
 

@@ -44,8 +44,8 @@ public class DigTimerController : TimerController {
             return;
         }
         if (m_timer.Job is BuildJob) {
-            BuildJob bJob = (BuildJob)m_timer.Job;
-            bJob.Building.OnBuildingSelected(true);
+            BuildJob buildJob = (BuildJob)m_timer.Job;
+            buildJob.Building.OnBuildingSelected(true);
         }
         else if (m_timer.Job is DigJob) {
             GameManager.DigController.SelectDigTag(m_timer.Job.Position);
