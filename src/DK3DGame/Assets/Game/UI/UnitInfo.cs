@@ -51,7 +51,7 @@ public class UnitInfo : MonoBehaviour
 
     private void Update()
     {
-        RushCost.text = m_rushCost;
+        RushCost.text = RushCostText;
         if (IsRushCancelTimerShowing)
         {
             m_rushTimer -= Time.deltaTime;
@@ -433,7 +433,7 @@ public class UnitInfo : MonoBehaviour
         RushTimer.SetActive(isRushCancelTimerShowing);
         if (hasBuildStartTime)
         {
-            RushCost.text = m_rushCost;
+            RushCost.text = RushCostText;
         }
 
         UnitName.UpdateLabel(m_unit);
@@ -554,7 +554,7 @@ public class UnitInfo : MonoBehaviour
         BuildUIController.RepositionUnitInfo();
     }
 
-    string m_rushCost
+    string RushCostText
     {
         get { return string.Format(StringTables.NumberFormat, RUSH_COST_FORMAT, GetRushCost()); }
     }
