@@ -33,7 +33,7 @@ public class LootTextPanelController : MonoBehaviour
         ResourceCollectionText text;
         if (!m_texts.TryGetValue(key, out text))
         {
-            text = (ResourceCollectionText)Instantiate(TextPrefab);
+            text = Instantiate(TextPrefab);
             text.transform.parent = transform;
             text.name = building.BuildingController.name + " " + (type == DungeonCubeResourceType.DCRT_GOLD ? "gold" : "stone");
             FloatingUIController floating = text.gameObject.AddComponent<FloatingUIController>();
