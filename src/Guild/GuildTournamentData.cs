@@ -19,12 +19,6 @@ public class GuildTournamentData
         public long endTime;
         public uint tournamentPoints;
 
-        public uint points
-        {
-            get { return tournamentPoints; }
-            set { tournamentPoints = value; }
-        }
-
         public static Status From(TournamentStatusResponse response)
         {
             return new Status

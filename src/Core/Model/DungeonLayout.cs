@@ -124,8 +124,6 @@ public class DungeonLayout
         return null;
     }
 
-    public Building GetBuildingOn(IntVector2 pos) { return GetBuildingAt(pos); }
-
     public Building GetDungeonHeart()
     {
         return m_buildings.Find(b => b.StrippedType == "dungeon_heart");

@@ -553,7 +553,7 @@ public class DigController : InputListener
 
 	private bool UnclaimedSpot(IntVector2 pos)
 	{
-		Building building = GameManager.Layout.GetBuildingOn(pos);
+		Building building = GameManager.Layout.GetBuildingAt(pos);
         return building != null && building.IsTypeClaimable && building.Tier == 0;
     }
 
@@ -617,7 +617,7 @@ public class DigController : InputListener
         for (var c = surroundingCubes.Count - 1; c >= 0; c--)
         {
             bool barrier = false;
-            Building b = GameManager.Layout.GetBuildingOn(surroundingCubes[c].Position);
+            Building b = GameManager.Layout.GetBuildingAt(surroundingCubes[c].Position);
             if (b != null && b.FloorType == BuildingFloorType.BFT_NOT_PASSABLE && !b.Type.Contains("barrier"))
             {
                 barrier = true;

@@ -202,7 +202,7 @@ public class Projectile : ITurnObject
 
         if (Team == Creature.TeamType.Offensive)
         {
-          Building b = GameManager.Layout.GetBuildingOn(testTile);
+          Building b = GameManager.Layout.GetBuildingAt(testTile);
           if (b != null && !b.Dead && b.IsAttackable)
           {
             int collisionTime;

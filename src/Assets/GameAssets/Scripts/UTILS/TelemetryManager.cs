@@ -362,7 +362,7 @@ public class TelemetryManager : MonoBehaviour
 			{
 				if ( !m_loggedTournamentPoints )
 				{
-					LogLeaderboardTournamentPoints(data.own_score.rank, GameManager.GuildData.tournamentStatus.points);
+					LogLeaderboardTournamentPoints(data.own_score.rank, GameManager.GuildData.tournamentStatus.tournamentPoints);
 					m_loggedTournamentPoints = true;
 				}
 				break;

@@ -268,7 +268,7 @@ public abstract class ArcProjectile : Projectile {
           }
         }
         if (Team == Creature.TeamType.Offensive) {
-          Building building = GameManager.Layout.GetBuildingOn(m_targetTile);
+          Building building = GameManager.Layout.GetBuildingAt(m_targetTile);
           if (building != null && !building.Dead && building.IsAttackable) {
             DamageTarget(building);
           }
